@@ -1,0 +1,111 @@
+using TorveLix.Perudo.PerudoServices;
+using quarefen.VSS;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LogBook: ListModel<LogEntry>
+{
+	/// <summary>
+	/// Raised when the map index or the last read log changes.
+	/// </summary>
+	public event Action OnReadCountChange;
+	public event Action OnMapIndexChanged;
+
+	ProfileService profileService;
+
+	public LogBook()
+	{
+		profileService = Services.Instance.GetService<ProfileService>();
+		// A map change also raises OnReadCountChange, since the read count is shown relative to
+		// the map.
+		profileService.Profile.OnMapIndexChanged += () =>
+		{
+			OnMapIndexChanged?.Invoke();
+			OnReadCountChange?.Invoke();
+		};
+
+		profileService.Profile.OnLastLogReadChanged += () =>
+		{
+			OnReadCountChange?.Invoke();
+		};
+	}
+
+	public int MapIndex
+	{
+		get => profileService.Profile.MapIndex;
+	}
+
+	public int LastReadIndex
+	{
+		get => profileService.Profile.LastLogRead;
+		set => profileService.Profile.LastLogRead = (value);
+	}
+}
+
+public class LogBookService : Service<LogBookServiceData>
+{
+	ProfileService profileService;
+	LogBook logBook;
+	int advancement = 30;
+	int readAdvancement = 22;
+
+	public LogBookService():base()
+	{
+	}
+
+	public LogBook LogBook { get => logBook; }
+
+	protected override void DoInit()
+	{
+		logBook = new LogBook();
+
+		if (data.useMockupData)
+		{
+			AddMockupData();
+		}
+	}
+
+	void AddMockupData()
+	{
+		// Mockup entries get ids 0..n-1, and the lorem entries continue from n, so ids are unique
+		// and sequential.
+		int id = 0;
+		foreach (var log in data.mockupLogBook)
+		{
+			log.id = id++;
+			logBook.Add(log);
+
+		}
+
+		for (int i = 0; i < data.mockupLipsumCount; i++)
+		{
+			logBook.Add(LipsumLogEntry(id++));
+		}
+	}
+
+	protected LogEntry LipsumLogEntry(int id)
+	{
+		LogEntry le = new LogEntry();
+		le.id = id;
+		// Ids 0 to 16 go to Plage and higher ids to Chantier. For example, with 10 mockup entries,
+		// lorem ids 10 to 16 are Plage.
+		le.zone = id <= 16? Zone.Plage: Zone.Chantier;
+		le.title = "Random LogEntry #" + id;
+		le.date = "April 1st";
+		le.description = "Lorem ipsum \n dolor sit amet, consectetur adipiscing elit.";
+		return le;
+	}
+}
+
+[CreateAssetMenu(menuName = "Perudo/Services/LogBook Data")]
+public class LogBookServiceData: ServiceData
+{
+	[Range(0, 100)]
+	public int mockupLipsumCount = 0;
+
+	[SubjectNerd.Utilities.Reorderable]
+	public List<LogEntry> mockupLogBook;
+	[Header("Mockup data")]
+	public bool useMockupData = true;
+}

@@ -1,0 +1,60 @@
+using quarefen.data;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+namespace TorveLix.Perudo.Audio
+{
+    /// <summary>
+    /// Plays a click on the Button or Toggle on this object, using the shared clip when none is
+    /// set.
+    /// </summary>
+    public class ButtonSound : MonoBehaviour
+    {
+        [SerializeField]
+        AudioClip buttonClip;
+
+        /// <summary>
+        /// Listeners are added on every enable and never removed, so each re-enable adds another
+        /// click sound.
+        /// </summary>
+        private void OnEnable()
+        {
+            Button b = GetComponent<Button>();
+            if (b != null)
+            {
+                b.onClick.AddListener(() =>
+                {
+                    if (buttonClip != null)
+                    {
+                        AudioManager.Instance.PlayShortOneShot(buttonClip);
+                    }
+                    else
+                    {
+                        AudioManager.Instance.PlayButtonSound();
+                    }
+                });
+            }
+            Toggle t = GetComponent<Toggle>();
+            if (t != null)
+            {
+                t.onValueChanged.AddListener((bool state) =>
+                {
+                    // Only the toggle turning on plays a sound; toggle groups would otherwise play
+                    // twice.
+                    if (state == true)
+                    {
+                        if (buttonClip != null)
+                        {
+                            AudioManager.Instance.PlayShortOneShot(buttonClip);
+                        }
+                        else
+                        {
+                            AudioManager.Instance.PlayButtonSound();
+                        }
+                    }
+                });
+            }
+        }
+    }
+}
