@@ -1,7 +1,6 @@
 using TorveLix.Perudo.PerudoServices.Analytics;
 using quarefen.services.analytics;
 using quarefen.tools;
-using quarefen.VSS;
 
 public class ScreenService : quarefen.VSS.Service
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using quarefen.VSS;
+using VSS = quarefen.VSS;
 using quarefen.tools;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Game.UI;

@@ -1,7 +1,5 @@
 using System;
-using quarefen.ScreenActions;
 using quarefen.tools;
-using quarefen.VSS;
 using UnityEngine;
 using quarefen.services.analytics;
 

@@ -1,6 +1,5 @@
 using System;
 using TorveLix.Perudo.Commons.UI;
-using quarefen.statemachine;
 using quarefen.VSS.defaults;
 using UnityEngine;
 

@@ -13,6 +13,7 @@ using quarefen.scenesmanagement;
 using quarefen.services.analytics;
 using quarefen.statemachine;
 using quarefen.tools;
+using quarefen.VSS;
 using quarefen.VSS.defaults;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -86,7 +87,7 @@ namespace TorveLix.Perudo
         {
             Input.multiTouchEnabled = false;
             // The seed is the millisecond part of the clock, so it is a value from 0 to 999.
-            Random.InitState(DateTime.Now.Millisecond);
+            UnityEngine.Random.InitState(DateTime.Now.Millisecond);
             SetState(ApplicationState.Startup);
         }
 

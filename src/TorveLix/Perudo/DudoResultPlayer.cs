@@ -1,10 +1,6 @@
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
-using quarefen;
-using quarefen.rn;
-using quarefen.types.Rn;
-using quarefen.tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using quarefen.VSS;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Game.Sound;
 using DG.Tweening;

@@ -1,4 +1,3 @@
-using quarefen.data;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;

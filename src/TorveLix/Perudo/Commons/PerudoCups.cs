@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using quarefen.tools.editortools;
 using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 using SubjectNerd.Utilities;

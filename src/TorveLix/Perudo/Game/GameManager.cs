@@ -1,4 +1,3 @@
-using quarefen;
 using quarefen.statemachine;
 using quarefen.VSS;
 using System;

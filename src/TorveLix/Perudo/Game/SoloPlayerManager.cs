@@ -1,5 +1,4 @@
 using System;
-using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Helpshift;
-using kilosaurus;
-using kilosaurus.VSS;
+using quarefen.VSS;
 using UnityEngine;
 
 namespace TorveLix.Perudo.PerudoServices

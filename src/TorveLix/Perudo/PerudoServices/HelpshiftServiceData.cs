@@ -1,5 +1,4 @@
-using kilosaurus;
-using kilosaurus.VSS;
+using quarefen.VSS;
 using UnityEngine;
 
 namespace TorveLix.Perudo.PerudoServices

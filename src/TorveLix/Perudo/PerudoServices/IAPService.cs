@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using kilosaurus;
-using kilosaurus.services.analytics;
-using kilosaurus.tools;
-using kilosaurus.VSS;
+using quarefen.services.analytics;
+using quarefen.tools;
+using quarefen.VSS;
 using UnityEngine;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine.Purchasing;

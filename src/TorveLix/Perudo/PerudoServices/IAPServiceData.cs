@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using SubjectNerd.Utilities;
 using UnityEngine;
-using kilosaurus;
-using kilosaurus.VSS;
+using quarefen.VSS;
 
 namespace TorveLix.Perudo.PerudoServices
 {

@@ -1,4 +1,4 @@
-using kilosaurus.VSS;
+using quarefen.VSS;
 
 namespace TorveLix.Perudo.PerudoServices
 {

@@ -1,7 +1,6 @@
 using TorveLix.Perudo.Commons;
 using System;
 using quarefen.VSS;
-using quarefen.services.profile;
 using com.zenmerix;
 using com.zenmerix.async;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using quarefen.VSS;
-using quarefen.services.profile;
 
 namespace TorveLix.Perudo.PerudoServices
 {

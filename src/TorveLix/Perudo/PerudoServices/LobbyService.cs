@@ -1,10 +1,10 @@
 using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using com.daysofwonder.async;
-using kilosaurus.services.analytics;
-using kilosaurus.tools;
-using kilosaurus.VSS;
+using com.zenmerix.async;
+using quarefen.services.analytics;
+using quarefen.tools;
+using quarefen.VSS;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using com.daysofwonder;
-using com.daysofwonder.async;
+using com.zenmerix;
+using com.zenmerix.async;
 
 namespace TorveLix.Perudo.PerudoServices
 {

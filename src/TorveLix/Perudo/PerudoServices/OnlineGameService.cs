@@ -9,8 +9,8 @@ using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using TorveLix.Perudo.PerudoServices.Invite;
 using UnityEngine;
-using com.daysofwonder;
-using com.daysofwonder.async;
+using com.zenmerix;
+using com.zenmerix.async;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 
@@ -186,13 +186,13 @@ namespace TorveLix.Perudo.PerudoServices
                 Kilogger.Info("GAME SERVICE :: GAME " + statusReport.game_id + " IS IN STATUS " + statusReport.status);
                 switch (statusReport.status)
                 {
-                    case GameStatus.Waiting:
-                    case GameStatus.SetUp:
+                    case GameStatus.pending:
+                    case GameStatus.preparing:
                     case GameStatus.Declined:
-                    case GameStatus.Aborted:
-                    case GameStatus.Cancelled:
+                    case GameStatus.aborted:
+                    case GameStatus.cancelled:
                         break;
-                    case (GameStatus.Playing):
+                    case (GameStatus.running):
                     case (GameStatus.Inactive):
                         // The local player is matched by w_w_w_id to find the id used inside this
                         // game. Forfeiters and clocks are keyed by that id. If no player matches,
@@ -221,7 +221,7 @@ namespace TorveLix.Perudo.PerudoServices
                         gamesToResume.Add(statusReport,
                             (forceDecline, onHandled) => { HandleResumeInProgressGame(statusReport, forceDecline, onHandled); });
                         break;
-                    case GameStatus.Complete:
+                    case GameStatus.finished:
                         // Finished matches are offered only while the local player's id is still
                         // in outcome_not_seen. This lets the end screen be shown once after
                         // reconnecting.

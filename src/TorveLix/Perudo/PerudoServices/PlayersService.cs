@@ -1,10 +1,9 @@
 using System.Linq;
 using System.Collections.Generic;
-using Kilogger = kilosaurus.utils.Kilogger;
-using Services = kilosaurus.VSS.Services;
-using com.daysofwonder;
-using com.daysofwonder.@async;
-using kilosaurus.services.analytics;
+using Services = quarefen.VSS.Services;
+using com.zenmerix;
+using com.zenmerix.@async;
+using quarefen.services.analytics;
 
 namespace TorveLix.Perudo.PerudoServices {
     
@@ -12,7 +11,7 @@ namespace TorveLix.Perudo.PerudoServices {
     /// Keeps one roster of lobby players, buddies and ignored players, fed by server events, and
     /// re-raises each change to its own listeners.
     /// </summary>
-    public class PlayersService : kilosaurus.VSS.Service<PlayersServiceData> {
+    public class PlayersService : quarefen.VSS.Service<PlayersServiceData> {
 
         private RentaBex.PlayReal.Plugin.Network.ServerConnection serverConnection;
 
@@ -32,8 +31,8 @@ namespace TorveLix.Perudo.PerudoServices {
 
         protected override void DoInit() {
 
-            ScalableServerService serverService = kilosaurus.VSS.Services.Instance.GetService<ScalableServerService>();
-            LobbyService lobbyService = kilosaurus.VSS.Services.Instance.GetService<LobbyService>();
+            ScalableServerService serverService = quarefen.VSS.Services.Instance.GetService<ScalableServerService>();
+            LobbyService lobbyService = quarefen.VSS.Services.Instance.GetService<LobbyService>();
 
             this.serverConnection = serverService.ServerConnection;
 
@@ -54,7 +53,7 @@ namespace TorveLix.Perudo.PerudoServices {
 
         private void ListenToServer() {
             Kilogger.Info("PLAYERS SERVICE :: LISTEN TO SERVER");
-            LobbyService lobbyService = kilosaurus.VSS.Services.Instance.GetService<LobbyService>();
+            LobbyService lobbyService = quarefen.VSS.Services.Instance.GetService<LobbyService>();
 
             // DoInit calls this whenever the connection is up, so this check stops subscribing
             // until the lobby is actually entered.

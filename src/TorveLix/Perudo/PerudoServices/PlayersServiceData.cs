@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace TorveLix.Perudo.PerudoServices {
     [CreateAssetMenu(menuName = "Perudo/Services/Players Service Data")]
-    public class PlayersServiceData : kilosaurus.VSS.ServiceData {
+    public class PlayersServiceData : quarefen.VSS.ServiceData {
 
         [Header("Mockup data")]
         [SerializeField]

@@ -1,9 +1,8 @@
 using TorsaNix.RestApi;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using com.daysofwonder;
-using com.daysofwonder.async;
-using Quarefen.Extensions;
+using com.zenmerix;
+using com.zenmerix.async;
 using quarefen.services.analytics;
 using quarefen.VSS;
 using System;

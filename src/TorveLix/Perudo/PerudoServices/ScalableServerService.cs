@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using TorsaNix.Foundation;
 using RentaBex.PlayReal.Plugin.Network;
-using com.daysofwonder.async;
+using com.zenmerix.async;
 using TorsaNix.RestApi;
 using quarefen.VSS;
 using TorveLix.Perudo.Commons;
@@ -20,12 +20,12 @@ namespace TorveLix.Perudo.PerudoServices
         public ServerConnection ServerConnection { get; private set; }
 
         private Session session;
-        private com.daysofwonder.Player player;
+        private com.zenmerix.Player player;
 
-        public com.daysofwonder.Player Player { get { return player; } }
+        public com.zenmerix.Player Player { get { return player; } }
 
         private bool wasConnected = false;
-        private System.Action<bool, Session, com.daysofwonder.Player> authenticationCallback;
+        private System.Action<bool, Session, com.zenmerix.Player> authenticationCallback;
 
         #region INITIALIZATION
 
@@ -110,7 +110,7 @@ namespace TorveLix.Perudo.PerudoServices
         /// Only the latest callback is kept; a second call before completion replaces the first,
         /// which then never fires.
         /// </summary>
-        public void ConnectAndAuthenticate(System.Action<bool, Session, com.daysofwonder.Player> onAuthenticated)
+        public void ConnectAndAuthenticate(System.Action<bool, Session, com.zenmerix.Player> onAuthenticated)
         {
             Kilogger.Info("SS SERVICE :: CONNECT AND AUTHENTICATE");
 

@@ -1,9 +1,7 @@
 using System;
 using TorsaNix.Foundation;
-using quarefen.scenesmanagement;
 using quarefen.services.analytics;
 using quarefen.VSS;
-using quarefen.VSS.Utils;
 using RentaBex.Common.Plugin.Domain;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TorveLix.Perudo.Game.Sound;
-using quarefen.extensions;
 using quarefen.tools;
 using UnityEngine;
 

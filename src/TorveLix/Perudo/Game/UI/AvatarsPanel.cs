@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using quarefen.tools;
 using UnityEngine;
 using DG.Tweening;
-using quarefen.services.useraction.VSS;
-using quarefen.services.useraction;
-using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 using System;
 

@@ -1,5 +1,4 @@
 using quarefen.tools;
-using quarefen.VSS;
 using TMPro;
 using UnityEngine;
 using DG.Tweening;

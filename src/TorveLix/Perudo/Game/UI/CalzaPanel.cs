@@ -1,13 +1,10 @@
 using System;
 using TorveLix.Perudo.Commons;
-using quarefen.app;
-using quarefen.tools.animation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using TorveLix.Perudo.PerudoServices;
 using quarefen.VSS;
-using quarefen.VSS.macro;
 
 namespace TorveLix.Perudo.Game.UI {
 

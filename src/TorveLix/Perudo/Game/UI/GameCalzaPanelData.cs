@@ -1,13 +1,5 @@
 using TorveLix.Perudo.Commons;
 using DG.Tweening;
-using quarefen.InputToState;
-using quarefen.InputToState.Managed;
-using quarefen.services.analytics;
-using quarefen.services.analytics.user;
-using quarefen.services.useraction;
-using quarefen.services.useraction.VSS;
-using quarefen.tools.UI;
-using quarefen.VSS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,8 +3,6 @@ using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
 using TorveLix.Perudo.PerudoServices.Table;
 using DG.Tweening;
-using quarefen.tools;
-using quarefen.VSS;
 using UnityEngine;
 using UnityEngine.UI;
 

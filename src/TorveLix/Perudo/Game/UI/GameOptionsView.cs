@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
-using quarefen;
-using quarefen.gameplay;
-using quarefen.tools.debugging;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using UnityEngine;
@@ -13,7 +10,6 @@ using TMPro;
 using quarefen.services.analytics;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using static TorveLix.Perudo.PerudoServices.LanguageService;
-using quarefen.services.popups;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.PerudoServices.Multiplayer;
 

@@ -2,7 +2,6 @@ using TorveLix.Perudo.Game.Execution;
 using TorveLix.Perudo.Game.Sound;
 using TorveLix.Perudo.Localisation;
 using TorveLix.Perudo.PerudoServices;
-using quarefen.tools;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using RulesEngine;

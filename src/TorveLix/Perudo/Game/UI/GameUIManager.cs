@@ -1,5 +1,4 @@
 using System;
-using quarefen.extensions;
 using quarefen.scenesmanagement;
 using quarefen.statemachine;
 using quarefen.VSS;

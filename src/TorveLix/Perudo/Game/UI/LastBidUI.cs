@@ -1,7 +1,5 @@
 using TorveLix.Perudo.Localisation;
 using DG.Tweening;
-using quarefen.VSS;
-using quarefen.VSS.defaults;
 using System;
 using TMPro;
 using UnityEngine;

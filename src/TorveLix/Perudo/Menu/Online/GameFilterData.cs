@@ -1,5 +1,4 @@
 using TorveLix.Perudo.PerudoServices;
-using quarefen.VSS;
 using System;
 using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.Commons;

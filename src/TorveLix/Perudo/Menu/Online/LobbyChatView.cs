@@ -1,7 +1,6 @@
 using TorveLix.Perudo.Commons.UI;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
-using quarefen.Controllers;
 using quarefen.VSS;
 using System.Collections.Generic;
 using UnityEngine;

@@ -6,7 +6,6 @@ namespace TorveLix.Perudo.Menu.Online
     using TorveLix.Perudo.Menu.UI;
     using TorveLix.Perudo.PerudoServices;
     using com.zenmerix.async;
-    using quarefen;
     using quarefen.tools;
     using quarefen.VSS;
     using quarefen.VSS.defaults;

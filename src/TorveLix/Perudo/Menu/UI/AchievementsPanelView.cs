@@ -5,7 +5,6 @@ using quarefen.VSS;
 using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
-using quarefen;
 
 namespace TorveLix.Perudo.Menu.UI
 {

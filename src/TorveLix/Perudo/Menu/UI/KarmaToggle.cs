@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using TorveLix.Perudo.Commons;
-using quarefen.tools;
-using quarefen.VSS;
 using UnityEngine;
 
 namespace TorveLix.Perudo.Menu.UI

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using quarefen.VSS;
-using quarefen.VSS.defaults;
 using quarefen.scenesmanagement;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -2,18 +2,18 @@ using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.Menu.Online.Lobby;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using com.daysofwonder.async;
-using kilosaurus;
-using kilosaurus.services.analytics;
-using kilosaurus.tools;
-using kilosaurus.VSS.defaults;
+using com.zenmerix.async;
+using quarefen.VSS;
+using quarefen.services.analytics;
+using quarefen.tools;
+using quarefen.VSS.defaults;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Player = com.daysofwonder.Player;
+using Player = com.zenmerix.Player;
 
 namespace TorveLix.Perudo.PerudoServices.Invite
 {
@@ -22,7 +22,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
     /// the game starts or is aborted. At most one invitational game is tracked at a time, in
     /// currentInvitationalGame.
     /// </summary>
-    public class InvitationService : kilosaurus.VSS.Service<InvitationServiceData>
+    public class InvitationService : quarefen.VSS.Service<InvitationServiceData>
     {
         private ServerConnection serverConnection;
         private ScalableServerService ssService;

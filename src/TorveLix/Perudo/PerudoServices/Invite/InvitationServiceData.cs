@@ -1,5 +1,5 @@
-using kilosaurus.scenesmanagement;
-using kilosaurus.VSS;
+using quarefen.scenesmanagement;
+using quarefen.VSS;
 using UnityEngine;
 
 namespace TorveLix.Perudo.PerudoServices.Invite

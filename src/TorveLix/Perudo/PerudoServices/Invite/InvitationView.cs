@@ -1,4 +1,4 @@
-using kilosaurus.VSS;
+using quarefen.VSS;
 using System;
 using TMPro;
 using UnityEngine;

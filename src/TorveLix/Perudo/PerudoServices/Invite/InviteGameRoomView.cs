@@ -1,12 +1,12 @@
 using TorveLix.Perudo.Menu.Online;
-using kilosaurus.VSS;
+using quarefen.VSS;
 using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Player = com.daysofwonder.Player;
+using Player = com.zenmerix.Player;
 
 namespace TorveLix.Perudo.PerudoServices.Invite
 {

@@ -2,7 +2,7 @@ using System;
 using TorsaNix.RestApi;
 using TorsaNix.RestApi.GameLeaderboard;
 using TorsaNix.Web;
-using kilosaurus.VSS;
+using quarefen.VSS;
 
 namespace TorveLix.Perudo.PerudoServices.Leaderboards
 {

@@ -3,7 +3,6 @@ using TorsaNix.Foundation;
 using TorsaNix.OAuth2;
 using TorsaNix.User;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using quarefen.tools.animation;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using System;
