@@ -255,6 +255,7 @@ namespace UnityEngine
                 foreach (Behaviour b in wasActive)
                 {
                     (b as MonoBehaviour)?.StopAllCoroutines();
+                    b.enabledCalled = false;
                     b.Message("OnDisable");
                 }
             }
@@ -458,7 +459,11 @@ namespace UnityEngine
                     enabledCalled = true;
                     Message("OnEnable");
                 }
-                else Message("OnDisable");
+                else
+                {
+                    enabledCalled = false;
+                    Message("OnDisable");
+                }
             }
         }
 
