@@ -1,5 +1,5 @@
 using System;
-using TorveLix.Perudo.Game.RulesEngine;
+using static TorveLix.Perudo.Game.RulesEngine;
 using DG.Tweening;
 using quarefen.tools;
 using TMPro;

@@ -88,9 +88,9 @@ public class LogBookService : Service<LogBookServiceData>
 	{
 		LogEntry le = new LogEntry();
 		le.id = id;
-		// Ids 0 to 16 go to Plage and higher ids to Chantier. For example, with 10 mockup entries,
-		// lorem ids 10 to 16 are Plage.
-		le.zone = id <= 16? Zone.Plage: Zone.Chantier;
+		// Ids 0 to 16 go to Wreck and higher ids to Forest. For example, with 10 mockup entries,
+		// lorem ids 10 to 16 are Wreck.
+		le.zone = id <= 16? Zone.Wreck: Zone.Forest;
 		le.title = "Random LogEntry #" + id;
 		le.date = "April 1st";
 		le.description = "Lorem ipsum \n dolor sit amet, consectetur adipiscing elit.";

@@ -1,4 +1,3 @@
-using TorveLix.Perudo.Activity;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Menu.Online;
@@ -13,6 +12,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Analytics = TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 

@@ -2,8 +2,6 @@ using quarefen.VSS;
 using System.Collections.Generic;
 using UnityEngine;
 using TorsaNix.Foundation;
-using TorsaNix.User;
-using TorsaNix.Service;
 using TorsaNix.Web;
 using TorsaNix.RestApi;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Game;
-using TorveLix.Perudo.Multiplayer;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using TorveLix.Perudo.PerudoServices.Invite;
@@ -50,7 +49,7 @@ namespace TorveLix.Perudo.PerudoServices
             CurrentGame = game;
             
             WireGameEvents();
-            if (CurrentGame.AppGameState < Multiplayer.GameState.OnlineState.InGame)
+            if (CurrentGame.AppGameState < AppGameState.SETUP)
             {
                 WireGameRoomEvents();
             }
@@ -451,7 +450,7 @@ namespace TorveLix.Perudo.PerudoServices
                     break;
                 }
 
-                if (CurrentGame.AppGameState > Multiplayer.GameState.OnlineState.PreGame)
+                if (CurrentGame.AppGameState > AppGameState.PREGAME)
                 {
                     Kilogger.Info(
                         "GAME SERVICE :: BREAKING UPDATE GAME ROOM COROUTINE BCZ THE GAME IS NOT IN PREGAME ANYMORE");
@@ -462,7 +461,7 @@ namespace TorveLix.Perudo.PerudoServices
                 {
                     // The state is checked again when the reply arrives, because the game can
                     // start or be left between the request and the response.
-                    if (CurrentGame == null || CurrentGame.AppGameState > Multiplayer.GameState.OnlineState.PreGame)
+                    if (CurrentGame == null || CurrentGame.AppGameState > AppGameState.PREGAME)
                     {
                         Kilogger.Info(
                             "GAME SERVICE :: DROPPING UPDATE GAME ROUTINE BCZ GAME IS NOT IN PREGRAME ANYMORE");
@@ -508,7 +507,7 @@ namespace TorveLix.Perudo.PerudoServices
 
             // Setup runs here only when the game has not yet reached InGame. A game that is
             // already running is not prepared a second time.
-            if (CurrentGame.AppGameState < Multiplayer.GameState.OnlineState.InGame)
+            if (CurrentGame.AppGameState < AppGameState.SETUP)
             {
                 Kilogger.Info("GAME SERVICE :: GAME SHOULD BE SETUP");
                 CurrentGame.SetInSetup();

@@ -122,7 +122,7 @@ namespace TorveLix.Perudo.PerudoServices {
 
             // The server list is the full set of players present, unlike the partial buddy and
             // ignore lists merged with isFullContent false.
-            players.MergeLobbyPlayerList(updatedPlayers, isFullContent : true);
+            players.MergeLobbyPlayerList(updatedPlayers, performRemove : true);
             players.SetPlayersOnline(updatedPlayers);
 
             if (this.OnPlayersUpdated != null)
@@ -146,7 +146,7 @@ namespace TorveLix.Perudo.PerudoServices {
 
             // Buddy content is merged without full content, so players not in this list keep their
             // place in the roster.
-            players.MergeLobbyPlayerList(updatedBuddies, isFullContent : false);
+            players.MergeLobbyPlayerList(updatedBuddies, performRemove : false);
             players.SetBuddies(updatedBuddies);
 
             if (this.OnBuddiesUpdated != null)
@@ -211,7 +211,7 @@ namespace TorveLix.Perudo.PerudoServices {
                 updatedIgnoreList.Add(new LobbyPlayer(player));
             }
 
-            players.MergeLobbyPlayerList(updatedIgnoreList, isFullContent : false);
+            players.MergeLobbyPlayerList(updatedIgnoreList, performRemove : false);
             players.SetIgnores(updatedIgnoreList);
 
             if (this.OnIgnoreListUpdated != null)

@@ -2,7 +2,6 @@ using System;
 using TorsaNix.Foundation;
 using quarefen.services.analytics;
 using quarefen.VSS;
-using RentaBex.Common.Plugin.Domain;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -9,7 +9,6 @@ using quarefen.tools;
 using TMPro;
 using DG.Tweening;
 using TorveLix.Perudo.Game.Sound;
-using TorveLix.Perudo.Game.Input;
 
 namespace TorveLix.Perudo.Game.Graphics
 {

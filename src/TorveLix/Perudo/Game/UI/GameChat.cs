@@ -1,7 +1,6 @@
 using TorveLix.Perudo.Commons.UI;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
-using TorveLix.Perudo.PerudoServices.Table;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

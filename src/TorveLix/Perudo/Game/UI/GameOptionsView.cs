@@ -11,7 +11,6 @@ using quarefen.services.analytics;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using static TorveLix.Perudo.PerudoServices.LanguageService;
 using TorveLix.Perudo.Game;
-using TorveLix.Perudo.PerudoServices.Multiplayer;
 
 
 namespace TorveLix.Perudo.Game.UI

@@ -1,10 +1,8 @@
-using TorveLix.Perudo.Game.Execution;
 using TorveLix.Perudo.Game.Sound;
-using TorveLix.Perudo.Localisation;
 using TorveLix.Perudo.PerudoServices;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
-using RulesEngine;
+using static TorveLix.Perudo.Game.RulesEngine;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -1,4 +1,3 @@
-using TorveLix.Perudo.Localisation;
 using DG.Tweening;
 using System;
 using TMPro;

@@ -1,4 +1,3 @@
-using TorveLix.Perudo.Localisation;
 using TorveLix.Perudo.Menu.UI;
 using TorveLix.Perudo.PerudoServices;
 using quarefen.VSS;

@@ -2,8 +2,7 @@ namespace TorveLix.Perudo.Menu.Online
 {
     using TorveLix.Perudo.Audio;
     using TorveLix.Perudo.Commons;
-    using TorveLix.Perudo.Commons.ScriptableObjects;
-    using TorveLix.Perudo.Menu.UI;
+        using TorveLix.Perudo.Menu.UI;
     using TorveLix.Perudo.PerudoServices;
     using com.zenmerix.async;
     using quarefen.tools;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Analytics = TorveLix.Perudo.PerudoServices.Analytics;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using quarefen.scenesmanagement;

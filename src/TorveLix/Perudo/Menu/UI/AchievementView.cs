@@ -3,6 +3,7 @@ using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
 using quarefen.VSS;
+using TorveLix.Perudo.PerudoServices;
 
 namespace TorveLix.Perudo.Menu.UI
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using quarefen.VSS;
+using TorveLix.Perudo.PerudoServices;
 using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -8,7 +8,7 @@ namespace TorveLix.Perudo.Menu.UI
     public class AvatarSelectionPanel : MonoBehaviour
     {
         [SerializeField] PerudoAvatarsData avatarSprites = null;
-        [SerializeField] PerudoAvatar avatar = PerudoAvatar.None;
+        [SerializeField] PerudoAvatar avatar = default;
         [SerializeField] Image avatarImage = null;
         [SerializeField] TextMeshProUGUI avatarName = null;
 

@@ -2,6 +2,7 @@ using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Menu;
 using quarefen.VSS;
 using UnityEngine;
+using Analytics = TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine.UI;
 
 namespace TorveLix.Perudo.Menu.UI

@@ -20,23 +20,23 @@ namespace TorveLix.Perudo.Menu.UI
                item.SetActive(false);
             }
 
-            if (level >= KarmaLevel.ZERO)
+            if (level >= KarmaLevel.VeryLow)
             {
                 levelsIndicators[0].SetActive(true);
             }
-            if (level >= KarmaLevel.ONE)
+            if (level >= KarmaLevel.Low)
             {
                 levelsIndicators[1].SetActive(true);
             }
-            if (level >= KarmaLevel.TWO)
+            if (level >= KarmaLevel.Medium)
             {
                 levelsIndicators[2].SetActive(true);
             }
-            if (level >= KarmaLevel.THREE)
+            if (level >= KarmaLevel.High)
             {
                 levelsIndicators[3].SetActive(true);
             }
-            if (level >= KarmaLevel.FOUR)
+            if (level >= KarmaLevel.VeryHigh)
             {
                 levelsIndicators[4].SetActive(true);
             }

@@ -7,6 +7,7 @@ using quarefen.tools;
 using quarefen.VSS;
 using TMPro;
 using UnityEngine;
+using Analytics = TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine.Events;
 using UnityEngine.UI;
 

@@ -1,5 +1,6 @@
 using System;
 using quarefen.VSS;
+using TorveLix.Perudo.Game;
 using UnityEngine;
 using UnityEngine.UI;
 

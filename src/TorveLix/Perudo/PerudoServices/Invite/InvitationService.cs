@@ -1,6 +1,5 @@
 using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Menu.Online;
-using TorveLix.Perudo.Menu.Online.Lobby;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using com.zenmerix.async;
 using quarefen.VSS;
@@ -531,7 +530,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
                 if (currentInvitationalGame == null)
                     yield break;
                 
-                if(currentInvitationalGame.AppGameState > OnlineGame.E_AppGameState.Pregame)
+                if(currentInvitationalGame.AppGameState > AppGameState.PREGAME)
                     yield break;
 
                 GetGameUpdate();

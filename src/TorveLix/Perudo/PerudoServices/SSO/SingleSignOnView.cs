@@ -1,7 +1,5 @@
-using TorsaNix.Analytics;
 using TorsaNix.Foundation;
 using TorsaNix.OAuth2;
-using TorsaNix.User;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
