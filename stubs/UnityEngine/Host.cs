@@ -89,6 +89,7 @@ namespace UnityEngine
             lock (nextFrame) nextFrame.Clear();
             SceneManager.ResetScenes();
             Resources.UnloadAll();
+            PlayerPrefs.Reload();
             Time.ResetClock();
         }
 
