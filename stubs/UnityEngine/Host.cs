@@ -33,7 +33,18 @@ namespace UnityEngine
                 actions = nextFrame;
                 nextFrame = new List<Action>();
             }
-            foreach (Action action in actions) action();
+            foreach (Action action in actions)
+            {
+                // As in the engine, an exception in one callback is logged and the frame goes on.
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
 
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (b && b.isActiveAndEnabled && !b.started) b.CallStart();
