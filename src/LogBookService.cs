@@ -17,6 +17,18 @@ public class LogBook: ListModel<LogEntry>
 	public LogBook()
 	{
 		profileService = Services.Instance.GetService<ProfileService>();
+		// Each login builds a new profile: its events are followed from then on, and its counts told.
+		profileService.OnLogin += () =>
+		{
+			FollowProfile();
+			OnMapIndexChanged?.Invoke();
+			OnReadCountChange?.Invoke();
+		};
+		FollowProfile();
+	}
+
+	void FollowProfile()
+	{
 		// A map change also raises OnReadCountChange, since the read count is shown relative to
 		// the map.
 		profileService.Profile.OnMapIndexChanged += () =>
@@ -41,6 +53,16 @@ public class LogBook: ListModel<LogEntry>
 		get => profileService.Profile.LastLogRead;
 		set => profileService.Profile.LastLogRead = (value);
 	}
+
+	/// <summary>
+	/// The entries reached on the map: ids up to the map index.
+	/// </summary>
+	public List<LogEntry> UnlockedEntries => FindAll(entry => entry.id <= MapIndex);
+
+	/// <summary>
+	/// Reached entries that come after the last read one.
+	/// </summary>
+	public int UnreadCount => UnlockedEntries.FindAll(entry => entry.id > LastReadIndex).Count;
 }
 
 public class LogBookService : Service<LogBookServiceData>

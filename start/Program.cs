@@ -1,11 +1,13 @@
 // The start: what the engine does with the boot scene, and no more. It creates what that scene holds
-// (the ApplicationManager's object, its child camera, its scene references by name), then runs frames
+// (the ApplicationManager's object, its child camera, its scene references by name, and the
+// AudioManager that Startup already uses, with blank mixer groups), then runs frames
 // until the app waits for content that only an authored scene could give, or a bounded number of
 // frames, and prints what ran.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorveLix.Perudo;
+using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.PerudoServices;
 using UnityEngine;
 
@@ -22,6 +24,30 @@ public static class Program
         ""videoScene"": { ""sceneName"": ""Video"" }
     }";
 
+    // The AudioManager's mixer groups: art is not shipped, blank placeholders stand in.
+    private const string AudioMixers = @"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"", ""buttonMixer"": ""Audio/Button"" }";
+
+    /// <summary>
+    /// Loads the boot scene: the AudioManager, the ApplicationManager's object with its scene
+    /// references and its child camera, activated as the engine does (Awake now, Start on the first
+    /// frame).
+    /// </summary>
+    public static ApplicationManager Boot()
+    {
+        var audio = new GameObject("AudioManager");
+        audio.SetActive(false);
+        JsonUtility.FromJsonOverwrite(AudioMixers, audio.AddComponent<AudioManager>());
+        var boot = new GameObject("ApplicationManager");
+        boot.SetActive(false);
+        var app = boot.AddComponent<ApplicationManager>();
+        JsonUtility.FromJsonOverwrite(BootScene, app);
+        var camera = new GameObject("Camera", typeof(Camera));
+        camera.transform.SetParent(boot.transform, false);
+        audio.SetActive(true);
+        boot.SetActive(true);
+        return app;
+    }
+
     public static int Main()
     {
         string waitingFor = null;
@@ -30,15 +56,8 @@ public static class Program
             if (type == LogType.Error && message.Contains("HOLDS NO ROOT")) waitingFor = message;
         };
 
-        var boot = new GameObject("ApplicationManager");
-        boot.SetActive(false);
-        var app = boot.AddComponent<ApplicationManager>();
-        JsonUtility.FromJsonOverwrite(BootScene, app);
-        var camera = new GameObject("Camera", typeof(Camera));
-        camera.transform.SetParent(boot.transform, false);
         var states = new List<ApplicationState>();
-        app.OnStateChange += (previous, next) => states.Add(next);
-        boot.SetActive(true);
+        Boot().OnStateChange += (previous, next) => states.Add(next);
 
         Host.RunUntil(() => waitingFor != null, MaxFrames);
 

@@ -97,7 +97,7 @@ namespace UnityEngine
                 writer.WriteRawValue(Convert.ToString(value, CultureInfo.InvariantCulture));
                 return;
             }
-            if (type.IsArray || value is IList)
+            if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
             {
                 Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
                 writer.WriteStartArray();

@@ -130,8 +130,8 @@ namespace TorveLix.Perudo.Game
             //Choose Random decision (weighted by aggressivity)
             Kilogger.Debug($"AI PROFILE :: I AM {(int) (aggressivity*100f)}% AGGRESSIVE ON THIS BID");
             // Decisions are sorted weakest to strongest, so higher aggressiveness picks a stronger
-            // bid. Example: 0.6 * 5 = 3, the fourth. An empty list throws here.
-            var bidToTake = Mathf.FloorToInt(aggressivity * decisions.Count);
+            // bid. Example: 0.6 * 5 = 3, the fourth; 1 picks the last. An empty list throws here.
+            var bidToTake = Mathf.Min(Mathf.FloorToInt(aggressivity * decisions.Count), decisions.Count - 1);
             var makeThisBidDecision = decisions[bidToTake];
             
             Kilogger.Debug($"AI PROFILE :: I AM TAKING THE {bidToTake+1} OUT OF {decisions.Count} POSSIBLE BIDS : {makeThisBidDecision}");
@@ -189,9 +189,8 @@ namespace TorveLix.Perudo.Game
                 {
                     //make your choice depending on aggressivity, send Decision.ToGameEvent at the end
                     Kilogger.Debug($"AI PROFILE :: I AM {(int) (aggressivity*100f)}% AGGRESSIVE ON THIS DECISION");
-                    // aggressivity stays below 1 when the range max is under 1, so the index stays
-                    // under Count.
-                    var decisionToTake = Mathf.FloorToInt(aggressivity * decisions.Count);
+                    // aggressivity can draw its max, 1, which picks the last decision.
+                    var decisionToTake = Mathf.Min(Mathf.FloorToInt(aggressivity * decisions.Count), decisions.Count - 1);
                     var makeThisDecision = decisions[decisionToTake];
                 
                     Kilogger.Debug($"AI PROFILE :: I AM TAKING THE {decisionToTake+1} OUT OF {decisions.Count} POSSIBLE DECISIONS : {makeThisDecision}");
@@ -486,11 +485,11 @@ namespace TorveLix.Perudo.Game
         
         /// <summary>
         /// Argument order is (k, n), not (n, k). Dividing after each multiply keeps each step
-        /// whole; returns 0 when k &gt; n.
+        /// whole; returns 0 when k &lt; 0 or k &gt; n.
         /// </summary>
         private long BinomialCoefficient(int k, int n)
         {
-            if (k > n) return 0;
+            if (k < 0 || k > n) return 0;
             if (n == k) return 1;
             
             if (k > n - k)

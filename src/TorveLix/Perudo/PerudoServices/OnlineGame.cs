@@ -332,7 +332,9 @@ namespace TorveLix.Perudo.PerudoServices
             {
                 Kilogger.Warn("PERUDO GAME :: THE GAME IS NOT IN PREGAME, CANNOT USE THIS INFO");
             }
+            OnlineGamePlayer leavingPlayer = players.Find((OnlineGamePlayer p) => p.globalId == wwwId);
             UpdatePlayersPregame(gameDetails.players, gameDetails.user_data);
+            if (Pregame_OnPlayerRemoved != null) Pregame_OnPlayerRemoved(leavingPlayer);
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace TorveLix.Perudo.PerudoServices {
             }
 
             // The server list is the full set of players present, unlike the partial buddy and
-            // ignore lists merged with isFullContent false.
+            // ignore lists merged with performRemove false.
             players.MergeLobbyPlayerList(updatedPlayers, performRemove : true);
             players.SetPlayersOnline(updatedPlayers);
 

@@ -126,6 +126,7 @@ namespace TorveLix.Perudo.PerudoServices
             set
             {
                 perudoProfile.tutorialCompletion = value;
+                HasModifications = true;
             }
         }
 
@@ -448,6 +449,7 @@ namespace TorveLix.Perudo.PerudoServices
                 // With comp 3 and objective 5 it becomes 4. With comp 7 and objective 5 it drops
                 // to 5 and the unlock event fires.
                 achievementCompletionData.comp = objectiveCount > compCount ? compCount + 1 : objectiveCount;
+                HasModifications = true;
 
                 if (achievementCompletionData.comp >= objectiveCount)
                 {
@@ -459,10 +461,9 @@ namespace TorveLix.Perudo.PerudoServices
             }
             else
             {
-                // The first call for an id only creates the record with comp 1 and returns false,
-                // even when the objective is 1. In that case the achievement completes on the next
-                // call, which hits the equality check above.
-                perudoProfile.achievementsCompletionDatas.datas.Add(new AchievementCompletionData() { id = id, comp = 1, last = 0 });
+                // The first call for an id creates the record at 0 and counts it like any other.
+                perudoProfile.achievementsCompletionDatas.datas.Add(new AchievementCompletionData() { id = id, comp = 0, last = 0 });
+                return IncrementAchievementCompletionData(id, objectiveCount);
             }
 
             return false;
@@ -477,6 +478,7 @@ namespace TorveLix.Perudo.PerudoServices
             if (perudoProfile.achievementsCompletionDatas[id] != null)
             {
                 perudoProfile.achievementsCompletionDatas[id].last = perudoProfile.achievementsCompletionDatas[id].comp;
+                HasModifications = true;
             }
         }
 
@@ -508,6 +510,7 @@ namespace TorveLix.Perudo.PerudoServices
             if (perudoProfile.achievementsCompletionDatas[id] != null)
             {
                 perudoProfile.achievementsCompletionDatas[id].reported = true;
+                HasModifications = true;
             }
         }
     }

@@ -39,7 +39,7 @@ namespace TorveLix.Perudo.Menu.UI
             base.Show();
             entryViews.ForEach(view => Destroy(view.gameObject));
             entryViews.Clear();
-            List<LogEntry> unlocked = LogBook.Where(entry => entry.id <= LogBook.MapIndex).ToList();
+            List<LogEntry> unlocked = LogBook.UnlockedEntries;
             foreach (LogEntry entry in unlocked)
             {
                 TextMeshProUGUI view = Instantiate(entryTemplate, entriesParent);

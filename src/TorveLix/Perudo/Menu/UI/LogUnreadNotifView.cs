@@ -1,4 +1,3 @@
-using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -14,8 +13,6 @@ namespace TorveLix.Perudo.Menu.UI
 
         private LogBook logBook;
 
-        public int UnreadCount => logBook.Count(entry => entry.id <= logBook.MapIndex && entry.id > logBook.LastReadIndex);
-
         public void Prepare(LogBook logBook)
         {
             if (this.logBook != null) this.logBook.OnReadCountChange -= UpdateCount;
@@ -26,9 +23,14 @@ namespace TorveLix.Perudo.Menu.UI
 
         public void UpdateCount()
         {
-            int count = UnreadCount;
+            int count = logBook.UnreadCount;
             countText.text = count.ToString();
             gameObject.SetActive(count > 0);
+        }
+
+        private void OnDestroy()
+        {
+            if (logBook != null) logBook.OnReadCountChange -= UpdateCount;
         }
     }
 }

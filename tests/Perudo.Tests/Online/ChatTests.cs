@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using com.zenmerix.async;
+using TorveLix.Perudo.Menu.Online;
+using TorveLix.Perudo.PerudoServices;
+using TorveLix.Perudo.PerudoServices.Chat;
+using Xunit;
+
+namespace Perudo.Tests.Online
+{
+    /// <summary>Chat through ChatService's models: lobby, history, a game's players, refusal by an ignorer.</summary>
+    public class ChatTests : OnlineTestBase
+    {
+        /// <summary>The program enters the lobby and opens its chat, as the online menu and its chat view do.</summary>
+        private LobbyChatModel EnterLobbyChat()
+        {
+            LobbyService lobby = Service<LobbyService>();
+            lobby.EnterLobby();
+            Service<PlayersService>();
+            LobbyChatModel chat = Service<ChatService>().LobbyChat;
+            chat.GetHistory();
+            RunUntil(() => lobby.IsInLobby);
+            Frames();
+            return chat;
+        }
+
+        [Fact]
+        public void ALobbyMessageReachesAnotherPlayerAndTheHistoryReturnsIt()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            var heard = new List<ClientChatRequest>();
+            bob.ClientChatEvent += heard.Add;
+            bob.EnterLobbyRequest();
+            LobbyChatModel chat = EnterLobbyChat();
+
+            bool sent = false;
+            chat.SendMessage("hello :)", () => sent = true);
+            RunUntil(() => heard.Count == 1);
+            Assert.True(sent);
+            Assert.Equal(0, heard[0].game_id);
+            Assert.Equal(MyUserId, heard[0].sender.w_w_w_id);
+            Assert.Equal("hello <sprite=\"Emotes\" index=0>", heard[0].text);
+            RunUntil(() => chat.Count == 1);
+
+            bob.MultiCastChatRequest("hi alice", null);
+            RunUntil(() => chat.Count == 2);
+            Assert.Equal(bobId, chat[1].playerId);
+            Assert.Equal("hi alice", chat[1].message);
+
+            bool replaced = false;
+            chat.OnClear += () => replaced = true;
+            chat.GetHistory();
+            RunUntil(() => replaced);
+            Assert.Equal(new[] { "hello <sprite=\"Emotes\" index=0>", "hi alice" }, chat.Select(e => e.message));
+            Assert.Equal(new[] { "alice", "bob" }, chat.Select(e => e.playerName));
+            Assert.Equal(bobId, chat[1].player.globalId);
+        }
+
+        [Fact]
+        public void AGamesChatReachesItsPlayersOnly()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            var (carol, _) = OtherPlayer("carol");
+            var bobHeard = new List<ClientChatRequest>();
+            var carolHeard = new List<ClientChatRequest>();
+            bob.ClientChatEvent += bobHeard.Add;
+            carol.ClientChatEvent += carolHeard.Add;
+            bob.EnterLobbyRequest();
+            carol.EnterLobbyRequest();
+            LobbyChatModel lobbyChat = EnterLobbyChat();
+
+            OnlineGame game = null;
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "table", playersCount = 3 }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            bob.LobbyJoinGameRequest(game.gameId, string.Empty, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => game[2] != null);
+
+            GameChatModel gameChat = Service<ChatService>().GetGameChat(game.gameId);
+            gameChat.SendMessage("good luck", null);
+            RunUntil(() => bobHeard.Count == 1 && gameChat.Count == 1);
+            Assert.Equal(game.gameId, bobHeard[0].game_id);
+            Assert.Equal("good luck", bobHeard[0].text);
+            Assert.Same(game[1], gameChat[0].player);
+
+            bob.MultiCastChatRequest("thanks", game.gameId);
+            RunUntil(() => gameChat.Count == 2);
+            Assert.Same(game[2], gameChat[1].player);
+            Frames();
+            Assert.Empty(carolHeard);
+            Assert.Empty(lobbyChat);
+        }
+
+        [Fact]
+        public void AMessageToAPlayerWhoIgnoresTheSenderComesBackBlocked()
+        {
+            SignIn("alice");
+            var (carol, _) = OtherPlayer("carol");
+            var heard = new List<ClientChatRequest>();
+            carol.ClientChatEvent += heard.Add;
+            carol.AddToIgnore(MyUserId);
+            carol.EnterLobbyRequest();
+            LobbyChatModel chat = EnterLobbyChat();
+
+            chat.SendMessage("anyone?", null);
+            RunUntil(() => chat.Count == 1);
+            Assert.True(chat[0].blocked);
+            Assert.Equal("anyone?", chat[0].message);
+            Assert.Empty(heard);
+        }
+    }
+}

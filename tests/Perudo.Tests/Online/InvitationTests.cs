@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using com.zenmerix.async;
+using TorveLix.Perudo.Menu.Online;
+using TorveLix.Perudo.PerudoServices;
+using TorveLix.Perudo.PerudoServices.Invite;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Perudo.Tests.Online
+{
+    /// <summary>
+    /// Invitational games through InvitationService. Its scenes load empty here, so what is observed is what
+    /// the service sets: the scene it opens, its current invitational game, and the game it hands to
+    /// OnlineGameService.
+    /// </summary>
+    public class InvitationTests : OnlineTestBase
+    {
+        private InvitationService invitations;
+
+        /// <summary>As at boot: the invitation service exists before the game server connection.</summary>
+        private void Start()
+        {
+            invitations = Service<InvitationService>();
+            SignIn("alice");
+        }
+
+        private OnlineGame CurrentInvitationalGame =>
+            (OnlineGame)typeof(InvitationService).GetField("currentInvitationalGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(invitations);
+
+        private static bool IsLoaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
+
+        /// <summary>The program invites the given player; answers with the invitee's GameCreated.</summary>
+        private GameCreatedRequest Invite(RentaBex.PlayReal.Plugin.Network.ServerConnection invitee, int inviteeId)
+        {
+            var received = new List<GameCreatedRequest>();
+            invitee.GameCreatedEvent += received.Add;
+            bool? created = null;
+            invitations.CreateInvitationalGame(new OnlineGameSettings { gameType = OnlineGameSettings.GameType.Invite, gameName = "friends", inviteIds = new List<int> { inviteeId } },
+                ok => created = ok);
+            RunUntil(() => created.HasValue && received.Count == 1);
+            Assert.True(created);
+            return received[0];
+        }
+
+        [Fact]
+        public void AnInviteeAcceptsAndTheGameOpensForBoth()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            var answers = new List<InvitationAnsweredRequest>();
+            bob.InvitationAnsweredEvent += answers.Add;
+
+            GameCreatedRequest invitation = Invite(bob, bobId);
+            long gameId = invitation.details.game_id;
+            Assert.Equal(MyUserId, invitation.details.players.Single(p => p.id == invitation.invited_by).w_w_w_id);
+            Frames();
+            Assert.Equal(gameId, CurrentInvitationalGame.gameId);
+            Assert.True(IsLoaded("InviteGameRoom"));
+            Assert.False(IsLoaded("Invitation"));
+            var invited = Amplitude.Instance.Events.Single(e => e.Key == "FRIEND_MANAGEMENT").Value;
+            Assert.Equal("invite", invited["action"]);
+            Assert.Equal(bobId, invited["friend_user_id"]);
+
+            var started = new List<GameCreatedRequest>();
+            bob.GameCreatedEvent += started.Add;
+            bob.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => answers.Count == 1 && started.Count == 1);
+            Assert.True(answers[0].accept);
+            Assert.Equal(2, started[0].details.players.Count);
+
+            OnlineGameService games = Service<OnlineGameService>();
+            RunUntil(() => games.CurrentGame != null, 900);
+            Assert.Equal(gameId, games.CurrentGame.gameId);
+            Assert.Equal(AppGameState.READY, games.CurrentGame.AppGameState);
+            Assert.Equal(new[] { MyUserId, bobId }, games.CurrentGame.players.Select(p => p.globalId));
+            Assert.Null(CurrentInvitationalGame);
+        }
+
+        [Fact]
+        public void ADeclineAbortsTheGame()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            long gameId = Invite(bob, bobId).details.game_id;
+            Frames();
+            Assert.NotNull(CurrentInvitationalGame);
+
+            // The service drops the game, then shows a popup (no UI scene here: that last step fails).
+            bob.DeclineInvitation(gameId);
+            RunUntil(() => CurrentInvitationalGame == null);
+
+            var status = new List<StatusReport>();
+            bob.GameStatusReportEvent += status.Add;
+            bob.WhatsNewPussycat(gameId);
+            RunUntil(() => status.Count == 1);
+            Assert.Equal(GameStatus.Declined, status[0].status);
+            Assert.Null(Service<OnlineGameService>().CurrentGame);
+        }
+
+        [Fact]
+        public void AnInvitationFromAnotherPlayerOpensTheInvitationPopup()
+        {
+            Start();
+            var (bob, _) = OtherPlayer("bob");
+            bob.CreateInvitationGame(new GameConfiguration { name = "bob's", min_players = 2, max_players = 2, game_mode = GameConfiguration.GameMode.invitational },
+                new List<int> { MyUserId }, new PerudoPlayerPregameData().ToBytes());
+            RunUntil(() => IsLoaded("Invitation"));
+            Assert.False(IsLoaded("InviteGameRoom"));
+        }
+    }
+}

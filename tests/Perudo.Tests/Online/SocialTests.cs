@@ -1,0 +1,121 @@
+using System.Linq;
+using RentaBex.PlayReal.Plugin.Network;
+using TorsaNix.Foundation;
+using TorveLix.Perudo.Menu.Online;
+using TorveLix.Perudo.PerudoServices;
+using Xunit;
+
+namespace Perudo.Tests.Online
+{
+    /// <summary>Buddies and ignores: PlayersService's roster (LobbyPlayerList) fed by the game server.</summary>
+    public class SocialTests : OnlineTestBase
+    {
+        /// <summary>The program enters the lobby as the online menu does; the roster is PlayersService's.</summary>
+        private LobbyPlayerList EnterLobby()
+        {
+            LobbyService lobby = Service<LobbyService>();
+            lobby.EnterLobby();
+            PlayersService players = Service<PlayersService>();
+            RunUntil(() => lobby.IsInLobby);
+            Frames();
+            return players.players;
+        }
+
+        private static LobbyPlayer Find(LobbyPlayerList roster, int userId) => roster.Find(p => p.globalId == userId);
+
+        [Fact]
+        public void AddingRemovingAndIgnoringAPlayerShowsInTheRoster()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            bob.EnterLobbyRequest();
+            LobbyPlayerList roster = EnterLobby();
+            PlayersService players = Service<PlayersService>();
+            RunUntil(() => Find(roster, bobId) != null);
+            Assert.True(Find(roster, bobId).IsConnected);
+            Assert.False(Find(roster, bobId).IsBuddy);
+
+            players.AddBuddy(bobId);
+            RunUntil(() => Find(roster, bobId).IsBuddy);
+            var added = Amplitude.Instance.Events.Last(e => e.Key == "FRIEND_MANAGEMENT").Value;
+            Assert.Equal("add", added["action"]);
+            Assert.Equal(bobId, added["friend_user_id"]);
+            Assert.Equal(1, added["friend_count"]);
+
+            players.RemoveBuddy(bobId);
+            RunUntil(() => !Find(roster, bobId).IsBuddy);
+
+            players.AddIgnore(bobId);
+            RunUntil(() => Find(roster, bobId).IsIgnored);
+            Assert.Equal("ignore", Amplitude.Instance.Events.Last(e => e.Key == "FRIEND_MANAGEMENT").Value["action"]);
+
+            players.RemoveIgnore(bobId);
+            RunUntil(() => !Find(roster, bobId).IsIgnored);
+            Assert.True(Find(roster, bobId).IsConnected);
+        }
+
+        [Fact]
+        public void ListsKeptOnTheServerFlagTheRosterOnEnteringTheLobby()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            var (carol, carolId) = OtherPlayer("carol");
+            // The same account on another device edits its lists while the program is out of the lobby.
+            var elsewhere = new ServerConnection(CoreApplication.Instance.NetworkParameters);
+            elsewhere.ConnectedToServerEvent += () => elsewhere.AuthenticateUser(MyUserId, "alice");
+            elsewhere.Connect();
+            RunUntil(() => elsewhere.ConnectionState == ConnectionState.Authenticated);
+            elsewhere.AddBuddy(bobId);
+            elsewhere.AddToIgnore(carolId);
+            Frames();
+
+            LobbyPlayerList roster = EnterLobby();
+            RunUntil(() => Find(roster, bobId) != null && Find(roster, carolId) != null);
+            Assert.True(Find(roster, bobId).IsBuddy);
+            Assert.False(Find(roster, bobId).IsIgnored);
+            Assert.True(Find(roster, carolId).IsIgnored);
+            Assert.False(Find(roster, bobId).IsConnected);
+        }
+
+        [Fact]
+        public void PlayersLeavingTheLobbyDropOutOfTheRosterUnlessTheyAreBuddies()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            var (carol, carolId) = OtherPlayer("carol");
+            bob.EnterLobbyRequest();
+            carol.EnterLobbyRequest();
+            LobbyPlayerList roster = EnterLobby();
+            RunUntil(() => Find(roster, bobId) != null && Find(roster, carolId) != null);
+            Service<PlayersService>().AddBuddy(bobId);
+            RunUntil(() => Find(roster, bobId).IsBuddy);
+
+            bob.ExitLobbyRequest();
+            carol.ExitLobbyRequest();
+            RunUntil(() => Find(roster, carolId) == null);
+            Assert.NotNull(Find(roster, bobId));
+            Assert.False(Find(roster, bobId).IsConnected);
+            Assert.NotNull(Find(roster, MyUserId));
+        }
+
+        [Fact]
+        public void APlayerLeavingTheGameRoomIsReportedRemoved()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            EnterLobby();
+            OnlineGame game = null;
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "table", playersCount = 3 }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            bob.LobbyJoinGameRequest(game.gameId, string.Empty, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => game.players.Count == 2);
+            OnlineGamePlayer removed = null;
+            game.Pregame_OnPlayerRemoved += p => removed = p;
+
+            bob.LobbyLeaveGameRequest(game.gameId);
+            RunUntil(() => removed != null);
+            Assert.Equal(bobId, removed.globalId);
+            Assert.Equal(new[] { MyUserId }, game.players.Select(p => p.globalId));
+        }
+    }
+}
