@@ -34,18 +34,23 @@ public static class Program
     /// </summary>
     public static ApplicationManager Boot()
     {
-        var audio = new GameObject("AudioManager");
-        audio.SetActive(false);
-        JsonUtility.FromJsonOverwrite(AudioMixers, audio.AddComponent<AudioManager>());
+        BootAudio();
         var boot = new GameObject("ApplicationManager");
         boot.SetActive(false);
         var app = boot.AddComponent<ApplicationManager>();
         JsonUtility.FromJsonOverwrite(BootScene, app);
         var camera = new GameObject("Camera", typeof(Camera));
         camera.transform.SetParent(boot.transform, false);
-        audio.SetActive(true);
         boot.SetActive(true);
         return app;
+    }
+
+    /// <summary>The boot scene's AudioManager (loading the settings applies volumes through it).</summary>
+    public static AudioManager BootAudio()
+    {
+        var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
+        JsonUtility.FromJsonOverwrite(AudioMixers, audio);
+        return audio;
     }
 
     public static int Main()

@@ -16,13 +16,7 @@ namespace Perudo.Tests.Account
     {
         protected AccountWorld()
         {
-            AddAudioManager();
-        }
-
-        private static void AddAudioManager()
-        {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
         }
 
         protected static Profile Profile => Service<ProfileService>().Profile;
@@ -73,7 +67,7 @@ namespace Perudo.Tests.Account
         {
             Host.Reset();
             quarefen.VSS.Services.Reset();
-            AddAudioManager();
+            Program.BootAudio();
         }
     }
 }

@@ -13,13 +13,7 @@ namespace Perudo.Tests.Menus
     {
         protected MenusWorld()
         {
-            AddAudioManager();
-        }
-
-        private static void AddAudioManager()
-        {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
         }
 
         protected static Profile Profile => Service<ProfileService>().Profile;
@@ -37,7 +31,7 @@ namespace Perudo.Tests.Menus
         {
             Host.Reset();
             quarefen.VSS.Services.Reset();
-            AddAudioManager();
+            Program.BootAudio();
             Boot();
         }
     }

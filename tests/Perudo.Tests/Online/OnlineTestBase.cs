@@ -20,13 +20,7 @@ namespace Perudo.Tests.Online
         /// <summary>The boot scene's audio manager: loading the profile's settings applies volumes through it.</summary>
         protected OnlineTestBase()
         {
-            AddAudioManager();
-        }
-
-        private static void AddAudioManager()
-        {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
         }
 
         /// <summary>The program's account, once SignIn ran.</summary>
@@ -68,7 +62,7 @@ namespace Perudo.Tests.Online
             Frames();
             Host.Quit();
             quarefen.VSS.Services.Reset();
-            AddAudioManager();
+            Program.BootAudio();
             ProfileService profiles = Service<ProfileService>();
             bool? ok = null;
             profiles.LoginAndGetProfile(signedIn => ok = signedIn, ConnectPath.automatic);

@@ -41,8 +41,7 @@ namespace Perudo.Tests.Store
         [Fact]
         public void EventsCarryTheHeaderAndNameTheSignedInPlayer()
         {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
             Amplitude.Instance.setUserId(null);
             int userId = AccountServer.Instance.CreateAccount("alice", "alice@example.com", "secret-pass");
             bool? signedIn = null;

@@ -36,8 +36,7 @@ namespace Perudo.Tests.Store
         /// </summary>
         private void OpenApp()
         {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
             // IAPService keeps its store connection in static fields, which outlive the services'
             // reset between tests: forget it, so this test's service connects to the store.
             foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })

@@ -38,8 +38,7 @@ namespace Perudo.Tests.Store
         [Fact]
         public void TheIntroVideoPlaysToItsEndThenTheViewCloses()
         {
-            var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-            JsonUtility.FromJsonOverwrite(@"{ ""FXGroup"": ""Audio/FX"", ""MusicGroup"": ""Audio/Music"" }", audio);
+            Program.BootAudio();
             bool loggedIn = false;
             Service<ProfileService>().LoginAndGetProfile(_ => loggedIn = true, ConnectPath.automatic);
             RunUntil(() => loggedIn);
