@@ -32,49 +32,6 @@ namespace quarefen.VSS
         }
     }
 
-    /// <summary>A view that asks for a T: Submit hands it back, Cancel gives up; either one hides the view.</summary>
-    public class FormView<T> : View
-    {
-        private Action<T> onSubmit;
-        private Action onCancel;
-
-        public override void Show()
-        {
-            Show(null, null);
-        }
-
-        public void Show(Action<T> onSubmit)
-        {
-            Show(onSubmit, null);
-        }
-
-        public virtual void Show(Action<T> onSubmit, Action onCancel)
-        {
-            this.onSubmit = onSubmit;
-            this.onCancel = onCancel;
-            base.Show();
-        }
-
-        public void Submit(T result)
-        {
-            Action<T> callback = onSubmit;
-            onSubmit = null;
-            onCancel = null;
-            // Hidden first: the callback may show this view again.
-            Hide();
-            callback?.Invoke(result);
-        }
-
-        public void Cancel()
-        {
-            Action callback = onCancel;
-            onSubmit = null;
-            onCancel = null;
-            Hide();
-            callback?.Invoke();
-        }
-    }
-
     /// <summary>A form view prepared with a TData that hands back a TResult.</summary>
     public class FormView<TData, TResult> : View<TData>
     {
@@ -116,5 +73,10 @@ namespace quarefen.VSS
             Hide();
             callback?.Invoke();
         }
+    }
+
+    /// <summary>A form view with no data of its own that asks for a T.</summary>
+    public class FormView<T> : FormView<object, T>
+    {
     }
 }
