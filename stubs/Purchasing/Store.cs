@@ -25,9 +25,6 @@ namespace UnityEngine.Purchasing
         private static readonly Dictionary<string, IssuedReceipt> bought = new Dictionary<string, IssuedReceipt>();
         private static readonly Dictionary<string, IssuedReceipt> issued = new Dictionary<string, IssuedReceipt>();
 
-        /// <summary>Cross-store ids of the products bought in this process.</summary>
-        public static IReadOnlyList<string> Bought => bought.Keys.ToList();
-
         /// <summary>The store of the platform the app runs on, as the store names its products' ids.</summary>
         internal static string Name =>
             Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.OSXPlayer

@@ -107,23 +107,7 @@ namespace UnityEngine
             Save();
         }
 
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
-
         public static void SetInt(string key, int value) => Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        public static void SetFloat(string key, float value) => Set(key, value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
-        public static void SetString(string key, string value) => Set(key, value);
-
-        public static int GetInt(string key, int defaultValue = 0) =>
-            Values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
-
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            Values.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out string v) ? v : defaultValue;
 
         private static void Set(string key, string value)
         {
@@ -176,9 +160,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string identifier => "com.torvelix.perudo";
-        public static string version => "1.0";
-        public static bool isEditor => false;
-        public static bool isPlaying => true;
         public static string dataPath => AppContext.BaseDirectory;
         public static string persistentDataPath => Path.Combine(AppContext.BaseDirectory, "PersistentData");
 

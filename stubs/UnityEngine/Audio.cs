@@ -86,8 +86,6 @@ namespace UnityEngine.Audio
             exposed[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value) => exposed.TryGetValue(name, out value);
     }
 
     public class AudioMixerGroup : Object

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -36,23 +35,11 @@ namespace UnityEngine
             return co;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             if (routine == null) return;
             routine.done = true;
             routines.Remove(routine);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine co in routines.ToArray())
-                if (co.Runs(routine)) StopCoroutine(co);
         }
 
         public void StopAllCoroutines()
@@ -73,34 +60,14 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            StartCoroutine(InvokeLater(methodName, time, -1f));
+            StartCoroutine(InvokeLater(methodName, time));
         }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        private IEnumerator InvokeLater(string methodName, float time)
         {
-            StartCoroutine(InvokeLater(methodName, time, repeatRate));
-        }
-
-        private readonly List<string> invoking = new List<string>();
-
-        private IEnumerator InvokeLater(string methodName, float time, float repeatRate)
-        {
-            invoking.Add(methodName);
             yield return new WaitForSeconds(time);
-            while (invoking.Contains(methodName))
-            {
-                Message(methodName);
-                if (repeatRate < 0f) break;
-                yield return new WaitForSeconds(repeatRate);
-            }
-            invoking.Remove(methodName);
+            Message(methodName);
         }
-
-        public void CancelInvoke() => invoking.Clear();
-        public void CancelInvoke(string methodName) => invoking.RemoveAll(n => n == methodName);
-        public bool IsInvoking(string methodName) => invoking.Contains(methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction
@@ -117,8 +84,6 @@ namespace UnityEngine
         internal Coroutine(IEnumerator routine) => stack.Push(routine);
 
         internal bool AtEndOfFrame => waitingOn is WaitForEndOfFrame;
-
-        internal bool Runs(IEnumerator routine) => stack.Contains(routine);
 
         internal bool Ready()
         {
@@ -214,25 +179,9 @@ namespace UnityEngine
         public override bool keepWaiting => Time.unscaledTime < until;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
 
         internal void Complete()

@@ -238,7 +238,6 @@ namespace UnityEngine
         public bool activeInHierarchy => !destroyed && activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public Scene scene => transform.root.gameObject.sceneField;
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
 
         public void SetActive(bool value)
         {
@@ -314,29 +313,14 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
 
-        public T[] GetComponents<T>() => components.Where(c => c).OfType<T>().ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) =>
             transform.SelfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)
                 .SelectMany(t => t.gameObject.components).Where(c => c).OfType<T>().FirstOrDefault();
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
-            transform.SelfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)
-                .SelectMany(t => t.gameObject.components).Where(c => c).OfType<T>().ToArray();
-
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.components.Where(c => c).OfType<T>().FirstOrDefault();
-                if (found != null) return found;
-            }
-            return default;
-        }
 
         public bool CompareTag(string value) => tag == value;
 
-        public static GameObject Find(string name) => all.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 
         internal void MoveToScene(Scene target)
         {
@@ -346,7 +330,7 @@ namespace UnityEngine
 
         internal GameObject CloneStructure(Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(name, true) { tag = tag, layer = layer };
+            var copy = new GameObject(name, true) { tag = tag };
             map[this] = copy;
             map[transform] = copy.transform;
             foreach (Component c in components.Skip(1))
@@ -405,18 +389,9 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get => gameObject.tag;
-            set => gameObject.tag = value;
-        }
-
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public bool CompareTag(string value) => gameObject.CompareTag(value);
 
         internal void DestroyComponent()

@@ -137,9 +137,6 @@ namespace UnityEngine
 
         public void SetBool(int id, bool value) => parameters[id] = value;
         public void SetTrigger(int id) => parameters[id] = true;
-
-        /// <summary>A bool parameter, or whether a trigger was set.</summary>
-        public bool GetBool(int id) => parameters.TryGetValue(id, out bool v) && v;
     }
 
     /// <summary>Immediate-mode GUI: nothing is drawn, so no button is ever pressed.</summary>

@@ -19,10 +19,7 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.NameOf(handle);
         public bool isLoaded => SceneManager.loaded.ContainsKey(handle);
-        public int buildIndex => -1;
-        public string path => name;
         public bool IsValid() => handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -45,8 +42,6 @@ namespace UnityEngine.SceneManagement
         internal static Scene dontDestroyScene;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneManager() => ResetScenes();
 
@@ -68,7 +63,6 @@ namespace UnityEngine.SceneManagement
 
         internal static string NameOf(int handle) => names.TryGetValue(handle, out string n) ? n : null;
 
-        public static int sceneCount => loaded.Count;
 
         public static Scene GetActiveScene() => active;
 
@@ -80,9 +74,7 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;
-            Scene previous = active;
             active = scene;
-            activeSceneChanged?.Invoke(previous, scene);
             return true;
         }
 
@@ -129,7 +121,6 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject root in scene.GetRootGameObjects()) Object.DestroyNow(root);
             loaded.Remove(scene.handle);
             if (active == scene) active = loaded.Count > 0 ? GetSceneAt(0) : default;
-            sceneUnloaded?.Invoke(scene);
         }
     }
 }

@@ -64,7 +64,6 @@ namespace UnityEngine
         }
 
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
@@ -98,9 +97,7 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
-        public Transform Find(string n) => children.Find(c => c.name == n);
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
