@@ -1,13 +1,18 @@
 using System;
 using System.IO;
+using System.Linq;
 using RentaBex.PlayReal.Server;
 using TorsaNix.Server;
+using TorveLix.Perudo.PerudoServices;
+using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
+using Xunit;
 
 namespace Perudo.Tests
 {
     /// <summary>
-    /// A clean world for each test: saved data wiped, engine, services and both servers reset.
+    /// A clean world for each test: saved data wiped, engine, services and both servers reset, and the
+    /// boot scene's audio manager (loading the settings applies volumes through it).
     /// </summary>
     public abstract class World : IDisposable
     {
@@ -22,6 +27,7 @@ namespace Perudo.Tests
             Amplitude.Instance.Events.Clear();
             Amplitude.Instance.UserProperties.Clear();
             UnityEngine.Purchasing.StandInStore.Pays = false;
+            Program.BootAudio();
         }
 
         public virtual void Dispose()
@@ -31,6 +37,46 @@ namespace Perudo.Tests
         }
 
         protected static T Service<T>() where T : quarefen.VSS.Service => quarefen.VSS.Services.Instance.GetService<T>();
+
+        protected static Profile Profile => Service<ProfileService>().Profile;
+
+        /// <summary>Loads the profile as the app does at boot, with no sign-in prompt; true if signed in.</summary>
+        protected static bool LoadProfile()
+        {
+            bool? loggedIn = null;
+            Service<ProfileService>().LoginAndGetProfile(ok => loggedIn = ok, ConnectPath.automatic, false);
+            RunUntil(() => loggedIn.HasValue);
+            return loggedIn.Value;
+        }
+
+        /// <summary>
+        /// Starts a sign-in from the menu and runs until the gate has asked the SSO handler for
+        /// credentials (the start event is sent then); the answer of LoginAndGetProfile goes to result.
+        /// </summary>
+        protected static void OpenSignIn(Action<bool> result)
+        {
+            int starts = Amplitude.Instance.Events.Count(e => e.Key == "CONNECT_TORSANIX_START");
+            Service<ProfileService>().LoginAndGetProfile(result, ConnectPath.organic, true);
+            RunUntil(() => Amplitude.Instance.Events.Count(e => e.Key == "CONNECT_TORSANIX_START") > starts);
+        }
+
+        /// <summary>Signs in through the SSO handler with these credentials, as the sign-in view does.</summary>
+        protected static void SignIn(string loginOrEmail, string password)
+        {
+            bool? loggedIn = null;
+            OpenSignIn(ok => loggedIn = ok);
+            Service<SingleSignOnService>().Authenticate(loginOrEmail, password, null);
+            RunUntil(() => loggedIn.HasValue);
+            Assert.True(loggedIn.Value);
+        }
+
+        /// <summary>Quits and starts the app again on the same device: saved files and servers stay, memory goes.</summary>
+        protected static void Relaunch()
+        {
+            Host.Quit();
+            quarefen.VSS.Services.Reset();
+            Program.BootAudio();
+        }
 
         /// <summary>Runs frames until the condition holds, failing the test after maxFrames.</summary>
         protected static void RunUntil(Func<bool> condition, int maxFrames = 600)

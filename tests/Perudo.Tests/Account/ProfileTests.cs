@@ -52,7 +52,7 @@ namespace Perudo.Tests.Account
             Assert.True(SaveProfile());
 
             Relaunch();
-            Assert.True(Boot());
+            Assert.True(LoadProfile());
             Assert.True(Profile.IsTutoComplete);
             var dudo = Profile.GetAchievementsCompletionData(808);
             Assert.Equal(1, dudo.comp);
@@ -64,14 +64,14 @@ namespace Perudo.Tests.Account
         [Fact]
         public void AProfileWithoutAccountIsSavedAndLoadedOnTheDevice()
         {
-            Assert.False(Boot());
+            Assert.False(LoadProfile());
             Assert.True(Profile.IsDefaultProfile);
             Profile.Die = PerudoDiceType.Wood;
             Profile.LastLogRead = 3;
             Assert.True(SaveProfile());
 
             Relaunch();
-            Assert.False(Boot());
+            Assert.False(LoadProfile());
             Assert.Equal(PerudoDiceType.Wood, Profile.Die);
             Assert.Equal(3, Profile.LastLogRead);
             Assert.Empty(Events("CONNECT_TORSANIX_START"));
@@ -80,7 +80,7 @@ namespace Perudo.Tests.Account
         [Fact]
         public void SettingsAreSavedAndLoaded()
         {
-            Boot();
+            LoadProfile();
             Profile.perudoSettings.isMusicEnabled = false;
             Profile.perudoSettings.language = LanguageService.Language.Italian;
             bool? saved = null;
@@ -88,7 +88,7 @@ namespace Perudo.Tests.Account
             RunUntil(() => saved.HasValue);
 
             Relaunch();
-            Boot();
+            LoadProfile();
             Assert.False(Profile.perudoSettings.isMusicEnabled);
             Assert.True(Profile.perudoSettings.isSFXEnabled);
             Assert.Equal(LanguageService.Language.Italian, Service<LanguageService>().CurrentLanguage);

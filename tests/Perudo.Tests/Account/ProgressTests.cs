@@ -20,7 +20,7 @@ namespace Perudo.Tests.Account
         [Fact]
         public void MapProgressUnlocksWhatItReachesAndTheShopUnlocksWhatIsSold()
         {
-            Boot();
+            LoadProfile();
             PerudoCups cups = Cups;
             Assert.False(cups[PerudoCupType.Official].IsLocked);
             Assert.True(cups[PerudoCupType.Cannonball].IsLocked);
@@ -72,7 +72,7 @@ namespace Perudo.Tests.Account
         public void AnAwardRefusedWhileSignedOutIsSentWhenTheServiceNextStarts()
         {
             int userId = AccountServer.Instance.CreateAccount("ann", "ann@example.com", "secret1");
-            Boot();
+            LoadProfile();
             Service<AchievementsService>().IncrementWonGamesAchievements();
             UnityEngine.Host.Run(5);
             Assert.False(Profile.GetAchievementsCompletionData(803).reported);
@@ -81,7 +81,7 @@ namespace Perudo.Tests.Account
             // Signing in takes the device's profile as the new account's first one.
             SignIn("ann", "secret1");
             Relaunch();
-            Assert.True(Boot());
+            Assert.True(LoadProfile());
             Service<AchievementsService>();
             RunUntil(() => AccountServer.Instance.GetAwards(userId).Count == 1);
 
@@ -90,7 +90,7 @@ namespace Perudo.Tests.Account
             Assert.True(SaveProfile());
 
             Relaunch();
-            Assert.True(Boot());
+            Assert.True(LoadProfile());
             Assert.True(Profile.GetAchievementsCompletionData(803).reported);
         }
 

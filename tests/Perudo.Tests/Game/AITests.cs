@@ -9,7 +9,7 @@ namespace Perudo.Tests.Game
     public class AITests : TableWorld
     {
         /// <summary>A profile asset with these tendency ranges (JSON objects {"min":..,"max":..}).</summary>
-        private static AIProfile Profile(string risk, string aggressivity, string trust)
+        private static AIProfile NewProfile(string risk, string aggressivity, string trust)
         {
             var profile = ScriptableObject.CreateInstance<AIProfile>();
             JsonUtility.FromJsonOverwrite("{\"nickName\":\"Bot\",\"risksTakingTendency\":" + risk + ",\"aggressivity\":" + aggressivity + ",\"trustTendency\":" + trust + "}", profile);
@@ -35,7 +35,7 @@ namespace Perudo.Tests.Game
                 List<AIPlayerManager> seats = game.players.Select(p =>
                 {
                     var seat = new GameObject("Seat").AddComponent<AIPlayerManager>();
-                    seat.Profile = Profile("{\"min\":0.25,\"max\":0.75}", aggressivity, "{\"min\":0.25,\"max\":0.75}");
+                    seat.Profile = NewProfile("{\"min\":0.25,\"max\":0.75}", aggressivity, "{\"min\":0.25,\"max\":0.75}");
                     seat.Init(p, new PlayerGraphicData { playerId = p.id }, game, rules);
                     seat.PrepareGame(false);
                     return seat;
@@ -73,7 +73,7 @@ namespace Perudo.Tests.Game
         public void AProfileMakesNoCalzaItsOwnHandRulesOut()
         {
             Deal(new[] { 2 }, new[] { 3, 3, 3 }, new[] { 5 });
-            AIProfile profile = Profile("{\"min\":0.5,\"max\":0.5}", "{\"min\":0.5,\"max\":0.5}", "{\"min\":0.5,\"max\":0.5}");
+            AIProfile profile = NewProfile("{\"min\":0.5,\"max\":0.5}", "{\"min\":0.5,\"max\":0.5}", "{\"min\":0.5,\"max\":0.5}");
             profile.Init(1, rules, game);
             Assert.True(Bid(0, 2, 3));
 

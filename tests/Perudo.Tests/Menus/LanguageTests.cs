@@ -3,11 +3,11 @@ using Xunit;
 
 namespace Perudo.Tests.Menus
 {
-    public class LanguageTests : MenusWorld
+    public class LanguageTests : World
     {
         public LanguageTests()
         {
-            Boot();
+            LoadProfile();
         }
 
         private static LanguageService Lang => Service<LanguageService>();
@@ -54,6 +54,7 @@ namespace Perudo.Tests.Menus
             Assert.Equal(1, changes);
 
             Relaunch();
+            LoadProfile();
             Assert.Equal(LanguageService.Language.French, Lang.CurrentLanguage);
         }
     }

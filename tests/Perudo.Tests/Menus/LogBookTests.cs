@@ -3,12 +3,12 @@ using Xunit;
 
 namespace Perudo.Tests.Menus
 {
-    public class LogBookTests : MenusWorld
+    public class LogBookTests : World
     {
         [Fact]
         public void TheLogBookShowsTheEntriesUpToTheMapIndexAndCountsTheUnreadOnes()
         {
-            Boot();
+            LoadProfile();
             LogBook book = Service<LogBookService>().LogBook;
             int changes = 0;
             book.OnReadCountChange += () => changes++;
@@ -33,13 +33,13 @@ namespace Perudo.Tests.Menus
         [Fact]
         public void TheLogBookFollowsTheProfileOfEachLogin()
         {
-            Boot();
+            LoadProfile();
             LogBook book = Service<LogBookService>().LogBook;
             int changes = 0;
             book.OnReadCountChange += () => changes++;
 
             // A sign-in loads the profile anew; the unread badge hears of it and of its changes.
-            Boot();
+            LoadProfile();
             Assert.Equal(1, changes);
             Profile.MapIndex = 1;
             Assert.Equal(2, changes);

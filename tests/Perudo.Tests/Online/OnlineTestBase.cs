@@ -1,7 +1,6 @@
 using RentaBex.PlayReal.Plugin.Network;
 using TorsaNix.Foundation;
 using TorsaNix.Server;
-using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
@@ -17,12 +16,6 @@ namespace Perudo.Tests.Online
     {
         protected const string Password = "secret-pass";
 
-        /// <summary>The boot scene's audio manager: loading the profile's settings applies volumes through it.</summary>
-        protected OnlineTestBase()
-        {
-            Program.BootAudio();
-        }
-
         /// <summary>The program's account, once SignIn ran.</summary>
         protected int MyUserId { get; private set; }
 
@@ -33,22 +26,10 @@ namespace Perudo.Tests.Online
         protected void SignIn(string login = "alice")
         {
             MyUserId = AccountServer.Instance.CreateAccount(login, login + "@example.com", Password);
-            ProfileService profiles = Service<ProfileService>();
-            SingleSignOnService sso = Service<SingleSignOnService>();
-
-            bool? signedIn = null;
-            profiles.LoginAndGetProfile(ok => signedIn = ok, ConnectPath.enter_online, true);
-            // The gate asks the SSO handler for credentials a few frames in; until it has, Authenticate does nothing.
-            RunUntil(() =>
-            {
-                if (!CoreApplication.Instance.OAuthGate.HasPrivateToken)
-                    sso.Authenticate(login, Password, null);
-                return signedIn.HasValue;
-            });
-            Assert.True(signedIn);
+            SignIn(login, Password);
 
             bool? connected = null;
-            profiles.LoginToScalableServer(ok => connected = ok, ConnectPath.enter_online);
+            Service<ProfileService>().LoginToScalableServer(ok => connected = ok, ConnectPath.enter_online);
             RunUntil(() => connected.HasValue);
             Assert.True(connected);
         }
@@ -57,18 +38,13 @@ namespace Perudo.Tests.Online
         /// The app quits and starts again on the same device (the servers keep their state): signed in
         /// silently as at boot, then connected to the game server as the main menu does.
         /// </summary>
-        protected void Relaunch()
+        protected new void Relaunch()
         {
             Frames();
-            Host.Quit();
-            quarefen.VSS.Services.Reset();
-            Program.BootAudio();
+            World.Relaunch();
+            Assert.True(LoadProfile());
             ProfileService profiles = Service<ProfileService>();
             bool? ok = null;
-            profiles.LoginAndGetProfile(signedIn => ok = signedIn, ConnectPath.automatic);
-            RunUntil(() => ok.HasValue);
-            Assert.True(ok);
-            ok = null;
             profiles.LoginToScalableServer(connected => ok = connected, ConnectPath.automatic);
             RunUntil(() => ok.HasValue);
             Assert.True(ok);

@@ -2,7 +2,6 @@ using System.Linq;
 using Helpshift;
 using quarefen.services.analytics;
 using TorsaNix.Server;
-using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
@@ -41,15 +40,9 @@ namespace Perudo.Tests.Store
         [Fact]
         public void EventsCarryTheHeaderAndNameTheSignedInPlayer()
         {
-            Program.BootAudio();
             Amplitude.Instance.setUserId(null);
             int userId = AccountServer.Instance.CreateAccount("alice", "alice@example.com", "secret-pass");
-            bool? signedIn = null;
-            Service<ProfileService>().LoginAndGetProfile(ok => signedIn = ok, ConnectPath.organic, true);
-            RunUntil(() => Amplitude.Instance.Events.Any(e => e.Key == "CONNECT_TORSANIX_START"));
-            Service<SingleSignOnService>().Authenticate("alice", "secret-pass", null);
-            RunUntil(() => signedIn.HasValue);
-            Assert.True(signedIn.Value);
+            SignIn("alice", "secret-pass");
 
             // As the app does once the profile is loaded.
             AnalyticsService analytics = Service<AnalyticsService>();

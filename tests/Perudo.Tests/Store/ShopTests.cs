@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
@@ -31,19 +30,15 @@ namespace Perudo.Tests.Store
         }
 
         /// <summary>
-        /// As the app starts: the boot scene's audio manager (loading settings applies volumes through
-        /// it), the profile (no account: the local one), then the shop service.
+        /// As the app starts: the profile (no account: the local one), then the shop service.
         /// </summary>
         private void OpenApp()
         {
-            Program.BootAudio();
             // IAPService keeps its store connection in static fields, which outlive the services'
             // reset between tests: forget it, so this test's service connects to the store.
             foreach (string name in new[] { "m_StoreController", "m_StoreExtensionProvider" })
                 typeof(IAPService).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            bool loggedIn = false;
-            Service<ProfileService>().LoginAndGetProfile(_ => loggedIn = true, ConnectPath.automatic);
-            RunUntil(() => loggedIn);
+            LoadProfile();
             shop = Service<IAPService>();
         }
 
@@ -52,8 +47,7 @@ namespace Perudo.Tests.Store
         {
             Host.Run(5);
             Directory.Delete(Application.persistentDataPath, true);
-            Host.Reset();
-            quarefen.VSS.Services.Reset();
+            Relaunch();
             OpenApp();
         }
 
@@ -117,8 +111,7 @@ namespace Perudo.Tests.Store
 
             // The unlock was saved with the profile: it is still there when the app starts again.
             Host.Run(5);
-            Host.Reset();
-            quarefen.VSS.Services.Reset();
+            Relaunch();
             OpenApp();
             Assert.All(Items(Bundle), item => Assert.False(item.IsLocked));
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using RenderHeads.Media.AVProVideo;
-using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.Menu.UI;
 using TorveLix.Perudo.PerudoServices;
@@ -38,10 +37,7 @@ namespace Perudo.Tests.Store
         [Fact]
         public void TheIntroVideoPlaysToItsEndThenTheViewCloses()
         {
-            Program.BootAudio();
-            bool loggedIn = false;
-            Service<ProfileService>().LoginAndGetProfile(_ => loggedIn = true, ConnectPath.automatic);
-            RunUntil(() => loggedIn);
+            LoadProfile();
             var videos = ScriptableObject.CreateInstance<PerudoVideos>();
             videos.videos = new List<PerudoVideoData> { new PerudoVideoData { type = PerudoVideo.Video1, path = "Videos/Intro.mp4", mapIndex = 0 } };
             VideoView view = BuildView(videos);
