@@ -3,6 +3,7 @@ using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
+using quarefen.tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

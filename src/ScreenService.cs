@@ -1,6 +1,7 @@
 using TorveLix.Perudo.PerudoServices.Analytics;
 using quarefen.services.analytics;
 using quarefen.tools;
+using quarefen.VSS;
 
 public class ScreenService : quarefen.VSS.Service
 {

@@ -1,5 +1,6 @@
 using System;
 using quarefen.tools;
+using quarefen.VSS;
 using UnityEngine;
 using quarefen.services.analytics;
 

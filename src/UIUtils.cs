@@ -1,5 +1,6 @@
 using System;
 using TorveLix.Perudo.Commons.UI;
+using quarefen.statemachine;
 using quarefen.VSS.defaults;
 using UnityEngine;
 

@@ -1,6 +1,8 @@
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
+using quarefen;
+using quarefen.tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using quarefen.VSS;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Game.Sound;
 using DG.Tweening;

@@ -103,7 +103,10 @@ namespace Perudo.Tests.Account
             var sso = Service<SingleSignOnService>();
             bool? email = null, login = null, otherEmail = null, otherLogin = null;
 
-            sso.DoesEmailExists("carl@example.com", found => email = found);
+            // As the sign-in view does: IsEmail decides which check a typed identifier gets.
+            Assert.True(sso.IsEmail("Carl@Example.com"));
+            Assert.False(sso.IsEmail("carl"));
+            sso.DoesEmailExists("Carl@Example.com", found => email = found);
             sso.DoesLoginExists("carl", found => login = found);
             sso.DoesEmailExists("carla@example.com", found => otherEmail = found);
             sso.DoesLoginExists("carla", found => otherLogin = found);

@@ -112,9 +112,13 @@ namespace Perudo.Tests.Online
             bob.LobbyJoinGameRequest(game.gameId, "", new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
             RunUntil(() => game.players.Count == 2);
             Assert.Equal("bob", game[2].Name);
+            OnlineGamePlayer removed = null;
+            game.Pregame_OnPlayerRemoved += p => removed = p;
 
             bob.LobbyLeaveGameRequest(game.gameId);
-            RunUntil(() => game.players.Count == 1);
+            RunUntil(() => removed != null);
+            Assert.Equal(bobId, removed.globalId);
+            Assert.Equal(new[] { MyUserId }, game.players.Select(p => p.globalId));
 
             games.GameRoomLeaveGame();
             Assert.Null(games.CurrentGame);

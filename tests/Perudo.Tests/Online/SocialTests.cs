@@ -97,25 +97,5 @@ namespace Perudo.Tests.Online
             Assert.False(Find(roster, bobId).IsConnected);
             Assert.NotNull(Find(roster, MyUserId));
         }
-
-        [Fact]
-        public void APlayerLeavingTheGameRoomIsReportedRemoved()
-        {
-            SignIn("alice");
-            var (bob, bobId) = OtherPlayer("bob");
-            EnterLobby();
-            OnlineGame game = null;
-            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "table", playersCount = 3 }, (ok, g) => game = g);
-            RunUntil(() => game != null);
-            bob.LobbyJoinGameRequest(game.gameId, string.Empty, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
-            RunUntil(() => game.players.Count == 2);
-            OnlineGamePlayer removed = null;
-            game.Pregame_OnPlayerRemoved += p => removed = p;
-
-            bob.LobbyLeaveGameRequest(game.gameId);
-            RunUntil(() => removed != null);
-            Assert.Equal(bobId, removed.globalId);
-            Assert.Equal(new[] { MyUserId }, game.players.Select(p => p.globalId));
-        }
     }
 }

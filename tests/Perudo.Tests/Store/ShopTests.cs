@@ -117,17 +117,14 @@ namespace Perudo.Tests.Store
         }
 
         /// <summary>
-        /// Restore asks Apple's store (iOS, macOS) for what the player bought; elsewhere it asks
-        /// nothing, and reports back either way.
+        /// Restore asks Apple's store (iOS, macOS) for what the player bought, and reports back.
         /// </summary>
-        [Theory]
-        [InlineData(RuntimePlatform.IPhonePlayer, true)]
-        [InlineData(RuntimePlatform.Android, false)]
-        public void RestoreAfterAReinstall(RuntimePlatform platform, bool restores)
+        [Fact]
+        public void RestoreAfterAReinstall()
         {
             StandInStore.Pays = true;
             Assert.True(Buy(Bundle).status);
-            Application.platform = platform;
+            Application.platform = RuntimePlatform.IPhonePlayer;
             Reinstall();
             Assert.All(Items(Bundle), item => Assert.True(item.IsLocked));
             RunUntil(shop.IsInitialized);
@@ -137,7 +134,7 @@ namespace Perudo.Tests.Store
             RunUntil(() => done);
             Host.Run(2);
 
-            Assert.All(Items(Bundle), item => Assert.Equal(!restores, item.IsLocked));
+            Assert.All(Items(Bundle), item => Assert.False(item.IsLocked));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
+using quarefen.tools.editortools;
 using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 using SubjectNerd.Utilities;

@@ -1,3 +1,4 @@
+using quarefen;
 using quarefen.statemachine;
 using quarefen.VSS;
 using System;

@@ -1,4 +1,5 @@
 using System;
+using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 
 

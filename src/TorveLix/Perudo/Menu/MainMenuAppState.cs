@@ -6,6 +6,7 @@ using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
 using quarefen.scenesmanagement;
 using quarefen.statemachine;
+using quarefen.tools;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using System;

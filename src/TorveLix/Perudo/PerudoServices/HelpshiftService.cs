@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Helpshift;
+using quarefen;
 using quarefen.VSS;
 using UnityEngine;
 

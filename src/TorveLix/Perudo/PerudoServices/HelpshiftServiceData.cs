@@ -1,3 +1,4 @@
+using quarefen;
 using quarefen.VSS;
 using UnityEngine;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using quarefen;
 using quarefen.services.analytics;
 using quarefen.tools;
 using quarefen.VSS;
@@ -154,8 +155,8 @@ namespace TorveLix.Perudo.PerudoServices
         }
 
         /// <summary>
-        /// Restores earlier purchases on iOS and macOS. The callback runs when not initialized, once
-        /// Apple answers, and at once on other platforms.
+        /// Restores earlier purchases on iOS and macOS. The callback runs when not initialized and
+        /// once Apple answers, but never on other platforms.
         /// </summary>
         public void RestorePurchases(System.Action onRestoreCompleted)
         {
@@ -200,8 +201,6 @@ namespace TorveLix.Perudo.PerudoServices
             else
             {
                 Kilogger.Error("IAPService :: RestorePurchases FAIL. Not supported on this platform. Current = " + Application.platform);
-                if (onRestoreCompleted != null)
-                    onRestoreCompleted();
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using SubjectNerd.Utilities;
 using UnityEngine;
+using quarefen;
 using quarefen.VSS;
 
 namespace TorveLix.Perudo.PerudoServices

@@ -1,5 +1,6 @@
 using System;
 using TorsaNix.Foundation;
+using quarefen.scenesmanagement;
 using quarefen.services.analytics;
 using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices.Analytics;
@@ -310,9 +311,8 @@ namespace TorveLix.Perudo.PerudoServices
         /// <returns></returns>
         public bool IsEmail(string email)
         {
-            // Regex.IsMatch throws on a null email. The match is case-sensitive, so uppercase
-            // letters in the address make it fail.
-            return System.Text.RegularExpressions.Regex.IsMatch(email, @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$");
+            // Regex.IsMatch throws on a null email. The match ignores case.
+            return System.Text.RegularExpressions.Regex.IsMatch(email, @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-\w]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
         
         /// <summary>

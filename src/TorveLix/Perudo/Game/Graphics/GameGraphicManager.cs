@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using quarefen;
+using quarefen.VSS;
 using quarefen.tools;
 using TMPro;
 using DG.Tweening;

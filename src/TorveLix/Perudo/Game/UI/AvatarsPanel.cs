@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using quarefen.tools;
 using UnityEngine;
 using DG.Tweening;
+using quarefen.VSS;
 using TorveLix.Perudo.PerudoServices;
 using System;
 

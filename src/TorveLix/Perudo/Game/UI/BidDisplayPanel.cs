@@ -1,4 +1,5 @@
 using quarefen.tools;
+using quarefen.VSS;
 using TMPro;
 using UnityEngine;
 using DG.Tweening;

@@ -1,5 +1,6 @@
 using System;
 using TorveLix.Perudo.Commons;
+using quarefen.tools.animation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

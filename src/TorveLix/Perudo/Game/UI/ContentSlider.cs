@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
+using quarefen.tools;
+using quarefen.tools.animation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

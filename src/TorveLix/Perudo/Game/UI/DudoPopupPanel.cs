@@ -1,5 +1,6 @@
 using System;
 using DG.Tweening;
+using quarefen.tools;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

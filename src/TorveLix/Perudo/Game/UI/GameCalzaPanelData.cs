@@ -1,5 +1,7 @@
 using TorveLix.Perudo.Commons;
 using DG.Tweening;
+using quarefen.services.analytics;
+using quarefen.VSS;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,6 +2,8 @@ using TorveLix.Perudo.Commons.UI;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
 using DG.Tweening;
+using quarefen.tools;
+using quarefen.VSS;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using TorveLix.Perudo.PerudoServices;
 using DG.Tweening;
+using quarefen;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using TorveLix.Perudo.Game.Sound;
 using TorveLix.Perudo.PerudoServices;
+using quarefen.tools;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using static TorveLix.Perudo.Game.RulesEngine;

@@ -1,4 +1,6 @@
 using DG.Tweening;
+using quarefen.VSS;
+using quarefen.VSS.defaults;
 using System;
 using TMPro;
 using UnityEngine;

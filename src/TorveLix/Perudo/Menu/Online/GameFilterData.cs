@@ -1,4 +1,5 @@
 using TorveLix.Perudo.PerudoServices;
+using quarefen.VSS;
 using System;
 using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.Commons;

@@ -4,9 +4,11 @@ namespace TorveLix.Perudo.Menu.Online
     using UnityEngine;
     using UnityEngine.UI;
     using TorveLix.Perudo.Commons;
+    using quarefen;
     using TorveLix.Perudo.Commons.Data;
     using com.zenmerix.async;
     using TorveLix.Perudo.Menu.UI;
+    using quarefen.VSS.defaults;
 
     public class LobbyGameFilter : MonoBehaviour
     {

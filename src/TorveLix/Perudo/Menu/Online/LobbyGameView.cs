@@ -9,6 +9,7 @@ namespace TorveLix.Perudo.Menu.Online
     using com.zenmerix.async;
     using System;
     using TorveLix.Perudo.Menu.UI;
+    using quarefen;
 
     public class LobbyGameView : View<GameDetails>
     {

@@ -2,9 +2,10 @@ namespace TorveLix.Perudo.Menu.Online
 {
     using TorveLix.Perudo.Audio;
     using TorveLix.Perudo.Commons;
-        using TorveLix.Perudo.Menu.UI;
+    using TorveLix.Perudo.Menu.UI;
     using TorveLix.Perudo.PerudoServices;
     using com.zenmerix.async;
+    using quarefen;
     using quarefen.tools;
     using quarefen.VSS;
     using quarefen.VSS.defaults;

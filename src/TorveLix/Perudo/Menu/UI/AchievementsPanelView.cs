@@ -6,6 +6,7 @@ using TorveLix.Perudo.PerudoServices;
 using TMPro;
 using UnityEngine.UI;
 using DG.Tweening;
+using quarefen;
 
 namespace TorveLix.Perudo.Menu.UI
 {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using TorveLix.Perudo.Commons;
+using quarefen.tools;
+using quarefen.VSS;
 using UnityEngine;
 
 namespace TorveLix.Perudo.Menu.UI

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Analytics = TorveLix.Perudo.PerudoServices.Analytics;
 using quarefen.VSS;
+using quarefen.VSS.defaults;
 using quarefen.scenesmanagement;
 using UnityEngine.UI;
 using DG.Tweening;

@@ -5,6 +5,7 @@ using quarefen.VSS;
 using UnityEngine.UI;
 using TorveLix.Perudo.PerudoServices;
 using TMPro;
+using quarefen.services.analytics;
 using TorveLix.Perudo.PerudoServices.Analytics;
 
 namespace TorveLix.Perudo.Menu.UI

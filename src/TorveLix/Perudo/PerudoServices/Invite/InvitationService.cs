@@ -2,6 +2,7 @@ using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using com.zenmerix.async;
+using quarefen;
 using quarefen.VSS;
 using quarefen.services.analytics;
 using quarefen.tools;

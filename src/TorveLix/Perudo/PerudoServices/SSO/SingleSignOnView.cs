@@ -1,6 +1,7 @@
 using TorsaNix.Foundation;
 using TorsaNix.OAuth2;
 using TorveLix.Perudo.PerudoServices.Analytics;
+using quarefen.tools.animation;
 using quarefen.VSS;
 using quarefen.VSS.defaults;
 using System;
