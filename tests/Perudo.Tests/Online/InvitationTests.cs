@@ -31,13 +31,13 @@ namespace Perudo.Tests.Online
 
         private static bool IsLoaded(string scene) => SceneManager.GetSceneByName(scene).isLoaded;
 
-        /// <summary>The program invites the given player; answers with the invitee's GameCreated.</summary>
-        private GameCreatedRequest Invite(RentaBex.PlayReal.Plugin.Network.ServerConnection invitee, int inviteeId)
+        /// <summary>The program invites the given players; answers with the first invitee's GameCreated.</summary>
+        private GameCreatedRequest Invite(RentaBex.PlayReal.Plugin.Network.ServerConnection invitee, params int[] inviteeIds)
         {
             var received = new List<GameCreatedRequest>();
             invitee.GameCreatedEvent += received.Add;
             bool? created = null;
-            invitations.CreateInvitationalGame(new OnlineGameSettings { gameType = OnlineGameSettings.GameType.Invite, gameName = "friends", inviteIds = new List<int> { inviteeId } },
+            invitations.CreateInvitationalGame(new OnlineGameSettings { gameType = OnlineGameSettings.GameType.Invite, gameName = "friends", inviteIds = inviteeIds.ToList() },
                 ok => created = ok);
             RunUntil(() => created.HasValue && received.Count == 1);
             Assert.True(created);
@@ -45,36 +45,44 @@ namespace Perudo.Tests.Online
         }
 
         [Fact]
-        public void AnInviteeAcceptsAndTheGameOpensForBoth()
+        public void TheRoomShowsEachAcceptAndTheGameOpensForAll()
         {
             Start();
             var (bob, bobId) = OtherPlayer("bob");
+            var (carol, carolId) = OtherPlayer("carol");
             var answers = new List<InvitationAnsweredRequest>();
             bob.InvitationAnsweredEvent += answers.Add;
 
-            GameCreatedRequest invitation = Invite(bob, bobId);
+            GameCreatedRequest invitation = Invite(bob, bobId, carolId);
             long gameId = invitation.details.game_id;
             Assert.Equal(MyUserId, invitation.details.players.Single(p => p.id == invitation.invited_by).w_w_w_id);
             Frames();
             Assert.Equal(gameId, CurrentInvitationalGame.gameId);
             Assert.True(IsLoaded("InviteGameRoom"));
             Assert.False(IsLoaded("Invitation"));
-            var invited = Amplitude.Instance.Events.Single(e => e.Key == "FRIEND_MANAGEMENT").Value;
-            Assert.Equal("invite", invited["action"]);
-            Assert.Equal(bobId, invited["friend_user_id"]);
+            var invited = Amplitude.Instance.Events.Where(e => e.Key == "FRIEND_MANAGEMENT").Select(e => e.Value).ToList();
+            Assert.Equal(new[] { "invite", "invite" }, invited.Select(e => e["action"]));
+            Assert.Equal(new object[] { bobId, carolId }, invited.Select(e => e["friend_user_id"]));
+
+            bob.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => answers.Count == 1);
+            Assert.True(answers[0].accept);
+            // The room's next poll of the game shows bob's answer; carol's is still awaited.
+            RunUntil(() => CurrentInvitationalGame[2]?.inviteAnswer == true);
+            Assert.Null(CurrentInvitationalGame[3].inviteAnswer);
+            OnlineGameService games = Service<OnlineGameService>();
+            Assert.Null(games.CurrentGame);
 
             var started = new List<GameCreatedRequest>();
             bob.GameCreatedEvent += started.Add;
-            bob.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
-            RunUntil(() => answers.Count == 1 && started.Count == 1);
-            Assert.True(answers[0].accept);
-            Assert.Equal(2, started[0].details.players.Count);
+            carol.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = carolId }.ToBytes());
+            RunUntil(() => answers.Count == 2 && started.Count == 1);
+            Assert.Equal(3, started[0].details.players.Count);
 
-            OnlineGameService games = Service<OnlineGameService>();
             RunUntil(() => games.CurrentGame != null, 900);
             Assert.Equal(gameId, games.CurrentGame.gameId);
             Assert.Equal(AppGameState.READY, games.CurrentGame.AppGameState);
-            Assert.Equal(new[] { MyUserId, bobId }, games.CurrentGame.players.Select(p => p.globalId));
+            Assert.Equal(new[] { MyUserId, bobId, carolId }, games.CurrentGame.players.Select(p => p.globalId));
             Assert.Null(CurrentInvitationalGame);
         }
 

@@ -249,6 +249,7 @@ namespace TorveLix.Perudo.PerudoServices
                     break;
 
                 case GameStatus.pending:
+                case GameStatus.InvitationPending:
                 case GameStatus.preparing:
                     Kilogger.Info("PERUDO GAME :: THE GAME IS STILL NOT STARTED, WE NEED TO UPDATE PLAYER INFOS");
                     UpdatePlayersPregame(statusReport.players, statusReport.user_data);
