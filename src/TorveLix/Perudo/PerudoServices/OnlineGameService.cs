@@ -249,9 +249,7 @@ namespace TorveLix.Perudo.PerudoServices
                 }
             }
 
-            // OrderBy returns a new sequence, and its result is discarded here. The dictionary
-            // passed to the callback keeps the order in which entries were added.
-            gamesToResume.OrderBy(kv => kv.Key.status);
+            gamesToResume = gamesToResume.OrderBy(kv => kv.Key.status).ToDictionary(kv => kv.Key, kv => kv.Value);
             if (gamesToResumeCallback != null)
             {
                 gamesToResumeCallback.Invoke(gamesToResume);
