@@ -70,6 +70,9 @@ namespace RentaBex.PlayReal.Server
     {
         public static GameServer Instance { get; } = new GameServer();
 
+        /// <summary>The game this server hosts, under its account server name: rated outcomes go to its rankings there.</summary>
+        private const string AccountGame = "PeruBlack";
+
         private readonly List<ServerConnection> connections = new List<ServerConnection>();
         private readonly Dictionary<int, PlayerRecord> players = new Dictionary<int, PlayerRecord>();
         private readonly List<Game> games = new List<Game>();
@@ -686,7 +689,11 @@ namespace RentaBex.PlayReal.Server
                 s.Player.NbGames++;
             if (rated)
                 foreach (Score score in ranking)
-                    game[score.Item1].Player.RankScore += score.Item2;
+                {
+                    PlayerRecord player = game[score.Item1].Player;
+                    player.RankScore += score.Item2;
+                    TorsaNix.Server.AccountServer.Instance.RecordScore(player.UserId, AccountGame, (int)player.RankScore);
+                }
 
             foreach (ServerConnection c in ConnectionsOf(game))
                 c.SendOutcome(new GameOutcomeRequest { ranking_update = ranking.Select(s => new PlayerRankingUpdate()).ToList() });

@@ -63,14 +63,6 @@ namespace TorsaNix.Server
             return user.UserId;
         }
 
-        /// <summary>Records a player's score in a game; ranks and boards are built from these.</summary>
-        public void RecordScore(int userId, string game, int score)
-        {
-            if (!scores.TryGetValue(game, out Dictionary<int, int> gameScores))
-                scores[game] = gameScores = new Dictionary<int, int>();
-            gameScores[userId] = score;
-        }
-
         /// <summary>The account whose login or email this is, or null.</summary>
         public Account FindAccount(string loginOrEmail)
         {
@@ -196,6 +188,14 @@ namespace TorsaNix.Server
                 if (list.All(a => a.AchievementId != award.AchievementId))
                     list.Add(award);
             return null;
+        }
+
+        /// <summary>Records a player's score in a game; ranks and boards are built from these (the game server sends a rated outcome's).</summary>
+        internal void RecordScore(int userId, string game, int score)
+        {
+            if (!scores.TryGetValue(game, out Dictionary<int, int> gameScores))
+                scores[game] = gameScores = new Dictionary<int, int>();
+            gameScores[userId] = score;
         }
 
         /// <summary>The game's players by score, best first; equal scores share a rank.</summary>

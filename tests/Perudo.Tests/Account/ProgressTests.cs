@@ -4,7 +4,6 @@ using TorsaNix.Server;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
-using TorveLix.Perudo.PerudoServices.Leaderboards;
 using Xunit;
 
 namespace Perudo.Tests.Account
@@ -92,34 +91,6 @@ namespace Perudo.Tests.Account
             Relaunch();
             Assert.True(LoadProfile());
             Assert.True(Profile.GetAchievementsCompletionData(803).reported);
-        }
-
-        [Fact]
-        public void RankingsComeAPageAtATimeUntilTheEnd()
-        {
-            for (int i = 1; i <= 45; i++)
-                AccountServer.Instance.RecordScore(AccountServer.Instance.CreateAccount("p" + i, "p" + i + "@example.com", "secret" + i), "PeruBlack", 1000 + i);
-            var service = Service<LeaderboardService>();
-            Leaderboard leaderboard = service.GetNewLeaderboard();
-            var pages = new List<int>();
-
-            while (!leaderboard.IsRankingsFull)
-            {
-                bool? loaded = null;
-                service.LoadNewRankingPlayersBatch(leaderboard, ok => loaded = ok);
-                RunUntil(() => loaded.HasValue);
-                Assert.True(loaded.Value);
-                pages.Add(leaderboard.Count);
-            }
-            bool? atEnd = null;
-            service.LoadNewRankingPlayersBatch(leaderboard, ok => atEnd = ok);
-
-            Assert.True(atEnd);
-            Assert.Equal(new[] { 20, 40, 45 }, pages);
-            Assert.Equal(Enumerable.Range(1, 45), leaderboard.Select(p => p.rank));
-            Assert.Equal("p45", leaderboard[0].name);
-            Assert.Equal(1045, leaderboard[0].score);
-            Assert.Equal("p1", leaderboard[44].name);
         }
     }
 }

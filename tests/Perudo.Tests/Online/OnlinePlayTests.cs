@@ -6,6 +6,7 @@ using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
+using TorveLix.Perudo.PerudoServices.Leaderboards;
 using UnityEngine;
 using Xunit;
 
@@ -43,10 +44,10 @@ namespace Perudo.Tests.Online
         /// The program opens a two-seat game (seat 1, first to play), bob joins (seat 2), and the game is
         /// set up as GameManager.PrepareOnlineGame does.
         /// </summary>
-        private void Started()
+        private void Started(bool ranked = false)
         {
             SignIn("alice");
-            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "duel" }, (ok, g) => game = g);
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "duel", isRanked = ranked }, (ok, g) => game = g);
             RunUntil(() => game != null);
             int bobId;
             (bob, bobId) = OtherPlayer("bob");
@@ -203,6 +204,28 @@ namespace Perudo.Tests.Online
             Assert.Equal(GameStatus.finished, GamesToResume().Keys.Single().status);
             games.SendGameOutcomeConfirmation(1);
             Assert.Empty(GamesToResume());
+        }
+
+        [Fact]
+        public void ARatedGamesPlayersReachTheRankings()
+        {
+            Started(ranked: true);
+            bool over = false;
+            game.OnGameOver += _ => over = true;
+            Service<OnlineGameService>().SendGameOver(new List<PlayerGameOverData> { new PlayerGameOverData { id = 1, score = 10 }, new PlayerGameOverData { id = 2, score = 2 } });
+            RunUntil(() => over);
+
+            var service = Service<LeaderboardService>();
+            Leaderboard leaderboard = service.GetNewLeaderboard();
+            bool? loaded = null;
+            service.LoadNewRankingPlayersBatch(leaderboard, ok => loaded = ok);
+            RunUntil(() => loaded.HasValue);
+            bool? atEnd = null;
+            service.LoadNewRankingPlayersBatch(leaderboard, ok => atEnd = ok);
+
+            Assert.True(loaded);
+            Assert.True(atEnd);
+            Assert.Equal(new[] { ("alice", 1, 10), ("bob", 2, 2) }, leaderboard.Select(p => (p.name, p.rank, p.score)));
         }
 
         [Fact]
