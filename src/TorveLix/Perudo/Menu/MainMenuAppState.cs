@@ -292,8 +292,8 @@ namespace TorveLix.Perudo.Menu
 
         private void UpdateMainButton()
         {
-            // The main button is live only where it makes sense: game mode selection on Play, or
-            // the map seen from another tab.
+            // True where the main button leads back to the map: game mode selection on Play, or
+            // the map seen from another tab; elsewhere it leads to the game modes.
             bool playButtonEnabled = playMenu.CurrentState == PlayMenuState.GameMode && CurrentState == MainMenuState.Play;
 
             bool mapButtonEnabled = playMenu.CurrentState == PlayMenuState.Map && CurrentState != MainMenuState.Play;

@@ -8,7 +8,7 @@ namespace TorveLix.Perudo.Menu.UI
 {
     /// <summary>
     /// The main navigation bar: each button raises onClick with its menu state; the centre (Play)
-    /// button can be disabled.
+    /// button shows mapIcon while it leads back to the map, and leads to the game modes otherwise.
     /// </summary>
     public class MainNavView : View
     {
@@ -20,7 +20,7 @@ namespace TorveLix.Perudo.Menu.UI
         }
 
         [SerializeField] private List<NavButton> buttons = new List<NavButton>();
-        [SerializeField] private Button mainButton;
+        [SerializeField] private GameObject mapIcon;
 
         public Action<MainMenuState> onClick;
 
@@ -35,9 +35,9 @@ namespace TorveLix.Perudo.Menu.UI
             }
         }
 
-        public void UpdateMainButton(bool enabled)
+        public void UpdateMainButton(bool toMap)
         {
-            mainButton.interactable = enabled;
+            mapIcon.SetActive(toMap);
         }
     }
 }

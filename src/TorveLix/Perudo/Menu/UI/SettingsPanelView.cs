@@ -90,6 +90,7 @@ namespace TorveLix.Perudo.Menu.UI
             // Stores the new language in the profile and saves it; the save result is ignored.
             ps.Profile.perudoSettings.language = ls.CurrentLanguage;
             ps.SaveSettings((success) => { });
+            UpdateLanguage();
         }
 
         /// <summary>
