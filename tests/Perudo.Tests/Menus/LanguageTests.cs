@@ -38,6 +38,17 @@ namespace Perudo.Tests.Menus
         }
 
         [Fact]
+        public void EveryKeyHasItsTextInEveryLanguage()
+        {
+            Lang.CurrentLanguage = LanguageService.Language.French;
+            Assert.Equal("Bob vous invite à la partie Tortuga.", Lang.GetString("invitational_received_invite", "Tortuga", "Bob"));
+
+            foreach (Translation translation in Lang.languageSettings.translations)
+                foreach (LanguageService.Language language in System.Enum.GetValues<LanguageService.Language>())
+                    Assert.False(string.IsNullOrEmpty(translation.GetValue(language)), translation.Key + " has no " + language + " text");
+        }
+
+        [Fact]
         public void SwitchingTheLanguageStoresItInTheSettingsAndTellsListeners()
         {
             int changes = 0;
