@@ -1,12 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using com.zenmerix.async;
+using quarefen.VSS.defaults;
 using RentaBex.PlayReal.Plugin.Network;
+using TMPro;
+using TorveLix.Perudo;
 using TorveLix.Perudo.Game;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -101,6 +107,60 @@ namespace Perudo.Tests.Online
             Service<OnlineGameService>().CheckGameToResume(games => offered = games);
             RunUntil(() => offered != null);
             return offered;
+        }
+
+        /// <summary>
+        /// The app started again as at boot, with a popup template as the boot scene would hold it (its
+        /// texts and buttons as children), and the running game offered as the main menu does; the
+        /// resume popup that the app shows.
+        /// </summary>
+        private (ApplicationManager app, PopupView popup) ResumePopupAtStart(Action<bool> onHandled)
+        {
+            Relaunch();
+            ApplicationManager app = Program.Boot();
+            RunUntil(() => app.CurrentState == ApplicationState.Intro);
+            var template = new GameObject("Popup");
+            app.popupTemplate = template.AddComponent<PopupView>();
+            foreach (FieldInfo field in typeof(PopupView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                         .Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
+            {
+                var part = new GameObject(field.Name, field.FieldType);
+                part.transform.SetParent(template.transform, false);
+                field.SetValue(app.popupTemplate, part.GetComponent(field.FieldType));
+            }
+            GamesToResume().Values.Single()(false, onHandled);
+            return (app, app.GetComponentInChildren<PopupView>());
+        }
+
+        private static T Part<T>(PopupView popup, string name) =>
+            (T)typeof(PopupView).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup);
+
+        [Fact]
+        public void AtStartThePlayerResumesOrForfeitsThroughTheResumePopup()
+        {
+            ARoundPlayed();
+            var forfeits = new List<GameForfeitedRequest>();
+            bob.GameForfeitedEvent += forfeits.Add;
+
+            bool? resumed = null;
+            (ApplicationManager app, PopupView popup) = ResumePopupAtStart(accepted => resumed = accepted);
+            LanguageService lang = Service<LanguageService>();
+            Assert.Equal(lang.GetString("resume_active"), Part<TMP_Text>(popup, "message").text);
+            Assert.Equal(lang.GetString("forfeit_game"), Part<TMP_Text>(popup, "noText").text);
+            Assert.False(Part<Button>(popup, "closeButton").gameObject.activeSelf);
+            Part<Button>(popup, "yesButton").OnPointerClick(null);
+            Assert.True(resumed);
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.Equal(ApplicationState.Game, app.CurrentState);
+            Assert.Equal(game.gameId, Service<OnlineGameService>().CurrentGame.gameId);
+            Assert.Empty(forfeits);
+
+            resumed = null;
+            (_, popup) = ResumePopupAtStart(accepted => resumed = accepted);
+            Part<Button>(popup, "noButton").OnPointerClick(null);
+            RunUntil(() => forfeits.Count == 1);
+            Assert.False(resumed);
+            Assert.Empty(GamesToResume());
         }
 
         [Fact]

@@ -1,6 +1,8 @@
-// In-house framework: the stock popups. Nothing is drawn: a popup keeps what it was prepared with,
-// and its buttons (or a test) answer it through Submit/Cancel.
-using quarefen.VSS;
+// In-house framework: the stock popups. Nothing is drawn: a popup writes what it was prepared with into
+// its texts and shows the buttons of its type, and its buttons answer it through Submit/Cancel.
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace quarefen.VSS.defaults
 {
@@ -27,6 +29,35 @@ namespace quarefen.VSS.defaults
     /// <summary>Answers true (yes / ok) or false (no) through Submit, or a dismissal through Cancel.</summary>
     public class PopupView : FormView<PopupViewData, bool>
     {
+        [SerializeField] TextMeshProUGUI title = null;
+        [SerializeField] TextMeshProUGUI message = null;
+        [SerializeField] TextMeshProUGUI yesText = null;
+        [SerializeField] TextMeshProUGUI noText = null;
+        [SerializeField] Button yesButton = null;
+        [SerializeField] Button noButton = null;
+        [SerializeField] Button closeButton = null;
+
+        private void Awake()
+        {
+            yesButton.onClick.AddListener(() => Submit(true));
+            noButton.onClick.AddListener(() => Submit(false));
+            closeButton.onClick.AddListener(Cancel);
+        }
+
+        public override void Prepare(PopupViewData data)
+        {
+            base.Prepare(data);
+            title.text = data.titleText;
+            message.text = data.message;
+            yesText.text = data.yesText;
+            noText.text = data.noText;
+
+            PopupType type = data.popupType;
+            yesButton.gameObject.SetActive(type != PopupType.loading && type != PopupType.cancelableLoading);
+            noButton.gameObject.SetActive(type == PopupType.dialog || type == PopupType.cancelableDialog);
+            closeButton.gameObject.SetActive(type == PopupType.cancelableAlert || type == PopupType.cancelableDialog
+                                             || type == PopupType.cancelableLoading);
+        }
     }
 
     public class InputPopupViewData
@@ -40,5 +71,28 @@ namespace quarefen.VSS.defaults
     /// <summary>Hands back the typed text through Submit, or a dismissal through Cancel.</summary>
     public class PopupInputView : FormView<InputPopupViewData, string>
     {
+        [SerializeField] TextMeshProUGUI title = null;
+        [SerializeField] TextMeshProUGUI message = null;
+        [SerializeField] TextMeshProUGUI placeholder = null;
+        [SerializeField] TextMeshProUGUI validateText = null;
+        [SerializeField] TMP_InputField input = null;
+        [SerializeField] Button validateButton = null;
+        [SerializeField] Button closeButton = null;
+
+        private void Awake()
+        {
+            validateButton.onClick.AddListener(() => Submit(input.text));
+            closeButton.onClick.AddListener(Cancel);
+        }
+
+        public override void Prepare(InputPopupViewData data)
+        {
+            base.Prepare(data);
+            title.text = data.titleText;
+            message.text = data.message;
+            placeholder.text = data.placeholder;
+            validateText.text = data.validateText;
+            input.text = string.Empty;
+        }
     }
 }
