@@ -1,7 +1,7 @@
 // Stand-in for Unity's rendering and animation components (not Unity's code), written from the game's
 // callers: nothing is drawn; Sprite, Material, MeshRenderer, Camera, Canvas, CanvasGroup and Animator
-// hold their values (an Animator keeps its bool and trigger parameters), and GUILayout draws
-// no button, so none is ever pressed.
+// hold their values (an Animator keeps its bool and trigger parameters; no state machine runs, so no
+// StateMachineBehaviour is ever called), and GUILayout draws no button, so none is ever pressed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -137,6 +137,18 @@ namespace UnityEngine
 
         public void SetBool(int id, bool value) => parameters[id] = value;
         public void SetTrigger(int id) => parameters[id] = true;
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public int shortNameHash { get; }
+    }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+        }
     }
 
     /// <summary>Immediate-mode GUI: nothing is drawn, so no button is ever pressed.</summary>

@@ -1,6 +1,6 @@
 // In-house framework: relays the end of an Animator's states to code. It sits beside the Animator;
-// the state machine calls EndState with the hash of the state it leaves, and the callbacks subscribed
-// to that hash run.
+// the EndStateBehaviour of a state calls EndState with the hash of the state it leaves, and the
+// callbacks subscribed to that hash run.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,7 +23,7 @@ namespace quarefen.tools.animation
                 endStateCallbacks[stateHash] = callbacks - callback;
         }
 
-        /// <summary>The state with this hash has ended (called by the animator's state machine).</summary>
+        /// <summary>The state with this hash has ended (called by the state's EndStateBehaviour).</summary>
         public void EndState(int stateHash)
         {
             if (endStateCallbacks.TryGetValue(stateHash, out Action callbacks)) callbacks?.Invoke();
