@@ -92,7 +92,6 @@ namespace quarefen.VSS.defaults
             message.text = data.message;
             placeholder.text = data.placeholder;
             validateText.text = data.validateText;
-            input.text = string.Empty;
         }
     }
 }
