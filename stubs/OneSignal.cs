@@ -9,8 +9,6 @@ public static class OneSignal
 {
     public enum OSInFocusDisplayOption
     {
-        /// <summary>Not set by the app.</summary>
-        None,
         Notification
     }
 

@@ -41,10 +41,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class TextAreaAttribute : PropertyAttribute
     {
-        public TextAreaAttribute()
-        {
-        }
-
         public TextAreaAttribute(int minLines, int maxLines)
         {
         }
@@ -62,7 +58,5 @@ namespace UnityEngine
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
-        public string fileName { get; set; }
-        public int order { get; set; }
     }
 }

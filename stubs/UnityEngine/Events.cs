@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 
     public delegate void UnityAction<T0>(T0 arg0);
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase
@@ -16,7 +14,6 @@ namespace UnityEngine.Events
         internal readonly List<object> listeners = new List<object>();
 
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetListenerCount() => listeners.Count;
 
         protected IEnumerable<T> Listeners<T>()
         {
@@ -27,7 +24,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -38,7 +34,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -46,21 +41,9 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (UnityAction<T0, T1> l in Listeners<UnityAction<T0, T1>>()) l(arg0, arg1);
-        }
-    }
-
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1, T2> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {

@@ -1,6 +1,6 @@
 // Stand-in for Unity's MonoBehaviour and coroutines (not Unity's code): Start before the first Update,
 // coroutines that wait on null, WaitForSeconds (scaled), WaitForSecondsRealtime, WaitForEndOfFrame, a
-// nested IEnumerator or Coroutine, a CustomYieldInstruction or an AsyncOperation; Invoke by name.
+// nested IEnumerator or Coroutine, a CustomYieldInstruction or an AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         internal bool started;
         private readonly List<Coroutine> routines = new List<Coroutine>();
-
-        public bool useGUILayout { get; set; } = true;
 
         internal void CallStart()
         {
@@ -56,17 +54,6 @@ namespace UnityEngine
                 co.Step();
                 if (co.done) routines.Remove(co);
             }
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            StartCoroutine(InvokeLater(methodName, time));
-        }
-
-        private IEnumerator InvokeLater(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Message(methodName);
         }
     }
 

@@ -27,8 +27,6 @@ namespace UnityEngine
             set => objectName = value;
         }
 
-        public int GetInstanceID() => id;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public override bool Equals(object other) => ReferenceEquals(this, other);
@@ -52,22 +50,6 @@ namespace UnityEngine
         {
             if (IsNull(obj) || Host.toDestroy.Contains(obj)) return;
             Host.toDestroy.Add(obj);
-        }
-
-        public static void Destroy(Object obj, float delay)
-        {
-            if (IsNull(obj)) return;
-            float at = Time.time + delay;
-            Action check = null;
-            check = () =>
-            {
-                if (Time.time >= at)
-                {
-                    Host.OnFrame -= check;
-                    Destroy(obj);
-                }
-            };
-            Host.OnFrame += check;
         }
 
         public static void DestroyImmediate(Object obj) => DestroyNow(obj);
@@ -107,32 +89,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
             => (T)Clone(original, parent, worldPositionStays);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            T clone = (T)Clone(original, null, false);
-            Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T clone = (T)Clone(original, parent, false);
-            Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            if (t != null)
-            {
-                t.position = position;
-                t.rotation = rotation;
-            }
-            return clone;
-        }
-
-        public static Object Instantiate(Object original) => Clone(original, null, false);
 
         private static Object Clone(Object original, Transform parent, bool worldPositionStays)
         {
@@ -211,10 +167,6 @@ namespace UnityEngine
         internal bool activeSelfField = true;
         internal Scene sceneField;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -233,10 +185,8 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelfField;
         public bool activeInHierarchy => !destroyed && activeSelfField && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public Scene scene => transform.root.gameObject.sceneField;
         public string tag { get; set; } = "Untagged";
 
         public void SetActive(bool value)
@@ -390,7 +340,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public bool CompareTag(string value) => gameObject.CompareTag(value);
 

@@ -18,12 +18,6 @@ namespace UnityEngine
         {
         }
 
-        public Material(Material source)
-        {
-            m_Color = source.m_Color;
-            name = source.name;
-        }
-
         public Color color
         {
             get => m_Color;

@@ -17,9 +17,7 @@ namespace UnityEngine.SceneManagement
     {
         internal int handle;
 
-        public string name => SceneManager.NameOf(handle);
         public bool isLoaded => SceneManager.loaded.ContainsKey(handle);
-        public bool IsValid() => handle != 0;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -36,7 +34,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         internal static readonly Dictionary<int, string> loaded = new Dictionary<int, string>();
-        private static readonly Dictionary<int, string> names = new Dictionary<int, string>();
         private static int nextHandle = 1;
         private static Scene active;
         internal static Scene dontDestroyScene;
@@ -56,12 +53,9 @@ namespace UnityEngine.SceneManagement
         private static Scene Create(string name)
         {
             var scene = new Scene { handle = nextHandle++ };
-            names[scene.handle] = name;
             loaded[scene.handle] = name;
             return scene;
         }
-
-        internal static string NameOf(int handle) => names.TryGetValue(handle, out string n) ? n : null;
 
 
         public static Scene GetActiveScene() => active;
@@ -77,8 +71,6 @@ namespace UnityEngine.SceneManagement
             active = scene;
             return true;
         }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Load(sceneName, mode);
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -112,8 +104,6 @@ namespace UnityEngine.SceneManagement
             });
             return op;
         }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 
         private static void Unload(Scene scene)
         {

@@ -22,7 +22,6 @@ namespace UnityEngine
 
         public Transform root => parentField == null ? this : parentField.root;
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 lossyScale => parentField == null ? localScale : Vector3.Scale(parentField.lossyScale, localScale);
 
@@ -38,21 +37,11 @@ namespace UnityEngine
             set => localPosition = parentField == null ? value : parentField.InverseTransformPoint(value);
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 localEulerAngles
         {
             get => localRotation.eulerAngles;
             set => localRotation = Quaternion.Euler(value);
         }
-
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p) => rotation * Vector3.Scale(lossyScale, p) + position;
 

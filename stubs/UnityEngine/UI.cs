@@ -37,8 +37,6 @@ namespace UnityEngine.UI
             get => m_Color;
             set => m_Color = value;
         }
-
-        public RectTransform rectTransform => (RectTransform)transform;
     }
 
     public class MaskableGraphic : Graphic
@@ -206,7 +204,6 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
             PreferredSize
         }
 
