@@ -1,11 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using RentaBex.PlayReal.Server;
 using TorsaNix.Server;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
+using TorveLix.Perudo.PerudoServices.SSO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Perudo.Tests
@@ -28,10 +31,12 @@ namespace Perudo.Tests
             Amplitude.Instance.UserProperties.Clear();
             UnityEngine.Purchasing.StandInStore.Pays = false;
             Program.BootAudio();
+            SceneManager.sceneLoaded += HoldSignInView;
         }
 
         public virtual void Dispose()
         {
+            SceneManager.sceneLoaded -= HoldSignInView;
             Host.Reset();
             quarefen.VSS.Services.Reset();
         }
@@ -51,16 +56,44 @@ namespace Perudo.Tests
 
         /// <summary>
         /// Starts a sign-in from the menu and runs until the gate has asked the SSO handler for
-        /// credentials (the start event is sent then); the answer of LoginAndGetProfile goes to result.
+        /// credentials and the sign-in view is open; the answer of LoginAndGetProfile goes to result.
         /// </summary>
         protected static void OpenSignIn(Action<bool> result)
         {
             int starts = Amplitude.Instance.Events.Count(e => e.Key == "CONNECT_TORSANIX_START");
             Service<ProfileService>().LoginAndGetProfile(result, ConnectPath.organic, true);
-            RunUntil(() => Amplitude.Instance.Events.Count(e => e.Key == "CONNECT_TORSANIX_START") > starts);
+            RunUntil(() => Amplitude.Instance.Events.Count(e => e.Key == "CONNECT_TORSANIX_START") > starts
+                           && UnityEngine.Object.FindObjectOfType<SingleSignOnView>());
         }
 
-        /// <summary>Signs in through the SSO handler with these credentials, as the sign-in view does.</summary>
+        /// <summary>
+        /// The SingleSignOn scene holds its root sign-in view when it loads, as the authored scene does:
+        /// its popups and their parts are children set in their serialized fields, awake once all are set.
+        /// </summary>
+        private static void HoldSignInView(Scene scene, LoadSceneMode mode)
+        {
+            if (scene != SceneManager.GetSceneByName("SingleSignOn")) return;
+            Scene active = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            Part(typeof(SingleSignOnView), "SingleSignOnView", null);
+            SceneManager.SetActiveScene(active);
+        }
+
+        /// <summary>A part of an authored scene: a component of this type whose serialized component fields hold built children.</summary>
+        protected static Component Part(Type type, string name, Transform parent)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            Component part = go.AddComponent(type);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                         .Where(f => f.IsDefined(typeof(SerializeField)) && typeof(Component).IsAssignableFrom(f.FieldType)))
+                field.SetValue(part, Part(field.FieldType, field.Name, go.transform));
+            go.SetActive(true);
+            return part;
+        }
+
+        /// <summary>Signs in with these credentials while the sign-in view is open, as its password popup does.</summary>
         protected static void SignIn(string loginOrEmail, string password)
         {
             bool? loggedIn = null;

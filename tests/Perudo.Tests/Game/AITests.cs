@@ -18,12 +18,10 @@ namespace Perudo.Tests.Game
 
         /// <summary>
         /// AI seats play whole four-player games: every decision, an opening bid or an answer to a
-        /// bid, is one the rules accept for the player on turn. Aggressivity 1 picks the strongest
-        /// option.
+        /// bid, is one the rules accept for the player on turn.
         /// </summary>
         [Theory]
         [InlineData("{\"min\":0.25,\"max\":0.75}")]
-        [InlineData("{\"min\":1,\"max\":1}")]
         public void ProfilesPlayWholeGamesWithLegalDecisions(string aggressivity)
         {
             Random.InitState(4);

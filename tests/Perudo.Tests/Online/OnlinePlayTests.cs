@@ -120,15 +120,7 @@ namespace Perudo.Tests.Online
             Relaunch();
             ApplicationManager app = Program.Boot();
             RunUntil(() => app.CurrentState == ApplicationState.Intro);
-            var template = new GameObject("Popup");
-            app.popupTemplate = template.AddComponent<PopupView>();
-            foreach (FieldInfo field in typeof(PopupView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                         .Where(f => typeof(Component).IsAssignableFrom(f.FieldType)))
-            {
-                var part = new GameObject(field.Name, field.FieldType);
-                part.transform.SetParent(template.transform, false);
-                field.SetValue(app.popupTemplate, part.GetComponent(field.FieldType));
-            }
+            app.popupTemplate = (PopupView)Part(typeof(PopupView), "Popup", null);
             GamesToResume().Values.Single()(false, onHandled);
             return (app, app.GetComponentInChildren<PopupView>());
         }

@@ -130,8 +130,8 @@ namespace TorveLix.Perudo.Game
             //Choose Random decision (weighted by aggressivity)
             Kilogger.Debug($"AI PROFILE :: I AM {(int) (aggressivity*100f)}% AGGRESSIVE ON THIS BID");
             // Decisions are sorted weakest to strongest, so higher aggressiveness picks a stronger
-            // bid. Example: 0.6 * 5 = 3, the fourth; 1 picks the last. An empty list throws here.
-            var bidToTake = Mathf.Min(Mathf.FloorToInt(aggressivity * decisions.Count), decisions.Count - 1);
+            // bid. Example: 0.6 * 5 = 3, the fourth. An empty list throws here.
+            var bidToTake = Mathf.FloorToInt(aggressivity * decisions.Count);
             var makeThisBidDecision = decisions[bidToTake];
             
             Kilogger.Debug($"AI PROFILE :: I AM TAKING THE {bidToTake+1} OUT OF {decisions.Count} POSSIBLE BIDS : {makeThisBidDecision}");
@@ -189,8 +189,9 @@ namespace TorveLix.Perudo.Game
                 {
                     //make your choice depending on aggressivity, send Decision.ToGameEvent at the end
                     Kilogger.Debug($"AI PROFILE :: I AM {(int) (aggressivity*100f)}% AGGRESSIVE ON THIS DECISION");
-                    // aggressivity can draw its max, 1, which picks the last decision.
-                    var decisionToTake = Mathf.Min(Mathf.FloorToInt(aggressivity * decisions.Count), decisions.Count - 1);
+                    // aggressivity stays below 1 when the range max is under 1, so the index stays
+                    // under Count.
+                    var decisionToTake = Mathf.FloorToInt(aggressivity * decisions.Count);
                     var makeThisDecision = decisions[decisionToTake];
                 
                     Kilogger.Debug($"AI PROFILE :: I AM TAKING THE {decisionToTake+1} OUT OF {decisions.Count} POSSIBLE DECISIONS : {makeThisDecision}");

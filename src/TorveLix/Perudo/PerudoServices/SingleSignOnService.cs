@@ -189,8 +189,7 @@ namespace TorveLix.Perudo.PerudoServices
         /// </summary>
         private void DestroySSOView()
         {
-            if (!SSOView)
-                return;
+            // Expects SSOView to be set; calling it without an open view throws.
             SSOView.Hide();
             GameObject.Destroy(SSOView.gameObject);
             SSOView = null;
@@ -457,6 +456,8 @@ namespace TorveLix.Perudo.PerudoServices
         {
             Kilogger.Debug("SSO SERVICE :: ABORT");
             
+            // Throws if no view is open, and in that case neither the stop event nor the gate
+            // abort happen.
             DestroySSOView();
             
             AnalyticsService analyticsService = Services.Instance.GetService<AnalyticsService>();
