@@ -1,8 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using RentaBex.PlayReal.Plugin.Network;
 using TorsaNix.Foundation;
 using TorveLix.Perudo.Menu.Online;
+using TorveLix.Perudo;
 using TorveLix.Perudo.PerudoServices;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -96,6 +101,59 @@ namespace Perudo.Tests.Online
             Assert.NotNull(Find(roster, bobId));
             Assert.False(Find(roster, bobId).IsConnected);
             Assert.NotNull(Find(roster, MyUserId));
+        }
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        /// <summary>
+        /// The lobby's players tab as its scene holds it (tab buttons with their animators, the empty
+        /// notice, a row template with its leagues), prepared and shown as the lobby does.
+        /// </summary>
+        private static LobbyPlayersView PlayersTab()
+        {
+            var tab = (LobbyPlayersView)Part(typeof(LobbyPlayersView), "Players", null);
+            foreach (string button in new[] { "playersButton", "buddiesButton", "ignoresButton" })
+                Field<Button>(tab, button).gameObject.AddComponent<Animator>();
+            typeof(LobbyPlayersView).GetField("noPlayers", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, new GameObject("noPlayers"));
+            var leagues = ScriptableObject.CreateInstance<PerudoLeagues>();
+            leagues.leagues = new List<PerudoLeague> { new PerudoLeague { minELO = int.MinValue } };
+            typeof(LobbyPlayerView).GetField("leagues", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field<LobbyPlayerView>(tab, "playerViewTemplate"), leagues);
+            tab.Prepare();
+            tab.Show();
+            return tab;
+        }
+
+        [Fact]
+        public void OfflinePlayersBuddiedOrIgnoredGetARowAndARowClickOpensItsCurrentPlayer()
+        {
+            SignIn("alice");
+            var (carol, carolId) = OtherPlayer("carol");
+            var (_, daveId) = OtherPlayer("dave");
+            LobbyPlayerList roster = EnterLobby();
+            PlayersService players = Service<PlayersService>();
+            LobbyPlayersView tab = PlayersTab();
+
+            players.AddBuddy(carolId);
+            players.AddIgnore(daveId);
+            RunUntil(() => Find(roster, daveId) != null);
+            Frames();
+            Field<Button>(tab, "buddiesButton").OnPointerClick(null);
+            Assert.True(tab.GetPlayerView(Find(roster, carolId)).gameObject.activeSelf);
+            Field<Button>(tab, "ignoresButton").OnPointerClick(null);
+            Assert.True(tab.GetPlayerView(Find(roster, daveId)).gameObject.activeSelf);
+
+            // Carol, no longer a buddy, enters the lobby: her row now shows a new roster entry.
+            players.RemoveBuddy(carolId);
+            RunUntil(() => Find(roster, carolId) == null);
+            carol.EnterLobbyRequest();
+            RunUntil(() => Find(roster, carolId) != null);
+            Frames();
+            int opened = 0;
+            Find(roster, carolId).OnToggleInfos += _ => opened++;
+            Field<Button>(tab, "playersButton").OnPointerClick(null);
+            Field<Button>(tab.GetPlayerView(Find(roster, carolId)), "button").OnPointerClick(null);
+            Assert.Equal(1, opened);
         }
     }
 }

@@ -74,6 +74,8 @@ namespace TorveLix.Perudo.Menu.Online
             }
         }
 
+        public LobbyPlayer LobbyPlayer => viewData;
+
         // ANIM
 
         public bool IsSelectable
@@ -132,6 +134,13 @@ namespace TorveLix.Perudo.Menu.Online
         /// </summary>
         public override void Prepare(LobbyPlayer player)
         {
+            // Unsubscribes from the previous player before base.Prepare swaps viewData.
+            if (viewData != null)
+            {
+                viewData.OnBuddyChange -= UpdateConnected;
+                viewData.OnConnectedChange -= UpdateConnected;
+            }
+
             base.Prepare(player);
 
             playerName.text = viewData.name;

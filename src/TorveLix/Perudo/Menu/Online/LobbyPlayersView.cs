@@ -202,8 +202,8 @@ namespace TorveLix.Perudo.Menu.Online
 
         void OnBuddyAdded(LobbyPlayer player)
         {
-            // Find returns null when no view has this id, and UpdateViewVisibility would then fail
-            // on the null view.
+            // A player with no row yet, e.g. an offline buddy, gets one first, so Find has a view.
+            this.UpdatePresents(new LobbyPlayerList { player });
             this.UpdateViewVisibility(this.playerViews.Find((view) => { return view.globalId == player.globalId; }));
             if (this.currentTab == DisplayedTab.Buddies)
             {
@@ -235,6 +235,7 @@ namespace TorveLix.Perudo.Menu.Online
 
         void OnIgnoreAdded(LobbyPlayer player)
         {
+            this.UpdatePresents(new LobbyPlayerList { player });
             this.UpdateViewVisibility(this.playerViews.Find((view) => { return view.globalId == player.globalId; }));
             if (this.currentTab == DisplayedTab.Ignores)
             {
@@ -354,9 +355,9 @@ namespace TorveLix.Perudo.Menu.Online
         {
             LobbyPlayerView playerView = Instantiate(playerViewTemplate, playerPanelsParent, false);
             playerView.Prepare(player);
-            // The click handler keeps the player object from creation, so later Prepare calls with
-            // a new object do not change what it toggles.
-            playerView.OnClick += () => { player.ToggleInfos(); };
+            // The click handler reads the row's current player, so a later Prepare with a new
+            // object changes what it toggles.
+            playerView.OnClick += () => { playerView.LobbyPlayer.ToggleInfos(); };
             playerView.gameObject.SetActive(true);
             return playerView;
         }
