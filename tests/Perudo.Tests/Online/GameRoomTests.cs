@@ -1,9 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using com.zenmerix.async;
 using RentaBex.PlayReal.Plugin.Network;
+using TorveLix.Perudo.Commons;
+using TorveLix.Perudo.Commons.Data;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -123,6 +128,53 @@ namespace Perudo.Tests.Online
             games.GameRoomLeaveGame();
             Assert.Null(games.CurrentGame);
             Assert.Empty(EnterLobby(carol));
+        }
+
+        private static FieldInfo Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// The game room as its scene holds it: the game panel with its player count sprites and without
+        /// the optional karma widget, two seats with the avatars.
+        /// </summary>
+        private static LobbyGameRoomView Room()
+        {
+            var room = (LobbyGameRoomView)Part(typeof(LobbyGameRoomView), "GameRoom", null);
+            var counts = ScriptableObject.CreateInstance<PlayerCountSprites>();
+            counts.sprites = new List<Sprite> { null };
+            object gameView = Field(room, "lobbyGameView").GetValue(room);
+            Field(gameView, "playerCountSprites").SetValue(gameView, counts);
+            Field(gameView, "karmaLevel").SetValue(gameView, null);
+            var seats = new List<GameRoomPlayerPanel>();
+            for (int i = 0; i < 2; i++)
+            {
+                var seat = (GameRoomPlayerPanel)Part(typeof(GameRoomPlayerPanel), "Seat", room.transform);
+                Field(seat, "avatarData").SetValue(seat, Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
+                seats.Add(seat);
+            }
+            Field(room, "playerPanels").SetValue(room, seats);
+            return room;
+        }
+
+        [Fact]
+        public void ARoomReusedAfterAReadyGameCanBeLeft()
+        {
+            InLobby();
+            LobbyGameRoomView room = Room();
+            var leave = (Button)Field(room, "leaveButton").GetValue(room);
+            OnlineGame first = Create(new OnlineGameSettings { gameName = "first", playersCount = 2 });
+            room.Prepare(first);
+            room.Show();
+            var (bob, bobId) = OtherPlayer("bob");
+            bob.LobbyJoinGameRequest(first.gameId, "", new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => !leave.gameObject.activeSelf);
+
+            int left = 0;
+            room.OnLeaveGameButton += () => left++;
+            room.Prepare(Create(new OnlineGameSettings { gameName = "second", playersCount = 2 }));
+            room.Show();
+            Seconds(1);
+            leave.OnPointerClick(null);
+            Assert.Equal(1, left);
         }
     }
 }

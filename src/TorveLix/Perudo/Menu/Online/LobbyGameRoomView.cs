@@ -52,9 +52,21 @@ namespace TorveLix.Perudo.Menu.Online
 
         public override void Prepare(OnlineGame data)
         {
+            // Unsubscribe from the previous game first, so a second Prepare, on the same game or
+            // another, leaves the handlers on this game only.
+            if (viewData != null)
+            {
+                viewData.Pregame_OnGameReady -= OnGameReadyToStart;
+                viewData.Pregame_OnPlayerAdded -= OnPlayerAdded;
+                viewData.Pregame_OnPlayerRemoved -= OnPlayerRemoved;
+                viewData.OnGameAborted -= GameAborted;
+            }
+
             base.Prepare(data);
 
-            // Re-enabled only when the info panel finishes entering in Show.
+            // Shown again in a room reused after a ready game, and re-enabled only when the info
+            // panel finishes entering in Show.
+            leaveButton.gameObject.SetActive(true);
             leaveButton.interactable = false;
 
             lobbyGameView.Prepare(new GameDetails
@@ -80,12 +92,6 @@ namespace TorveLix.Perudo.Menu.Online
                 default:
                     break;
             }
-
-            // Unsubscribe first so a second Prepare on the same game does not double the handlers.
-            viewData.Pregame_OnGameReady -= OnGameReadyToStart;
-            viewData.Pregame_OnPlayerAdded -= OnPlayerAdded;
-            viewData.Pregame_OnPlayerRemoved -= OnPlayerRemoved;
-            viewData.OnGameAborted -= GameAborted;
 
             viewData.Pregame_OnGameReady += OnGameReadyToStart;
             viewData.Pregame_OnPlayerAdded += OnPlayerAdded;
