@@ -134,9 +134,8 @@ namespace TorveLix.Perudo.Menu.Online
         }
 
         /// <summary>
-        /// The disconnect handler is subscribed here and unsubscribed only in GameRoom_ExitState. A
-        /// creation that fails without entering the game room leaves it subscribed, and a second
-        /// attempt adds it again.
+        /// The disconnect handler is subscribed here and unsubscribed in GameRoom_ExitState, or here
+        /// when the creation ends without entering the game room.
         /// </summary>
         private void Lobby_OnCreateGame(OnlineGameSettings gameSettings)
         {
@@ -151,6 +150,7 @@ namespace TorveLix.Perudo.Menu.Online
                     InvitationService iservice = Services.Instance.GetService<InvitationService>();
                     iservice.CreateInvitationalGame(gameSettings, success =>
                     {
+                        ssService.OnDisconnectedToSS -= OnDisconnected;
                         if (success)
                         {
                             loaderPopup.Hide();
@@ -173,6 +173,7 @@ namespace TorveLix.Perudo.Menu.Online
                     }
                     else
                     {
+                        ssService.OnDisconnectedToSS -= OnDisconnected;
                         loaderPopup.Prepare(new PopupViewData() { popupType = PopupType.cancelableAlert, titleText = ls.GetString("error"), message = ls.GetString("game_creation_fail"), yesText = ls.GetString("ok") });
                     }
                 });
