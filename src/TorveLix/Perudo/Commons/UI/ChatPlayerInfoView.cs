@@ -89,11 +89,14 @@ namespace TorveLix.Perudo.Commons.UI
 			 
 			base.Prepare(player);
 			playerName.text = player.name;
-			playerRank.text = "# " + player.Score;
+			playerRank.text = "# " + player.Rank;
 			playerGames.text = player.GamesCount.ToString();
 			playerScore.text = player.Score.ToString();
 
-			// Subscriptions for the new player are made only in OnEnable, not here.
+			// OnEnable only runs on activation, so an already active panel subscribes to the new
+			// player here.
+			if (isActiveAndEnabled)
+				OnEnable();
 			UpdateActions();
 		}
 
