@@ -3,6 +3,7 @@ using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
 using quarefen.VSS;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TorveLix.Perudo.Menu.Online
@@ -62,9 +63,9 @@ namespace TorveLix.Perudo.Menu.Online
 
         void UpdatePlayers(List<LobbyPlayer> players)
         {
-            // The list is replaced, so players only in the previous list keep their ShowPlayerInfo
-            // handler.
-            this.players = players;
+            // Players only in a previous list are kept, with their ShowPlayerInfo handler, so their
+            // earlier messages still open their info, and OnDestroy releases them all.
+            this.players = this.players.Union(players).ToList();
 
             this.players.ForEach((LobbyPlayer player) => {
                 player.OnToggleInfos -= ShowPlayerInfo;
