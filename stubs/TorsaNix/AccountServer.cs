@@ -35,6 +35,9 @@ namespace TorsaNix.Server
         private readonly List<int> passwordResets = new List<int>();
         private int nextUserId = 1;
 
+        /// <summary>For tests: the next game data read fails as a server error would (503).</summary>
+        public bool FailNextGameDataRead;
+
         private AccountServer() { }
 
         /// <summary>For tests: empties the server and drops the SDK's application object (gate, tokens, SSO handler).</summary>
@@ -49,6 +52,7 @@ namespace TorsaNix.Server
             s.scores.Clear();
             s.passwordResets.Clear();
             s.nextUserId = 1;
+            s.FailNextGameDataRead = false;
             CoreApplication.ResetInstance();
         }
 
@@ -160,6 +164,11 @@ namespace TorsaNix.Server
         internal Dictionary<string, string> GetGameData(string token, string game, out WebError error)
         {
             int userId = SignedInUser(token, out error);
+            if (error == null && FailNextGameDataRead)
+            {
+                FailNextGameDataRead = false;
+                error = ApiError(503, "API500", "server unavailable");
+            }
             return error != null ? null : GetGameData(userId, game);
         }
 

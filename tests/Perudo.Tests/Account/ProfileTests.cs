@@ -36,6 +36,22 @@ namespace Perudo.Tests.Account
         }
 
         [Fact]
+        public void AServerErrorOnLoadLeavesTheOnlineProfileAsItWas()
+        {
+            int userId = AccountServer.Instance.CreateAccount("ann", "ann@example.com", "secret1");
+            SignIn("ann", "secret1");
+            Profile.Cup = PerudoCupType.Kraken;
+            Assert.True(SaveProfile());
+
+            Relaunch();
+            AccountServer.Instance.FailNextGameDataRead = true;
+            Assert.True(LoadProfile());
+            UnityEngine.Host.Run(5);
+
+            Assert.Equal(((int)PerudoCupType.Kraken).ToString(), AccountServer.Instance.GetGameData(userId, "PeruBlack")["CUP"]);
+        }
+
+        [Fact]
         public void ProgressSetWithoutOtherChangesIsSavedToo()
         {
             int userId = AccountServer.Instance.CreateAccount("ann", "ann@example.com", "secret1");

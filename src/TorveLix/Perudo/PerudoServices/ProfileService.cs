@@ -225,12 +225,13 @@ namespace TorveLix.Perudo.PerudoServices
         /// <summary>
         /// Online profile present: merged with the local copy if one exists. Online profile
         /// missing: the default profile becomes this user's profile and is saved right away, online
-        /// and locally.
+        /// and locally. Online profile unreadable (a web error): the default profile is used but not
+        /// saved, so the stored one is not written over.
         /// </summary>
         void LoadPerudoProfileForAuthenticatedUser(System.Action callback)
         {
             Kilogger.Debug("PROFILE SERVICE :: LOAD PERUDO PROFILE OF AUTHENTICATED USER");
-            LoadOnlinePerudoProfile((onlineSuccess, onlineProfile) =>
+            LoadOnlinePerudoProfile((onlineSuccess, onlineProfile, onlineError) =>
             {
                 if (onlineSuccess)
                 {
@@ -266,8 +267,9 @@ namespace TorveLix.Perudo.PerudoServices
                     {
                         Kilogger.Debug("PROFILE SERVICE :: TAKING DEFAULT PROFILE AS USER PROFILE");
                         profile.SetPerudoProfile(defaultProfile);
-                        // Marked modified so SaveProfile does not skip the write.
-                        profile.HasModifications = true;
+                        // Marked modified so SaveProfile does not skip the write; after a web error
+                        // it is left unmarked, so SaveProfile writes no profile.
+                        profile.HasModifications = onlineError == null;
 
                         SaveProfile(saveSuccess => {
 
@@ -538,9 +540,9 @@ namespace TorveLix.Perudo.PerudoServices
         #region ONLINE PROFILE
         /// <summary>
         /// Reports failure both on a web error and when the stored key-value pairs cannot be turned
-        /// into a profile.
+        /// into a profile; the web error, if any, is handed on.
         /// </summary>
-        void LoadOnlinePerudoProfile(System.Action<bool, PerudoProfile> callback)
+        void LoadOnlinePerudoProfile(System.Action<bool, PerudoProfile, TorsaNix.Web.WebError> callback)
         {
             Kilogger.Debug("PROFILE SERVICE :: LOAD ONLINE PROFILE");
             var getProfileEndpoint = new TorsaNix.RestApi.GetGameDataEndpoint(
@@ -554,14 +556,14 @@ namespace TorveLix.Perudo.PerudoServices
                 {
                     Kilogger.Error("PROFILE SERVICE :: ONLINE PROFILE LOAD ERROR " + error);
                     if (callback != null)
-                        callback(false, null);
+                        callback(false, null, error);
                 }
                 else
                 {
                     var profile = PerudoProfile.CreateFromKeyValuePairs(keyValuePairs);
 
                     if (callback != null)
-                        callback(profile != null, profile);
+                        callback(profile != null, profile, null);
                 }
             });
         }
