@@ -18,6 +18,7 @@ namespace Perudo.Tests.Account
 
             Profile.Avatar = PerudoAvatar.mary_read;
             Profile.Cup = PerudoCupType.Kraken;
+            Profile.LastMapIndex = 3;
             Assert.True(SaveProfile());
             Assert.Equal(((int)PerudoCupType.Kraken).ToString(), AccountServer.Instance.GetGameData(userId, "PeruBlack")["CUP"]);
 
@@ -33,6 +34,7 @@ namespace Perudo.Tests.Account
             Assert.Equal(guid, Profile.PlayerGUID);
             Assert.Equal(PerudoAvatar.mary_read, Profile.Avatar);
             Assert.Equal(PerudoCupType.Kraken, Profile.Cup);
+            Assert.Equal(3, Profile.LastMapIndex);
         }
 
         [Fact]

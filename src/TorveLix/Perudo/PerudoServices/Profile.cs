@@ -750,6 +750,7 @@ namespace TorveLix.Perudo.PerudoServices
             toReturn.Add(CUP, ((int)cup).ToString());
             toReturn.Add(DICE, ((int)dice).ToString());
             toReturn.Add(MAP_INDEX, mapIndex.ToString());
+            toReturn.Add(LAST_MAP_INDEX, lastMapIndex.ToString());
             toReturn.Add(LAST_LOG_READ, lastLogRead.ToString());
             toReturn.Add(UNLOCKED_ITEMS, JsonUtility.ToJson(unlockedItems));
             toReturn.Add(TUTORIAL_COMPLETION, tutorialCompletion.ToString());
