@@ -1,7 +1,10 @@
 using System.Linq;
+using TMPro;
 using TorsaNix.OAuth2;
 using TorsaNix.Server;
 using TorveLix.Perudo.PerudoServices;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Account
@@ -38,6 +41,36 @@ namespace Perudo.Tests.Account
             Assert.Equal(session, stop["signin_session_id"]);
             Assert.Equal(true, stop["is_signin_complete"]);
         }
+
+        [Fact]
+        public void TheViewSignsANewAccountInOnceItsVerifyMailAlertIsConfirmed()
+        {
+            bool? loggedIn = null;
+            OpenSignIn(ok => loggedIn = ok);
+
+            Click("popupView", "noButton");
+            InView<TMP_InputField>("emailForNewAccount", "mailInput").text = "ann@example.com";
+            Click("emailForNewAccount", "okButton");
+            RunUntil(() => InView<Button>("emailForNewAccount", "okButton") == null);
+            InView<TMP_InputField>("loginAndPasswordForNewAccount", "login").text = "ann";
+            InView<TMP_InputField>("loginAndPasswordForNewAccount", "password").text = "secret1";
+            Click("loginAndPasswordForNewAccount", "okButton");
+            RunUntil(() => AccountServer.Instance.FindAccount("ann") != null);
+            UnityEngine.Host.Run(5);
+
+            Assert.Null(loggedIn);
+            Assert.Equal(Service<LanguageService>().GetString("verify_mail"), InView<TextMeshProUGUI>("popupView", "message")?.text);
+            Click("popupView", "yesButton");
+            RunUntil(() => loggedIn.HasValue);
+            Assert.True(loggedIn.Value);
+            Assert.Equal("ann", Profile.UserName);
+        }
+
+        /// <summary>The open sign-in view's part of this name under the part named parent, or null while hidden.</summary>
+        private static T InView<T>(string parent, string name) where T : Component =>
+            UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.name == name && c.transform.parent.name == parent);
+
+        private static void Click(string parent, string name) => InView<Button>(parent, name).onClick.Invoke();
 
         [Fact]
         public void AWrongPasswordIsRefusedAndTheRightOneThenSignsIn()

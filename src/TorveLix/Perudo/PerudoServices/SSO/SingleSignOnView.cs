@@ -153,8 +153,8 @@ namespace TorveLix.Perudo.PerudoServices.SSO
         }
 
         /// <summary>
-        /// Creates the account on the server. On success it signs in straight away with the email
-        /// and the new password, so the user does not have to log in separately.
+        /// Creates the account on the server. On success, once its alert is confirmed, it signs in
+        /// with the email and the new password, so the user does not have to log in separately.
         /// </summary>
         private void SubscribeUser(string email, bool newsletter, string login, string password)
         {
@@ -173,12 +173,10 @@ namespace TorveLix.Perudo.PerudoServices.SSO
                         message = ls.GetString("verify_mail"),
                         yesText = ls.GetString("ok"),
                     });
-                    // The success alert is shown just before AuthenticateUser, whose wait popup
-                    // then replaces it on the shared popupView.
-                    popupView.Show();
+                    // AuthenticateUser runs once the success alert is confirmed, so its wait popup
+                    // does not replace the alert on the shared popupView.
+                    popupView.Show(ok => AuthenticateUser(email, password));
                     loginAndPasswordForNewAccount.Hide();
-
-                    AuthenticateUser(email, password);
                 }
                 else
                 {
