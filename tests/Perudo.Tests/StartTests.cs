@@ -20,6 +20,7 @@ namespace Perudo.Tests
             var appBoot = Amplitude.Instance.Events.Single(e => e.Key == "APP_BOOT");
             Assert.Equal("boot", appBoot.Value["launch_method"]);
             Assert.Equal("GooglePlay", appBoot.Value["first_party"]);
+            Assert.Equal((int)System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).TotalMinutes, appBoot.Value["timezone_client"]);
         }
     }
 }

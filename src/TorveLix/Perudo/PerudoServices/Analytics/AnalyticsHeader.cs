@@ -47,10 +47,10 @@ namespace TorveLix.Perudo.PerudoServices.Analytics
         {
             var spanU =  System.TimeSpan.Zero;
 
-            // Local offset from UTC, taken from two clock reads made a moment apart. The cast on
-            // the next line truncates toward zero.
+            // Local offset from UTC, taken from two clock reads made a moment apart, so it is
+            // rounded to the nearest whole minute.
             spanU = System.DateTime.Now - System.DateTime.UtcNow;
-            this.timezone_client = (int)spanU.TotalMinutes + 1;
+            this.timezone_client = (int)Math.Round(spanU.TotalMinutes);
         }
 
 
