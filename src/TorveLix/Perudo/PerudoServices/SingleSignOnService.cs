@@ -47,6 +47,11 @@ namespace TorveLix.Perudo.PerudoServices
         private ConnectPath connectPath = ConnectPath.automatic;
 
         /// <summary>
+        /// The path of the current request, kept for its stop events after connectPath is reset.
+        /// </summary>
+        private ConnectPath SSOSessionPath = ConnectPath.automatic;
+
+        /// <summary>
         /// Bool for when the OAuthGate event OnDisplaySSO is triggered, but we dont want to display the SSO, because
         /// we're just doing background id checks and such !
         /// </summary>
@@ -131,6 +136,7 @@ namespace TorveLix.Perudo.PerudoServices
             // A new id for every request, so start, stop and account events from one sign-in
             // attempt share it.
             SSOSessionId = Guid.NewGuid().ToString();
+            SSOSessionPath = connectPath;
 
             if (displaySSO)
             {
@@ -289,7 +295,7 @@ namespace TorveLix.Perudo.PerudoServices
                     AnalyticsService analyticsService = Services.Instance.GetService<AnalyticsService>();
                     analyticsService.SendEvent(new ConnectTorsanixStop()
                     {
-                        connectPath = connectPath,
+                        connectPath = SSOSessionPath,
                         isSigninComplete = true,
                         lastError = LastError.no_error,
                         resetPassword = false,
@@ -422,7 +428,7 @@ namespace TorveLix.Perudo.PerudoServices
                             // both cases.
                             analyticsService.SendEvent(new ConnectTorsanixStop()
                             {
-                                connectPath = connectPath,
+                                connectPath = SSOSessionPath,
                                 isSigninComplete = false,
                                 lastError = LastError.no_error,
                                 resetPassword = true,
@@ -463,7 +469,7 @@ namespace TorveLix.Perudo.PerudoServices
             AnalyticsService analyticsService = Services.Instance.GetService<AnalyticsService>();
             analyticsService.SendEvent(new ConnectTorsanixStop()
             {
-                connectPath = connectPath,
+                connectPath = SSOSessionPath,
                 isSigninComplete = false,
                 lastError = LastError.no_error,
                 resetPassword = false,
