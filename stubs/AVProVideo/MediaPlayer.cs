@@ -1,11 +1,11 @@
 // Stand-in for the AVPro Video player (not its code), written from VideoView: a MediaPlayer component
-// with a video path, its control (Play, CloseVideo) and its events, and DisplayUGUI, the UI graphic that
-// shows the picture (only its colour is used). Nothing is decoded or drawn: a video lasts a short virtual
-// time (MediaPlayer.Duration, unscaled seconds). The first time the player is active with a path set,
-// it opens that video by itself and raises ReadyToPlay (VideoView sets the path and waits for that
-// event). Play raises Started on the next frame and FinishedPlaying once the duration has passed,
-// opening the video first (ReadyToPlay) when none is open. CloseVideo ends it and raises nothing more.
-// Events are raised from the player's Update, so only while its object is active.
+// with a video location and path, OpenVideoFromFile, its control (Play, CloseVideo) and its events, and
+// DisplayUGUI, the UI graphic that shows the picture (only its colour is used). Nothing is decoded or
+// drawn: a video lasts a short virtual time (MediaPlayer.Duration, unscaled seconds). The first time the
+// player is active with a path set, it opens that video by itself; OpenVideoFromFile opens one at any
+// time; opening raises ReadyToPlay. Play raises Started on the next frame and FinishedPlaying once the
+// duration has passed, opening the video first (ReadyToPlay) when none is open. CloseVideo ends it and
+// raises nothing more. Events are raised from the player's Update, so only while its object is active.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -43,6 +43,13 @@ namespace RenderHeads.Media.AVProVideo
             Finished
         }
 
+        public enum FileLocation
+        {
+            RelativeToStreamingAssetsFolder
+        }
+
+        public FileLocation m_VideoLocation = FileLocation.RelativeToStreamingAssetsFolder;
+
         public string m_VideoPath;
 
         public MediaPlayerEvent Events = new MediaPlayerEvent();
@@ -79,6 +86,17 @@ namespace RenderHeads.Media.AVProVideo
                     }
                     break;
             }
+        }
+
+        /// <summary>Opens the video at the path (ReadyToPlay follows), playing it once ready with autoPlay.</summary>
+        public bool OpenVideoFromFile(FileLocation location, string path, bool autoPlay = true)
+        {
+            m_VideoLocation = location;
+            m_VideoPath = path;
+            if (string.IsNullOrEmpty(path)) return false;
+            state = State.Opening;
+            playWhenReady = autoPlay;
+            return true;
         }
 
         void IMediaControl.Play()

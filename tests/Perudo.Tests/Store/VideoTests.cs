@@ -52,5 +52,29 @@ namespace Perudo.Tests.Store
             Assert.True(view.IsFinished);
             Assert.False(view.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void TheViewPlaysAgainAndTwoSkipTapsEndItOnce()
+        {
+            LoadProfile();
+            var videos = ScriptableObject.CreateInstance<PerudoVideos>();
+            videos.videos = new List<PerudoVideoData> { new PerudoVideoData { type = PerudoVideo.Video1, path = "Videos/Intro.mp4", mapIndex = 0 } };
+            VideoView view = BuildView(videos);
+            bool ended = false;
+            view.Play(null, () => ended = true);
+            RunUntil(() => ended);
+
+            // The map replays a video on the view that the intro used.
+            var steps = new List<string>();
+            view.Play(() => steps.Add("started"), () => steps.Add("ended"));
+            RunUntil(() => steps.Contains("started"));
+            Button skip = view.GetComponentInChildren<Button>();
+            skip.OnPointerClick(null);
+            skip.OnPointerClick(null);
+            RunUntil(() => steps.Contains("ended"));
+            Host.Run(30);
+
+            Assert.Equal(new[] { "started", "ended" }, steps);
+        }
     }
 }

@@ -77,11 +77,12 @@ namespace TorveLix.Perudo.Menu.UI
             group.DOFade(1f, fadesDuration);
             loading.gameObject.SetActive(true);
 
-            // Setting the path alone does not load the video here. Playback starts only when a
+            // The video is opened once the listener is set. Playback starts only when its
             // ReadyToPlay event arrives.
             player.m_VideoPath = videos[type].path;
             player.Events.RemoveAllListeners();
             player.Events.AddListener(OnPlayerEvent);
+            player.OpenVideoFromFile(player.m_VideoLocation, player.m_VideoPath, false);
         }
 
         void OnPlayerEvent(MediaPlayer mp, MediaPlayerEvent.EventType et, ErrorCode errorCode)
@@ -123,7 +124,9 @@ namespace TorveLix.Perudo.Menu.UI
 
         public override void Hide()
         {
-            // The video is closed and onEnd invoked only after the fade-out ends.
+            // The video is closed and onEnd invoked only after the fade-out ends; a fade already
+            // running is killed, so a second Stop does not invoke onEnd again.
+            group.DOKill();
             group.DOFade(0f, fadesDuration).OnComplete(() => {
                 player.Control.CloseVideo();
                 gameObject.SetActive(false);
