@@ -86,10 +86,10 @@ public class SlideablePanel : MonoBehaviour
 
     public void Flip(System.Action onHalf = null, System.Action onEnd = null, System.Action onStart = null)
     {
-        // A flip is allowed during a slide. DOKill is called on this component, not on the
-        // rectTransform whose tweens are running.
+        // A flip is allowed during a slide: the rectTransform's running tweens jump to their end
+        // first.
         if (isBusy)
-            this.DOKill();
+            rectTransform.DOKill(true);
 
         Init();
         if (onStart != null)
@@ -98,12 +98,12 @@ public class SlideablePanel : MonoBehaviour
         rectTransform.DOBlendableRotateBy(Vector3.up * 90, flipDuration / 2).SetEase(Ease.InBack).SetUpdate(true).OnComplete(() =>
         {
             // Rotates back 180 degrees at the halfway point, so the panel comes in from the far
-            // side instead of showing its back face. The second half does not use unscaled update
+            // side instead of showing its back face. The second half also uses unscaled update
             // time.
             rectTransform.Rotate(Vector3.up, -180);
             if (onHalf != null)
                 onHalf();
-            rectTransform.DOBlendableRotateBy(Vector3.up * 90, flipDuration / 2).SetEase(Ease.OutBack).OnComplete(() =>
+            rectTransform.DOBlendableRotateBy(Vector3.up * 90, flipDuration / 2).SetEase(Ease.OutBack).SetUpdate(true).OnComplete(() =>
                         {
                             isBusy = false;
                             if (onEnd != null)
