@@ -1,6 +1,7 @@
 // Stand-in for Unity's audio (not Unity's code), written from the game's callers: nothing is heard.
 // An AudioSource plays its clip for the clip's length in unscaled time (at least the frame it started
-// in), forever when it loops; an AudioMixer keeps the exposed parameters it is given.
+// in), forever when it loops, and counts its one-shots; an AudioMixer keeps the exposed parameters it
+// is given.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -67,10 +68,11 @@ namespace UnityEngine
 
         public void Stop() => playing = false;
 
+        /// <summary>How many one-shots the source was asked to play (nothing is heard).</summary>
+        public int oneShotCount { get; private set; }
+
         /// <summary>Plays the clip on top of the source's own clip; isPlaying does not change.</summary>
-        public void PlayOneShot(AudioClip clip)
-        {
-        }
+        public void PlayOneShot(AudioClip clip) => oneShotCount++;
     }
 }
 

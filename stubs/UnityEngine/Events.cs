@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEvent (not Unity's code): listeners added at run time, raised by Invoke.
+// Stand-in for Unity's UnityEvent (not Unity's code): listeners added and removed at run time, raised by Invoke.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -24,6 +24,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -34,6 +35,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {

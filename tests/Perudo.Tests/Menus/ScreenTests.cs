@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
+using TorveLix.Perudo.Audio;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Menus
@@ -39,6 +42,30 @@ namespace Perudo.Tests.Menus
             var boot = Assert.Single(Amplitude.Instance.Events);
             Assert.Equal("APP_BOOT", boot.Key);
             Assert.Equal("resume", boot.Value["launch_method"]);
+        }
+
+        [Fact]
+        public void APanelFlipsToItsEndInAPausedGame()
+        {
+            var panel = new GameObject("Panel").AddComponent<SlideablePanel>();
+            Time.timeScale = 0f;
+            var steps = new List<string>();
+            panel.Flip(() => steps.Add("half"), () => steps.Add("end"));
+
+            RunUntil(() => steps.Contains("end"));
+            Assert.Equal(new[] { "half", "end" }, steps);
+        }
+
+        [Fact]
+        public void AButtonShownAgainPlaysOneClickSound()
+        {
+            Host.Run(1);
+            var button = new GameObject("Button", typeof(Button), typeof(ButtonSound)).GetComponent<Button>();
+            button.gameObject.SetActive(false);
+            button.gameObject.SetActive(true);
+
+            button.OnPointerClick(null);
+            Assert.Equal(1, AudioManager.Instance.GetComponent<AudioSource>().oneShotCount);
         }
     }
 }

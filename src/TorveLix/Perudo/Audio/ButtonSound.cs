@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace TorveLix.Perudo.Audio
@@ -13,16 +14,19 @@ namespace TorveLix.Perudo.Audio
         [SerializeField]
         AudioClip buttonClip;
 
+        UnityAction onClick;
+        UnityAction<bool> onValueChanged;
+
         /// <summary>
-        /// Listeners are added on every enable and never removed, so each re-enable adds another
-        /// click sound.
+        /// Listeners are added on every enable and removed on disable, so each click plays one
+        /// sound.
         /// </summary>
         private void OnEnable()
         {
             Button b = GetComponent<Button>();
             if (b != null)
             {
-                b.onClick.AddListener(() =>
+                b.onClick.AddListener(onClick = () =>
                 {
                     if (buttonClip != null)
                     {
@@ -37,7 +41,7 @@ namespace TorveLix.Perudo.Audio
             Toggle t = GetComponent<Toggle>();
             if (t != null)
             {
-                t.onValueChanged.AddListener((bool state) =>
+                t.onValueChanged.AddListener(onValueChanged = (bool state) =>
                 {
                     // Only the toggle turning on plays a sound; toggle groups would otherwise play
                     // twice.
@@ -53,6 +57,20 @@ namespace TorveLix.Perudo.Audio
                         }
                     }
                 });
+            }
+        }
+
+        private void OnDisable()
+        {
+            Button b = GetComponent<Button>();
+            if (b != null)
+            {
+                b.onClick.RemoveListener(onClick);
+            }
+            Toggle t = GetComponent<Toggle>();
+            if (t != null)
+            {
+                t.onValueChanged.RemoveListener(onValueChanged);
             }
         }
     }
