@@ -112,10 +112,10 @@ namespace TorveLix.Perudo.Audio
         IEnumerator FadeInCouroutine(AudioSource source, System.Action callback)
         {
             float originalVolume = 0;
-            // Starts from silence and rises to 49/50 of full volume; 1.0 is not set here.
+            // Starts from silence and rises to full volume in 50 steps.
             source.Play();
             float step = fadeTime / 50;
-            for (int i = 0; i < 50; ++i)
+            for (int i = 0; i <= 50; ++i)
             {
                 source.volume = (1 - originalVolume) / 50 * i + originalVolume;
                 yield return new WaitForSeconds(step);
