@@ -1,4 +1,10 @@
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using TorveLix.Perudo.Menu.UI;
 using TorveLix.Perudo.PerudoServices;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Menus
@@ -11,6 +17,10 @@ namespace Perudo.Tests.Menus
         }
 
         private static LanguageService Lang => Service<LanguageService>();
+
+        /// <summary>A part that the view's scene sets in one of its serialized fields.</summary>
+        private static T Field<T>(Component view, string name) =>
+            (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
 
         [Fact]
         public void AKeyGivesItsTextWithRichTextTagsDecoded()
@@ -67,6 +77,36 @@ namespace Perudo.Tests.Menus
             Relaunch();
             LoadProfile();
             Assert.Equal(LanguageService.Language.French, Lang.CurrentLanguage);
+        }
+
+        [Fact]
+        public void TheSettingsLanguageButtonShowsTheLanguageItSwitchesTo()
+        {
+            var settings = (SettingsPanelView)Part(typeof(SettingsPanelView), "Settings", null);
+            Field<Button>(settings, "languageButton").OnPointerClick(null);
+
+            Assert.Equal(LanguageService.Language.French, Lang.CurrentLanguage);
+            Assert.Equal("French", Field<TextMeshProUGUI>(settings, "languageText").text);
+        }
+
+        [Fact]
+        public void AViewDestroyedBeforeALanguageSwitchIsLeftAlone()
+        {
+            var profile = (ProfilePanelView)Part(typeof(ProfilePanelView), "Profile", null);
+            profile.Prepare(Profile);
+            var achievement = (AchievementView)Part(typeof(AchievementView), "Achievement", null);
+            achievement.Prepare(Service<AchievementsService>().Achievements.achievements[0]);
+            var tile = (UnlockableView)Part(typeof(UnlockableView), "Tile", null);
+            tile.Prepare(Resources.Load<ProfileServiceData>("Services/ProfileServiceData").cups.cups[0]);
+            var views = new Component[] { profile, achievement, tile };
+            var titles = views.Select(view => Field<TextMeshProUGUI>(view, "title")).ToList();
+            var before = titles.Select(title => title.text).ToList();
+
+            foreach (Component view in views) Object.Destroy(view.gameObject);
+            Host.Run(1);
+            Lang.CurrentLanguage = LanguageService.Language.French;
+
+            Assert.Equal(before, titles.Select(title => title.text));
         }
     }
 }

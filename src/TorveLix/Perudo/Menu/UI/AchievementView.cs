@@ -41,13 +41,11 @@ namespace TorveLix.Perudo.Menu.UI
             achServ = Services.Instance.GetService<AchievementsService>();
             langServ = Services.Instance.GetService<LanguageService>();
 
-            // Subscribes each time Prepare runs and is never removed. The handler reads viewData
-            // when it fires, not when it is subscribed.
-            langServ.OnLanguageChanged += delegate
-            {
-                title.text = langServ.GetString(viewData.title);
-                description.text = langServ.GetString(viewData.description);
-            };
+            // Removed before adding so repeated Prepare calls keep a single subscription; removed
+            // for good in OnDestroy. The handler reads viewData when it fires, not when it is
+            // subscribed.
+            langServ.OnLanguageChanged -= UpdateTexts;
+            langServ.OnLanguageChanged += UpdateTexts;
             
             viewData = data;
             sucess.gameObject.SetActive(false);
@@ -65,6 +63,18 @@ namespace TorveLix.Perudo.Menu.UI
         public override void Hide()
         {
             gameObject.SetActive(false);
+        }
+
+        private void UpdateTexts()
+        {
+            title.text = langServ.GetString(viewData.title);
+            description.text = langServ.GetString(viewData.description);
+        }
+
+        private void OnDestroy()
+        {
+            if (langServ != null)
+                langServ.OnLanguageChanged -= UpdateTexts;
         }
 
         public void UpdateCompletion()

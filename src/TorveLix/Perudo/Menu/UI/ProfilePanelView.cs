@@ -111,5 +111,17 @@ namespace TorveLix.Perudo.Menu.UI
             gameObject.SetActive(false);
         }
 
+        private void OnDestroy()
+        {
+            // The services may already be torn down when the view is destroyed, for example on
+            // application quit.
+            if (Services.Instance)
+            {
+                var languageService = Services.Instance.GetService<LanguageService>();
+                if (languageService != null)
+                    languageService.OnLanguageChanged -= UpdateTitle;
+            }
+        }
+
     }
 }

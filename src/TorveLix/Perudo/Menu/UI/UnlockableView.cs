@@ -101,6 +101,9 @@ namespace TorveLix.Perudo.Menu.UI {
       if (viewData) {
         viewData.OnSelectionChanged -= UpdateView;
       }
+      if (langServ != null) {
+        langServ.OnLanguageChanged -= UpdateName;
+      }
     }
 
     public override void Show() {
