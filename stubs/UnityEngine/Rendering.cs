@@ -1,7 +1,8 @@
 // Stand-in for Unity's rendering and animation components (not Unity's code), written from the game's
 // callers: nothing is drawn; Sprite, Material, MeshRenderer, Camera, Canvas, CanvasGroup and Animator
-// hold their values (an Animator keeps its bool and trigger parameters; no state machine runs, so no
-// StateMachineBehaviour is ever called), and GUILayout draws no button, so none is ever pressed.
+// hold their values (an Animator keeps its bool and trigger parameters, read back by GetBool; no state
+// machine runs, so no StateMachineBehaviour is ever called), and GUILayout draws no button, so none is
+// ever pressed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -130,6 +131,7 @@ namespace UnityEngine
         }
 
         public void SetBool(int id, bool value) => parameters[id] = value;
+        public bool GetBool(int id) => parameters.TryGetValue(id, out bool value) && value;
         public void SetTrigger(int id) => parameters[id] = true;
     }
 

@@ -93,6 +93,10 @@ namespace Perudo.Tests
             return part;
         }
 
+        /// <summary>The part that a view's scene sets in one of its serialized fields.</summary>
+        protected static T Field<T>(Component view, string name) =>
+            (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+
         /// <summary>Signs in with these credentials while the sign-in view is open, as its password popup does.</summary>
         protected static void SignIn(string loginOrEmail, string password)
         {

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using TorveLix.Perudo.Menu.UI;
 using TorveLix.Perudo.PerudoServices;
@@ -17,10 +16,6 @@ namespace Perudo.Tests.Menus
         }
 
         private static LanguageService Lang => Service<LanguageService>();
-
-        /// <summary>A part that the view's scene sets in one of its serialized fields.</summary>
-        private static T Field<T>(Component view, string name) =>
-            (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
 
         [Fact]
         public void AKeyGivesItsTextWithRichTextTagsDecoded()

@@ -3,10 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using TorveLix.Perudo.Commons;
+using TorveLix.Perudo.Menu.UI;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Analytics;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Store
@@ -66,6 +68,27 @@ namespace Perudo.Tests.Store
             var catalogues = Resources.Load<ProfileServiceData>("Services/ProfileServiceData");
             var all = catalogues.cups.cups.Cast<PerudoUnlockable>().Concat(catalogues.dices.dices).Concat(catalogues.avatars.avatars);
             return bundle.unlockedGuids.Select(guid => all.Single(u => u.id == guid)).ToList();
+        }
+
+        [Fact]
+        public void ATileReadiedAgainAsksForTheShopOnceAndShowsItsLockAfresh()
+        {
+            var tile = (UnlockableView)Part(typeof(UnlockableView), "Tile", null);
+            int asked = 0;
+            tile.OnShopAsked += guid => asked++;
+            tile.Prepare(Items(Bundle)[0]);
+            tile.Prepare(Items(Bundle)[0]);
+            tile.Show();
+            tile.UpdateView(); // as its list does when shown
+            Field<Button>(tile, "button").OnPointerClick(null);
+            Assert.Equal(1, asked);
+
+            // Bought while the tile is hidden: shown again, it is unlocked.
+            tile.Hide();
+            StandInStore.Pays = true;
+            Assert.True(Buy(Bundle).status);
+            tile.Show();
+            Assert.False(Field<Animator>(tile, "animator").GetBool(Animator.StringToHash("locked")));
         }
 
         [Fact]

@@ -56,7 +56,8 @@ namespace TorveLix.Perudo.Menu.UI {
 
       base.Prepare(unlockable);
 
-      // Listeners are added without clearing, so each Prepare adds another click handler.
+      // Listeners are cleared first, so repeated Prepare calls keep a single click handler.
+      button.onClick.RemoveAllListeners();
       button.onClick.AddListener(
           () => {
             if (!viewData.IsLocked) {
@@ -108,6 +109,7 @@ namespace TorveLix.Perudo.Menu.UI {
 
     public override void Show() {
       gameObject.SetActive(true);
+      UpdateView();
     }
 
     public override void Hide() {
