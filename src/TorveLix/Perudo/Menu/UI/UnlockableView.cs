@@ -56,7 +56,8 @@ namespace TorveLix.Perudo.Menu.UI {
 
       base.Prepare(unlockable);
 
-      // Listeners are added without clearing, so each Prepare adds another click handler.
+      // Listeners are cleared first, so repeated Prepare calls keep a single click handler.
+      button.onClick.RemoveAllListeners();
       button.onClick.AddListener(
           () => {
             if (!viewData.IsLocked) {
@@ -101,10 +102,14 @@ namespace TorveLix.Perudo.Menu.UI {
       if (viewData) {
         viewData.OnSelectionChanged -= UpdateView;
       }
+      if (langServ != null) {
+        langServ.OnLanguageChanged -= UpdateName;
+      }
     }
 
     public override void Show() {
       gameObject.SetActive(true);
+      UpdateView();
     }
 
     public override void Hide() {
