@@ -349,6 +349,7 @@ public class ScriptablePlayerManager : AIPlayerManager {
         // once.
         if(text == "KEY IS NULL")
         {
+            popupHasBeenClosed = true;
             if(callback!= null)
             {
                 callback();
@@ -374,7 +375,8 @@ public class ScriptablePlayerManager : AIPlayerManager {
         string decisionDialog = RetrieveDecisionDialog();
         if(decisionDialog != null)
         {
-            // Cleared here and set again only when the popup closes. EndTurn waits on this flag.
+            // Cleared here and set again when the popup closes, or at once when there is none.
+            // EndTurn waits on this flag.
             popupHasBeenClosed = false;
             CreateDialogPopup(decisionDialog, playerGraphicData,  callback);
         }
