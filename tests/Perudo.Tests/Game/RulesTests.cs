@@ -32,6 +32,7 @@ namespace Perudo.Tests.Game
             Assert.False(Bid(0, 2, 7)); // no such face
             Assert.False(Bid(0, 0, 3)); // fewer than one die
             Assert.False(rules.CanDudo(0, game)); // nothing to challenge yet
+            Assert.False(Dudo(0, out _));
             Assert.False(rules.CanCalza(0, game));
             Assert.Null(game.lastBid);
             Assert.Equal(0, game.CurrentPlayer.id);

@@ -332,8 +332,8 @@ namespace TorveLix.Perudo.Game
         }
 
         /// <summary>
-        /// dudoData is built before validation so the caller always gets an object. game.lastBid
-        /// must not be null here, because it is read before CanDudo rejects a missing bid.
+        /// dudoData is built before validation so the caller always gets an object. With no
+        /// game.lastBid its bid fields stay 0 until CanDudo rejects the call.
         /// </summary>
         public bool ProcessEvent(DudoEvent dudoEvent, ref GameData game, out DudoData dudoData)
         {
@@ -341,8 +341,8 @@ namespace TorveLix.Perudo.Game
 
             dudoData = new DudoData
             {
-                diceValue = game.lastBid.dieValue,
-                lastBidCount = game.lastBid.diceCount,
+                diceValue = game.lastBid?.dieValue ?? 0,
+                lastBidCount = game.lastBid?.diceCount ?? 0,
                 pacosWereJokers = game.PacosAreJokers
             };
 
