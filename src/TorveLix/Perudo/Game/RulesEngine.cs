@@ -71,8 +71,8 @@ namespace TorveLix.Perudo.Game
                 return false;
             }
 
-            // Hands are assigned one at a time. A failure partway through leaves the earlier hands
-            // already replaced, and the state stays RoundStart.
+            // Every hand is checked before any is assigned, so a rejected roll changes no hand and
+            // the state stays RoundStart.
             foreach(HandRoll handRoll in rollEvent.roll.handRolls)
             {
                 PlayerGameData p = game.ActivePlayers.Find(_ => _.id == handRoll.id);
@@ -88,9 +88,10 @@ namespace TorveLix.Perudo.Game
                     Kilogger.Debug("RULES ENGINE :: INVALID DICE COUNT FOR PLAYER " + p.id);
                     return false;
                 }
-
-                p.dices = handRoll.dices;
             }
+
+            foreach(HandRoll handRoll in rollEvent.roll.handRolls)
+                game.ActivePlayers.Find(_ => _.id == handRoll.id).dices = handRoll.dices;
 
             game.currentState = GameState.PlayerTurn;
             // Clearing the bid makes the next bid count as the opening bid, with its own pacos
