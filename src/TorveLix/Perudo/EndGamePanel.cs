@@ -85,11 +85,15 @@ namespace TorveLix.Perudo
                 }
 
                 /// <summary>
-                /// Lines are added under statsContent each time, and this code never removes them,
-                /// so calling Show again adds a second set.
+                /// The lines of an earlier Show are removed from statsContent before a new set is
+                /// added; the template stays.
                 /// </summary>
                 private void PopulateStats(List<PlayerGameOverData> gameOverPlayers)
                 {
+                    foreach (Transform line in statsContent)
+                        if (line.GetComponent<EndGameResultLine>() && line != statsLineTemplate.transform)
+                            Destroy(line.gameObject);
+
                     //1. Sort to display the stats
                     gameOverPlayers = gameOverPlayers.OrderByDescending(player => player.score).ToList();
 
