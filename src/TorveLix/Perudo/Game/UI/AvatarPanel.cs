@@ -69,7 +69,7 @@ namespace TorveLix.Perudo.Game.UI
                     return;
                 }
 
-                if (value == false && isPalafico == true)
+                if (value == false && isPalafico == true && hasBeenPalaficoPanel != null)
                 {
                     hasBeenPalaficoPanel.SetActive(true);
                 }
@@ -84,11 +84,11 @@ namespace TorveLix.Perudo.Game.UI
 
             Show();
 
-            // Prepare resets the panels directly without going through IsPalafico, so the backing
-            // flag keeps its earlier value.
+            // Prepare resets the panels and the backing flag directly without going through
+            // IsPalafico, so no "has been palafico" marker is shown.
             palaficoPanel.SetActive(false);
-            // The "has been palafico" panel and icon are optional in the prefab; the IsPalafico
-            // setter uses the panel without this check.
+            isPalafico = false;
+            // The "has been palafico" panel and icon are optional in the prefab.
             if (hasBeenPalaficoPanel != null)
             {
                 hasBeenPalaficoPanel.SetActive(false);
