@@ -203,6 +203,7 @@ namespace TorveLix.Perudo.Game.Graphics
         
         public void RevealCup(Action callback)
         {
+            availableDice.ForEach(d =>d.UnObfuscate());
             soundManager.PlayCupOpen(cup.gameObject);
             cup.Reveal(callback);
         }
