@@ -1,9 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using com.zenmerix.async;
+using TMPro;
+using TorveLix.Perudo.Commons.UI;
+using TorveLix.Perudo.Game.UI;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Chat;
+using UnityEngine;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -90,6 +95,35 @@ namespace Perudo.Tests.Online
             Frames();
             Assert.Empty(carolHeard);
             Assert.Empty(lobbyChat);
+        }
+
+        /// <summary>The table's chat view, prepared for each game at the table, sends a submitted line once.</summary>
+        [Fact]
+        public void TheGameChatViewPreparedAgainSendsASubmittedLineOnce()
+        {
+            SignIn("alice");
+            var (bob, bobId) = OtherPlayer("bob");
+            var heard = new List<ClientChatRequest>();
+            bob.ClientChatEvent += heard.Add;
+            bob.EnterLobbyRequest();
+            EnterLobbyChat();
+            OnlineGame game = null;
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "table", playersCount = 2 }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            bob.LobbyJoinGameRequest(game.gameId, string.Empty, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => game[2] != null);
+
+            var view = (GameChat)Part(typeof(GameChat), "GameChat", null);
+            var placeholder = view.GetComponentInChildren<PlayerMessageLoadingView>();
+            typeof(PlayerMessageLoadingView).GetField("loading", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(placeholder, new GameObject("Spinner"));
+            view.Prepare(new GameUIData { gameId = game.gameId });
+            view.Prepare(new GameUIData { gameId = game.gameId });
+            TMP_InputField input = view.GetComponentInChildren<TMP_InputField>();
+            input.onSubmit.Invoke("good luck");
+            RunUntil(() => heard.Count > 0);
+            Frames();
+
+            Assert.Equal(new[] { "good luck" }, heard.Select(h => h.text));
         }
 
         [Fact]

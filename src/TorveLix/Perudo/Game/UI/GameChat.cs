@@ -34,8 +34,9 @@ namespace TorveLix.Perudo.Game.UI
 
 
             input.onEndEdit.RemoveAllListeners();
-            // Submit is added to onSubmit without clearing it, so each Prepare call adds another
-            // Submit listener.
+            // Cleared before adding, as for the toggle, so each Prepare call leaves one Submit
+            // listener.
+            input.onSubmit.RemoveAllListeners();
             input.onSubmit.AddListener(Submit);
 
 
