@@ -71,8 +71,8 @@ namespace TorveLix.Perudo.Game
                 return false;
             }
 
-            // Hands are assigned one at a time. A failure partway through leaves the earlier hands
-            // already replaced, and the state stays RoundStart.
+            // Every hand is checked before any is assigned, so a rejected roll changes no hand and
+            // the state stays RoundStart.
             foreach(HandRoll handRoll in rollEvent.roll.handRolls)
             {
                 PlayerGameData p = game.ActivePlayers.Find(_ => _.id == handRoll.id);
@@ -88,9 +88,10 @@ namespace TorveLix.Perudo.Game
                     Kilogger.Debug("RULES ENGINE :: INVALID DICE COUNT FOR PLAYER " + p.id);
                     return false;
                 }
-
-                p.dices = handRoll.dices;
             }
+
+            foreach(HandRoll handRoll in rollEvent.roll.handRolls)
+                game.ActivePlayers.Find(_ => _.id == handRoll.id).dices = handRoll.dices;
 
             game.currentState = GameState.PlayerTurn;
             // Clearing the bid makes the next bid count as the opening bid, with its own pacos
@@ -332,8 +333,8 @@ namespace TorveLix.Perudo.Game
         }
 
         /// <summary>
-        /// dudoData is built before validation so the caller always gets an object. game.lastBid
-        /// must not be null here, because it is read before CanDudo rejects a missing bid.
+        /// dudoData is built before validation so the caller always gets an object. With no
+        /// game.lastBid its bid fields stay 0 until CanDudo rejects the call.
         /// </summary>
         public bool ProcessEvent(DudoEvent dudoEvent, ref GameData game, out DudoData dudoData)
         {
@@ -341,8 +342,8 @@ namespace TorveLix.Perudo.Game
 
             dudoData = new DudoData
             {
-                diceValue = game.lastBid.dieValue,
-                lastBidCount = game.lastBid.diceCount,
+                diceValue = game.lastBid?.dieValue ?? 0,
+                lastBidCount = game.lastBid?.diceCount ?? 0,
                 pacosWereJokers = game.PacosAreJokers
             };
 
