@@ -117,5 +117,26 @@ namespace Perudo.Tests.Online
             RunUntil(() => IsLoaded("Invitation"));
             Assert.False(IsLoaded("InviteGameRoom"));
         }
+
+        [Fact]
+        public void ADeclineOfAnotherInvitationLeavesTheCurrentGame()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            var (carol, _) = OtherPlayer("carol");
+            long gameId = Invite(bob, bobId).details.game_id;
+            var carolsGames = new List<GameCreatedRequest>();
+            carol.GameCreatedEvent += carolsGames.Add;
+            carol.CreateInvitationGame(new GameConfiguration { name = "carol's", min_players = 3, max_players = 3, game_mode = GameConfiguration.GameMode.invitational },
+                new List<int> { MyUserId, bobId }, new PerudoPlayerPregameData().ToBytes());
+            RunUntil(() => carolsGames.Count == 1);
+
+            var answers = new List<InvitationAnsweredRequest>();
+            carol.InvitationAnsweredEvent += answers.Add;
+            bob.DeclineInvitation(carolsGames[0].details.game_id);
+            RunUntil(() => answers.Count == 1);
+            Frames();
+            Assert.Equal(gameId, CurrentInvitationalGame?.gameId);
+        }
     }
 }

@@ -694,7 +694,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
         }
 
         /// <summary>
-        /// Any other player's decline cancels the whole game, since it needs every invitee.
+        /// Any other player's decline of the current invitational game cancels it, since it needs
+        /// every invitee.
         /// </summary>
         private void SS_OnInviteAnswered(InvitationAnsweredRequest inviteAnsweredRequest)
         {
@@ -705,7 +706,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
                 return;
             }
 
-            if (!inviteAnsweredRequest.accept)
+            if (!inviteAnsweredRequest.accept && currentInvitationalGame != null && currentInvitationalGame.gameId == inviteAnsweredRequest.game_id)
             {
                 Kilogger.Warn("INVITE SERVICE :: A PLAYER DISCARDED THE INVITE, CANCELING GAME");
                 currentInvitationalGame.SetGameAborted(false);
