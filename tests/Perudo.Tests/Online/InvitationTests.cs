@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using com.zenmerix.async;
+using TorsaNix.Server;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Invite;
@@ -137,6 +138,25 @@ namespace Perudo.Tests.Online
             RunUntil(() => answers.Count == 1);
             Frames();
             Assert.Equal(gameId, CurrentInvitationalGame?.gameId);
+        }
+
+        [Fact]
+        public void AfterTheRoomsGameStartsARefusedInvitationIsAnsweredFalse()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            long gameId = Invite(bob, bobId).details.game_id;
+            bob.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            OnlineGameService games = Service<OnlineGameService>();
+            RunUntil(() => games.CurrentGame != null, 900);
+
+            // dave has an account but has never come online: the server refuses to invite him.
+            int daveId = AccountServer.Instance.CreateAccount("dave", "dave@example.com", Password);
+            bool? created = null;
+            invitations.CreateInvitationalGame(new OnlineGameSettings { gameType = OnlineGameSettings.GameType.Invite, gameName = "again", inviteIds = new List<int> { daveId } },
+                ok => created = ok);
+            RunUntil(() => created.HasValue);
+            Assert.False(created);
         }
     }
 }

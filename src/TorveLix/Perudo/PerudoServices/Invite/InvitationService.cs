@@ -585,6 +585,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
             Kilogger.Info("INVITE SERVICE :: GAME IS READY, STARTING IT");
             currentInvitationalGame.Pregame_OnGameReady -= OnGameReady;
             currentInvitationalGame.OnGameAborted -= OnGameAborted;
+            currentInvitationalGame.OnDisconnected -= OnDisconnectedInRoom;
+            serverConnection.ErrorEvent -= SS_InvitationalGameCanceled;
 
             StopGameRoomCoroutine();
             OnlineGameService onlineGameService = Services.Instance.GetService<OnlineGameService>();
@@ -722,6 +724,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
             currentInvitationalGame.OnDisconnected -= OnDisconnectedInRoom;
             currentInvitationalGame.Pregame_OnGameReady -= OnGameReady;
             currentInvitationalGame.OnGameAborted -= OnGameAborted;
+            serverConnection.ErrorEvent -= SS_InvitationalGameCanceled;
             StopGameRoomCoroutine();
             currentInvitationalGame = null;
             inviteGameRoomView = null;
