@@ -7,6 +7,7 @@ using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Invite;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -157,6 +158,48 @@ namespace Perudo.Tests.Online
                 ok => created = ok);
             RunUntil(() => created.HasValue);
             Assert.False(created);
+        }
+
+        private int roomsOpened;
+
+        /// <summary>Counts the rooms opened; the Invitation scene holds its popup as the authored scene does.</summary>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene == SceneManager.GetSceneByName("InviteGameRoom")) roomsOpened++;
+            if (scene != SceneManager.GetSceneByName("Invitation")) return;
+            Scene active = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            Part(typeof(InvitationView), "InvitationView", null);
+            SceneManager.SetActiveScene(active);
+        }
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            base.Dispose();
+        }
+
+        /// <summary>Bob invites the program, which answers with the popup's ok or no button.</summary>
+        private void InvitedAndAnswered(RentaBex.PlayReal.Plugin.Network.ServerConnection bob, string button)
+        {
+            bob.CreateInvitationGame(new GameConfiguration { name = "bob's", min_players = 2, max_players = 2, game_mode = GameConfiguration.GameMode.invitational },
+                new List<int> { MyUserId }, new PerudoPlayerPregameData().ToBytes());
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<InvitationView>());
+            InvitationView popup = UnityEngine.Object.FindObjectOfType<InvitationView>();
+            ((Button)typeof(InvitationView).GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).OnPointerClick(null);
+            RunUntil(() => !popup);
+        }
+
+        [Fact]
+        public void AnAcceptAfterADeclineOpensTheRoomOnce()
+        {
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            Start();
+            var (bob, _) = OtherPlayer("bob");
+            InvitedAndAnswered(bob, "no");
+            InvitedAndAnswered(bob, "ok");
+            Frames(10);
+            Assert.Equal(1, roomsOpened);
         }
     }
 }

@@ -424,7 +424,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
         {
             Kilogger.Info("INVITE SERVICE :: ANSWER INVITE " + answerOk);
             // Added on every answer, including declines, and removed only when a matching accept
-            // arrives.
+            // arrives; removed before it is added, so answers never stack copies of it.
+            serverConnection.InvitationAnsweredEvent -= SS_OnMyAnswerReceived;
             serverConnection.InvitationAnsweredEvent += SS_OnMyAnswerReceived;
             if (answerOk)
             {
