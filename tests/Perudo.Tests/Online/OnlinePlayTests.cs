@@ -296,5 +296,16 @@ namespace Perudo.Tests.Online
             Assert.Equal(PlayerPresence.disconnected, game[2].Presence);
             Assert.Null(Service<OnlineGameService>().CurrentGame);
         }
+
+        [Fact]
+        public void AStateUpdateOlderThanTheLocalHistoryIsRejected()
+        {
+            Started();
+            MyTurn(new RollEvent { playerId = 1, roll = Dice });
+            OnlineGameState stale = OnlineGameState.FromBytes(game.gameState.ToBytes());
+            MyTurn(new BidEvent { playerId = 1, diceCount = 3, dieValue = 4 });
+
+            Assert.False(game.gameState.Update(new List<int> { 2, 1 }, stale));
+        }
     }
 }

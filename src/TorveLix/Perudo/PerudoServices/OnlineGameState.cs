@@ -248,11 +248,11 @@ namespace TorveLix.Perudo.PerudoServices
             // if they are the same, we can skip to encapsulate new game events (keep track of where events start differing)
             int i = 0;
             // Events are identified only by their creation ticks. The local history must be an
-            // exact prefix of the incoming one, and newState must have at least as many events as
-            // the local list.
+            // exact prefix of the incoming one; a newState with fewer events than the local list
+            // is rejected.
             for (; i < events.Count; i++)
             {
-                if (events[i].time != newState.events[i].time)
+                if (i >= newState.events.Count || events[i].time != newState.events[i].time)
                 {
                     Kilogger.Error("ONLINE GAME DATA :: EVENTS ARE DIFFERENTS LOCALLY FROM ONLINE");
                     return false;
