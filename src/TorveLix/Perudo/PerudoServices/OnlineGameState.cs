@@ -204,8 +204,6 @@ namespace TorveLix.Perudo.PerudoServices
 
                     case GameEventType.Calza:
                         CalzaEvent calzaEvent = onlineGameEvent.GetEventToProcess<CalzaEvent>();
-                        // Unlike the other event types, a failed calza is only logged. The event
-                        // is still moved to events and the loop goes on.
                         if(rulesEngine.ProcessEvent(calzaEvent, ref gameData, out RulesEngine.CalzaData _))
                         {
                             Kilogger.Debug("ONLINE GAME DATA :: RETRACED CALZA EVENT");
@@ -213,12 +211,13 @@ namespace TorveLix.Perudo.PerudoServices
                         else
                         {
                             Kilogger.Error("ONLINE GAME DATA :: FAILED TO RETRACE CALZA EVENT");
+                            return false;
                         }
                         break;
                 }
 
-                // Only an event that was replayed, or that was a failed calza, reaches this line.
-                // An event of an unlisted type is moved without being replayed.
+                // Only an event that was replayed reaches this line. An event of an unlisted type
+                // is moved without being replayed.
                 events.Add(eventsQueue.Dequeue()); // I processed that event so it isn't an event to process it is a processed event.
             }
 
