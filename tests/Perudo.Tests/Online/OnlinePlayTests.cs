@@ -307,5 +307,28 @@ namespace Perudo.Tests.Online
 
             Assert.False(game.gameState.Update(new List<int> { 2, 1 }, stale));
         }
+
+        [Fact]
+        public void BackFromTheBackgroundTheProgramPlaysForTheForfeiterWhoseTurnItIs()
+        {
+            SignIn("alice");
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "three", playersCount = 3, firstPlayer = 2 }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            (bob, int bobId) = OtherPlayer("bob");
+            var (carol, carolId) = OtherPlayer("carol");
+            bob.LobbyJoinGameRequest(game.gameId, "", new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            carol.LobbyJoinGameRequest(game.gameId, "", new PerudoPlayerPregameData { playerGlobalId = carolId }.ToBytes());
+            RunUntil(() => game.AppGameState == AppGameState.READY);
+
+            // Bob, first to play, forfeits: the server has the program (seat 1) play his turn.
+            bob.GameForfeitRequest(game.gameId);
+            bool reconnected = false;
+            game.OnReconnected += () => reconnected = true;
+            Host.Pause(true);
+            Frames();
+            Host.Pause(false);
+            RunUntil(() => reconnected);
+            Assert.Equal(2, game.gameState.playForBot);
+        }
     }
 }

@@ -708,10 +708,10 @@ namespace TorveLix.Perudo.PerudoServices
             }
             else
             {
-                // Tell the game that someone is playing for us, if it is not us playing
+                // Tell the game that we play for the absent player whose turn it is
                 if (statusReport.active_player == LocalPlayer.localId)
                 {
-                    gameState.playForBot = statusReport.active_player;
+                    gameState.playForBot = statusReport.turn_id;
                 }
             }
         }
