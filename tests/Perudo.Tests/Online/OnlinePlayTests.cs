@@ -330,5 +330,16 @@ namespace Perudo.Tests.Online
             RunUntil(() => reconnected);
             Assert.Equal(2, game.gameState.playForBot);
         }
+
+        [Fact]
+        public void TwoCommitsBeforeTheReplyRelayTheLastEventOnce()
+        {
+            Started();
+            RunUntil(() => game.gameState.IsActionRequired);
+            me.Play(new RollEvent { playerId = 1, roll = Dice });
+            me.Play(new BidEvent { playerId = 1, diceCount = 3, dieValue = 4 });
+            Frames(10);
+            Assert.Equal(GameEventType.Bid, OnlineGameEvent.FromBytes(bobData.Single().data).eventType);
+        }
     }
 }

@@ -663,8 +663,8 @@ namespace TorveLix.Perudo.PerudoServices
         }
 
         /// <summary>
-        /// One commit is handled at a time. A second call before the reply overwrites the callback
-        /// and adds the handlers again, so each reply then fires twice.
+        /// One commit is handled at a time. A second call before the reply overwrites the callback;
+        /// the handlers are removed before they are added, so a reply fires once.
         /// </summary>
         public void CommitEvent(OnlineGameEvent gameEvent, Action callback)
         {
@@ -672,6 +672,8 @@ namespace TorveLix.Perudo.PerudoServices
             actionCommitedCallback = callback;
             // These subscriptions are one-shot. The success handler, or one of the listed commit
             // error codes, removes both of them.
+            serverConnection.ActionCommitedEvent -= SS_OnActionCommited;
+            serverConnection.ErrorEvent -= SS_OnActionCommitedError;
             serverConnection.ActionCommitedEvent += SS_OnActionCommited;
             serverConnection.ErrorEvent += SS_OnActionCommitedError;
             // The whole current game state is sent with the commit, not only the event.
