@@ -696,7 +696,7 @@ namespace RentaBex.PlayReal.Server
                 }
 
             foreach (ServerConnection c in ConnectionsOf(game))
-                c.SendOutcome(new GameOutcomeRequest { ranking_update = ranking.Select(s => new PlayerRankingUpdate()).ToList() });
+                c.SendOutcome(new GameOutcomeRequest { game_id = game.Id, ranking_update = ranking.Select(s => new PlayerRankingUpdate()).ToList() });
         }
 
         internal void ConfirmOutcome(ServerConnection connection, long gameId, int playerId)

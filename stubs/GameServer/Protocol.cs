@@ -273,6 +273,7 @@ namespace com.zenmerix.async
 
     public class GameOutcomeRequest
     {
+        public long game_id;
         public List<PlayerRankingUpdate> ranking_update;
     }
 

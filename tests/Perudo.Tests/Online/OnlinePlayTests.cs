@@ -341,5 +341,24 @@ namespace Perudo.Tests.Online
             Frames(10);
             Assert.Equal(GameEventType.Bid, OnlineGameEvent.FromBytes(bobData.Single().data).eventType);
         }
+
+        [Fact]
+        public void TheOutcomeOfAGameLeftForAnotherDoesNotEndTheCurrentOne()
+        {
+            Started();
+            OnlineGame first = game;
+            Service<OnlineGameService>().LeaveGame();
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "second" }, (ok, g) => game = g);
+            RunUntil(() => game != first);
+            bool over = false;
+            game.OnGameOver += _ => over = true;
+
+            var outcomes = new List<GameOutcomeRequest>();
+            bob.GameOutcomeEvent += outcomes.Add;
+            bob.GameOverRequest(first.gameId, new List<RentaBex.Common.Plugin.Utils.Tuple<int, int>>(), null, false);
+            RunUntil(() => outcomes.Count == 1);
+            Frames();
+            Assert.False(over);
+        }
     }
 }

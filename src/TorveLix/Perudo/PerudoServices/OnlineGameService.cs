@@ -321,8 +321,12 @@ namespace TorveLix.Perudo.PerudoServices
         private void SS_OnGameOutcome(GameOutcomeRequest request)
         {
             Kilogger.Info("GAME SERVICE :: RECEIVED GAME OUTCOME REQUEST");
-            // This handler has no game id check and no null check, unlike the other handlers. It
-            // relies on CurrentGame being set whenever game events are wired.
+            if (CurrentGame == null || request.game_id != CurrentGame.gameId)
+            {
+                Kilogger.Warn("GAME SERVICE :: DROPPING GAME OUTCOME, BECAUSE THIS IS NOT THE CURRENT GAME");
+                return;
+            }
+
             CurrentGame.SetGameOver(request.ranking_update);
         }
 
