@@ -80,5 +80,29 @@ namespace Perudo.Tests.Online
             Assert.Equal(updates, lists.Count);
             Assert.Single(Amplitude.Instance.Events, e => e.Key == "LOBBY_STOP");
         }
+
+        [Fact]
+        public void SignedInAgainAfterTheServerDroppedTheLinkEachServerErrorIsReportedOnce()
+        {
+            SignIn("alice");
+            ScalableServerService ss = Service<ScalableServerService>();
+            ss.ServerConnection.Disconnect();
+            Frames();
+            bool? connected = null;
+            Service<ProfileService>().LoginToScalableServer(ok => connected = ok, ConnectPath.enter_online);
+            RunUntil(() => connected.HasValue);
+            int errors = 0;
+            ss.OnServerError += _ => errors++;
+
+            // Entering the lobby twice: the second is answered with an ALREADY_IN_LOBBY error.
+            LobbyService lobby = Service<LobbyService>();
+            lobby.EnterLobby();
+            RunUntil(() => lobby.IsInLobby);
+            lobby.EnterLobby();
+            RunUntil(() => errors > 0);
+            Frames();
+            Assert.Equal(1, errors);
+            Assert.Single(Amplitude.Instance.Events, e => e.Key == "DEBUG");
+        }
     }
 }

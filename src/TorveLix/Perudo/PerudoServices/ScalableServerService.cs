@@ -196,8 +196,9 @@ namespace TorveLix.Perudo.PerudoServices
 
             ServerConnection.AsyncAuthenticatedEvent -= SS_OnAuthenticated;
             ServerConnection.AsyncAuhtenticationErrorEvent -= SS_OnAuthenticationError;
-            ServerConnection.ErrorEvent += SS_OnError;
             // Remove-then-add keeps exactly one subscription after repeated authentications.
+            ServerConnection.ErrorEvent -= SS_OnError;
+            ServerConnection.ErrorEvent += SS_OnError;
             ServerConnection.DisconnectedFromServerEvent -= Fire_OnDisconnectedToSS;
             ServerConnection.ReconnectedToServerEvent -= Fire_OnReconnectedToSS;
             ServerConnection.DisconnectedFromServerEvent += Fire_OnDisconnectedToSS;
