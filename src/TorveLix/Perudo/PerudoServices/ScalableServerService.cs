@@ -246,6 +246,9 @@ namespace TorveLix.Perudo.PerudoServices
             ServerConnection.ReconnectedToServerEvent -= Fire_OnReconnectedToSS;
             // Cleared so resuming the app does not reconnect after an explicit logout.
             wasConnected = false;
+            // The disconnect event is unhooked above, so the ping loop is stopped here; the next
+            // authentication starts it again.
+            StopPingCoroutine();
             ServerConnection.Disconnect();
         }
 
