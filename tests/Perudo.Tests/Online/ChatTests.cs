@@ -109,5 +109,32 @@ namespace Perudo.Tests.Online
             Assert.Equal("anyone?", chat[0].message);
             Assert.Empty(heard);
         }
+
+        [Fact]
+        public void AGamesChatHistoryNamesEachSenderAsTheLiveChatDoes()
+        {
+            // bob's account is made first, so account ids and seats differ.
+            var (bob, bobId) = OtherPlayer("bob");
+            SignIn("alice");
+            OnlineGame game = null;
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "table" }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            bob.LobbyJoinGameRequest(game.gameId, string.Empty, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            RunUntil(() => game[2] != null);
+
+            GameChatModel chat = Service<ChatService>().GetGameChat(game.gameId);
+            chat.SendMessage("good luck", null);
+            RunUntil(() => chat.Count == 1);
+            bob.MultiCastChatRequest("thanks", game.gameId);
+            RunUntil(() => chat.Count == 2);
+            Assert.Equal(new[] { MyUserId, bobId }, chat.Select(e => e.playerId));
+
+            bool replaced = false;
+            chat.OnClear += () => replaced = true;
+            chat.GetHistory();
+            RunUntil(() => replaced && chat.Count == 2);
+            Assert.Equal(new[] { MyUserId, bobId }, chat.Select(e => e.playerId));
+            Assert.Same(game[2], chat[1].player);
+        }
     }
 }

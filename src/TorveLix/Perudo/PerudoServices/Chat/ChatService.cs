@@ -130,13 +130,14 @@ namespace TorveLix.Perudo.PerudoServices.Chat
                 foreach (ChatHistoryEntry ssChatEntry in chatHistoryRequest.entry)
                 {
                     // entryId concatenates player id and timestamp text, e.g. player 42 at 1700
-                    // gives "421700".
+                    // gives "421700". A game's history gives the sender's in-game id; playerId
+                    // holds its global id, as in live entries.
                     GameChatEntry gameChatEntry = new GameChatEntry()
                     {
                         message = ssChatEntry.text,
                         date = DateTimeHelper.TimestampMillisecondsToLocaDateTime(ssChatEntry.timestamp),
                         entryId = ssChatEntry.player_id + ssChatEntry.timestamp.ToString(),
-                        playerId = ssChatEntry.player_id,
+                        playerId = onlineGameService.CurrentGame[ssChatEntry.player_id]?.globalId ?? 0,
                         playerName = ssChatEntry.from,
                         blocked = false,
                         player = onlineGameService.CurrentGame[ssChatEntry.player_id]
