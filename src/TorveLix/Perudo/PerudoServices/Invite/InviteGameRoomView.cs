@@ -31,6 +31,10 @@ namespace TorveLix.Perudo.PerudoServices.Invite
 
         public override void Prepare(OnlineGame data)
         {
+            // Removed from the game prepared before, so preparing the view twice, with the same
+            // game or another, leaves one handler, on the new game.
+            if (viewData != null)
+                viewData.Pregame_OnInviteAnswered -= OnPlayerAnsweredInvite;
             base.Prepare(data);
 
             lobbyGameView.PrepareFromConfiguration(viewData.gameConfiguration);
@@ -38,8 +42,6 @@ namespace TorveLix.Perudo.PerudoServices.Invite
 
             cancelGameButton.gameObject.SetActive(viewData.isGameOwner);
 
-            // Remove before add so preparing the view twice does not double the handler.
-            viewData.Pregame_OnInviteAnswered -= OnPlayerAnsweredInvite;
             viewData.Pregame_OnInviteAnswered += OnPlayerAnsweredInvite;
         }
 
