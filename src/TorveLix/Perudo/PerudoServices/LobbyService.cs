@@ -178,8 +178,8 @@ namespace TorveLix.Perudo.PerudoServices
             analyticsService.SendEvent(new LobbyStop
             {
                 lobbySessionId = SessionId,
-                onlinePlayerCountAvailable = playersService.players.Count,
-                onlinePlayerCountTotal = playersService.AvailablePlayersCount,
+                onlinePlayerCountAvailable = playersService.AvailablePlayersCount,
+                onlinePlayerCountTotal = playersService.players.Count,
                 onlineOpenTableCount = Games.Count,
                 onlineOngoingMatchCount = 0,
                 timeActiveSec = lobbyChrono.Time,
@@ -227,6 +227,9 @@ namespace TorveLix.Perudo.PerudoServices
             ownerDataPack.isOwner = true;
 
             gameCreatedCallback = callback;
+            // Removed before adding so a second request before the answer never attaches them twice.
+            serverConnection.ErrorEvent -= OnGameCreationError;
+            serverConnection.LobbyGameCreatedEvent -= OnMyGameCreated;
             serverConnection.ErrorEvent += OnGameCreationError;
             serverConnection.LobbyGameCreatedEvent += OnMyGameCreated;
             serverConnection.CreateOnlineGame(new GameConfiguration()
