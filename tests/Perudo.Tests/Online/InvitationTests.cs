@@ -2,10 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using com.zenmerix.async;
+using TorsaNix.Server;
 using TorveLix.Perudo.Menu.Online;
 using TorveLix.Perudo.PerudoServices;
 using TorveLix.Perudo.PerudoServices.Invite;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Perudo.Tests.Online
@@ -116,6 +118,88 @@ namespace Perudo.Tests.Online
                 new List<int> { MyUserId }, new PerudoPlayerPregameData().ToBytes());
             RunUntil(() => IsLoaded("Invitation"));
             Assert.False(IsLoaded("InviteGameRoom"));
+        }
+
+        [Fact]
+        public void ADeclineOfAnotherInvitationLeavesTheCurrentGame()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            var (carol, _) = OtherPlayer("carol");
+            long gameId = Invite(bob, bobId).details.game_id;
+            var carolsGames = new List<GameCreatedRequest>();
+            carol.GameCreatedEvent += carolsGames.Add;
+            carol.CreateInvitationGame(new GameConfiguration { name = "carol's", min_players = 3, max_players = 3, game_mode = GameConfiguration.GameMode.invitational },
+                new List<int> { MyUserId, bobId }, new PerudoPlayerPregameData().ToBytes());
+            RunUntil(() => carolsGames.Count == 1);
+
+            var answers = new List<InvitationAnsweredRequest>();
+            carol.InvitationAnsweredEvent += answers.Add;
+            bob.DeclineInvitation(carolsGames[0].details.game_id);
+            RunUntil(() => answers.Count == 1);
+            Frames();
+            Assert.Equal(gameId, CurrentInvitationalGame?.gameId);
+        }
+
+        [Fact]
+        public void AfterTheRoomsGameStartsARefusedInvitationIsAnsweredFalse()
+        {
+            Start();
+            var (bob, bobId) = OtherPlayer("bob");
+            long gameId = Invite(bob, bobId).details.game_id;
+            bob.AcceptInvitation(gameId, new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            OnlineGameService games = Service<OnlineGameService>();
+            RunUntil(() => games.CurrentGame != null, 900);
+
+            // dave has an account but has never come online: the server refuses to invite him.
+            int daveId = AccountServer.Instance.CreateAccount("dave", "dave@example.com", Password);
+            bool? created = null;
+            invitations.CreateInvitationalGame(new OnlineGameSettings { gameType = OnlineGameSettings.GameType.Invite, gameName = "again", inviteIds = new List<int> { daveId } },
+                ok => created = ok);
+            RunUntil(() => created.HasValue);
+            Assert.False(created);
+        }
+
+        private int roomsOpened;
+
+        /// <summary>Counts the rooms opened; the Invitation scene holds its popup as the authored scene does.</summary>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene == SceneManager.GetSceneByName("InviteGameRoom")) roomsOpened++;
+            if (scene != SceneManager.GetSceneByName("Invitation")) return;
+            Scene active = SceneManager.GetActiveScene();
+            SceneManager.SetActiveScene(scene);
+            Part(typeof(InvitationView), "InvitationView", null);
+            SceneManager.SetActiveScene(active);
+        }
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            base.Dispose();
+        }
+
+        /// <summary>Bob invites the program, which answers with the popup's ok or no button.</summary>
+        private void InvitedAndAnswered(RentaBex.PlayReal.Plugin.Network.ServerConnection bob, string button)
+        {
+            bob.CreateInvitationGame(new GameConfiguration { name = "bob's", min_players = 2, max_players = 2, game_mode = GameConfiguration.GameMode.invitational },
+                new List<int> { MyUserId }, new PerudoPlayerPregameData().ToBytes());
+            RunUntil(() => UnityEngine.Object.FindObjectOfType<InvitationView>());
+            InvitationView popup = UnityEngine.Object.FindObjectOfType<InvitationView>();
+            ((Button)typeof(InvitationView).GetField(button, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(popup)).OnPointerClick(null);
+            RunUntil(() => !popup);
+        }
+
+        [Fact]
+        public void AnAcceptAfterADeclineOpensTheRoomOnce()
+        {
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            Start();
+            var (bob, _) = OtherPlayer("bob");
+            InvitedAndAnswered(bob, "no");
+            InvitedAndAnswered(bob, "ok");
+            Frames(10);
+            Assert.Equal(1, roomsOpened);
         }
     }
 }

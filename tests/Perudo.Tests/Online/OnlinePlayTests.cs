@@ -296,5 +296,69 @@ namespace Perudo.Tests.Online
             Assert.Equal(PlayerPresence.disconnected, game[2].Presence);
             Assert.Null(Service<OnlineGameService>().CurrentGame);
         }
+
+        [Fact]
+        public void AStateUpdateOlderThanTheLocalHistoryIsRejected()
+        {
+            Started();
+            MyTurn(new RollEvent { playerId = 1, roll = Dice });
+            OnlineGameState stale = OnlineGameState.FromBytes(game.gameState.ToBytes());
+            MyTurn(new BidEvent { playerId = 1, diceCount = 3, dieValue = 4 });
+
+            Assert.False(game.gameState.Update(new List<int> { 2, 1 }, stale));
+        }
+
+        [Fact]
+        public void BackFromTheBackgroundTheProgramPlaysForTheForfeiterWhoseTurnItIs()
+        {
+            SignIn("alice");
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "three", playersCount = 3, firstPlayer = 2 }, (ok, g) => game = g);
+            RunUntil(() => game != null);
+            (bob, int bobId) = OtherPlayer("bob");
+            var (carol, carolId) = OtherPlayer("carol");
+            bob.LobbyJoinGameRequest(game.gameId, "", new PerudoPlayerPregameData { playerGlobalId = bobId }.ToBytes());
+            carol.LobbyJoinGameRequest(game.gameId, "", new PerudoPlayerPregameData { playerGlobalId = carolId }.ToBytes());
+            RunUntil(() => game.AppGameState == AppGameState.READY);
+
+            // Bob, first to play, forfeits: the server has the program (seat 1) play his turn.
+            bob.GameForfeitRequest(game.gameId);
+            bool reconnected = false;
+            game.OnReconnected += () => reconnected = true;
+            Host.Pause(true);
+            Frames();
+            Host.Pause(false);
+            RunUntil(() => reconnected);
+            Assert.Equal(2, game.gameState.playForBot);
+        }
+
+        [Fact]
+        public void TwoCommitsBeforeTheReplyRelayTheLastEventOnce()
+        {
+            Started();
+            RunUntil(() => game.gameState.IsActionRequired);
+            me.Play(new RollEvent { playerId = 1, roll = Dice });
+            me.Play(new BidEvent { playerId = 1, diceCount = 3, dieValue = 4 });
+            Frames(10);
+            Assert.Equal(GameEventType.Bid, OnlineGameEvent.FromBytes(bobData.Single().data).eventType);
+        }
+
+        [Fact]
+        public void TheOutcomeOfAGameLeftForAnotherDoesNotEndTheCurrentOne()
+        {
+            Started();
+            OnlineGame first = game;
+            Service<OnlineGameService>().LeaveGame();
+            Service<LobbyService>().CreateGame(new OnlineGameSettings { gameName = "second" }, (ok, g) => game = g);
+            RunUntil(() => game != first);
+            bool over = false;
+            game.OnGameOver += _ => over = true;
+
+            var outcomes = new List<GameOutcomeRequest>();
+            bob.GameOutcomeEvent += outcomes.Add;
+            bob.GameOverRequest(first.gameId, new List<RentaBex.Common.Plugin.Utils.Tuple<int, int>>(), null, false);
+            RunUntil(() => outcomes.Count == 1);
+            Frames();
+            Assert.False(over);
+        }
     }
 }

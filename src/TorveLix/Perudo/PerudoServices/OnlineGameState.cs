@@ -204,8 +204,6 @@ namespace TorveLix.Perudo.PerudoServices
 
                     case GameEventType.Calza:
                         CalzaEvent calzaEvent = onlineGameEvent.GetEventToProcess<CalzaEvent>();
-                        // Unlike the other event types, a failed calza is only logged. The event
-                        // is still moved to events and the loop goes on.
                         if(rulesEngine.ProcessEvent(calzaEvent, ref gameData, out RulesEngine.CalzaData _))
                         {
                             Kilogger.Debug("ONLINE GAME DATA :: RETRACED CALZA EVENT");
@@ -213,12 +211,13 @@ namespace TorveLix.Perudo.PerudoServices
                         else
                         {
                             Kilogger.Error("ONLINE GAME DATA :: FAILED TO RETRACE CALZA EVENT");
+                            return false;
                         }
                         break;
                 }
 
-                // Only an event that was replayed, or that was a failed calza, reaches this line.
-                // An event of an unlisted type is moved without being replayed.
+                // Only an event that was replayed reaches this line. An event of an unlisted type
+                // is moved without being replayed.
                 events.Add(eventsQueue.Dequeue()); // I processed that event so it isn't an event to process it is a processed event.
             }
 
@@ -248,11 +247,11 @@ namespace TorveLix.Perudo.PerudoServices
             // if they are the same, we can skip to encapsulate new game events (keep track of where events start differing)
             int i = 0;
             // Events are identified only by their creation ticks. The local history must be an
-            // exact prefix of the incoming one, and newState must have at least as many events as
-            // the local list.
+            // exact prefix of the incoming one; a newState with fewer events than the local list
+            // is rejected.
             for (; i < events.Count; i++)
             {
-                if (events[i].time != newState.events[i].time)
+                if (i >= newState.events.Count || events[i].time != newState.events[i].time)
                 {
                     Kilogger.Error("ONLINE GAME DATA :: EVENTS ARE DIFFERENTS LOCALLY FROM ONLINE");
                     return false;

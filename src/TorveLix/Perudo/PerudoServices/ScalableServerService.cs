@@ -196,8 +196,9 @@ namespace TorveLix.Perudo.PerudoServices
 
             ServerConnection.AsyncAuthenticatedEvent -= SS_OnAuthenticated;
             ServerConnection.AsyncAuhtenticationErrorEvent -= SS_OnAuthenticationError;
-            ServerConnection.ErrorEvent += SS_OnError;
             // Remove-then-add keeps exactly one subscription after repeated authentications.
+            ServerConnection.ErrorEvent -= SS_OnError;
+            ServerConnection.ErrorEvent += SS_OnError;
             ServerConnection.DisconnectedFromServerEvent -= Fire_OnDisconnectedToSS;
             ServerConnection.ReconnectedToServerEvent -= Fire_OnReconnectedToSS;
             ServerConnection.DisconnectedFromServerEvent += Fire_OnDisconnectedToSS;
@@ -245,6 +246,9 @@ namespace TorveLix.Perudo.PerudoServices
             ServerConnection.ReconnectedToServerEvent -= Fire_OnReconnectedToSS;
             // Cleared so resuming the app does not reconnect after an explicit logout.
             wasConnected = false;
+            // The disconnect event is unhooked above, so the ping loop is stopped here; the next
+            // authentication starts it again.
+            StopPingCoroutine();
             ServerConnection.Disconnect();
         }
 

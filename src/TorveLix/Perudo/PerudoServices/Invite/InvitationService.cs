@@ -424,7 +424,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
         {
             Kilogger.Info("INVITE SERVICE :: ANSWER INVITE " + answerOk);
             // Added on every answer, including declines, and removed only when a matching accept
-            // arrives.
+            // arrives; removed before it is added, so answers never stack copies of it.
+            serverConnection.InvitationAnsweredEvent -= SS_OnMyAnswerReceived;
             serverConnection.InvitationAnsweredEvent += SS_OnMyAnswerReceived;
             if (answerOk)
             {
@@ -585,6 +586,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
             Kilogger.Info("INVITE SERVICE :: GAME IS READY, STARTING IT");
             currentInvitationalGame.Pregame_OnGameReady -= OnGameReady;
             currentInvitationalGame.OnGameAborted -= OnGameAborted;
+            currentInvitationalGame.OnDisconnected -= OnDisconnectedInRoom;
+            serverConnection.ErrorEvent -= SS_InvitationalGameCanceled;
 
             StopGameRoomCoroutine();
             OnlineGameService onlineGameService = Services.Instance.GetService<OnlineGameService>();
@@ -694,7 +697,8 @@ namespace TorveLix.Perudo.PerudoServices.Invite
         }
 
         /// <summary>
-        /// Any other player's decline cancels the whole game, since it needs every invitee.
+        /// Any other player's decline of the current invitational game cancels it, since it needs
+        /// every invitee.
         /// </summary>
         private void SS_OnInviteAnswered(InvitationAnsweredRequest inviteAnsweredRequest)
         {
@@ -705,7 +709,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
                 return;
             }
 
-            if (!inviteAnsweredRequest.accept)
+            if (!inviteAnsweredRequest.accept && currentInvitationalGame != null && currentInvitationalGame.gameId == inviteAnsweredRequest.game_id)
             {
                 Kilogger.Warn("INVITE SERVICE :: A PLAYER DISCARDED THE INVITE, CANCELING GAME");
                 currentInvitationalGame.SetGameAborted(false);
@@ -721,6 +725,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
             currentInvitationalGame.OnDisconnected -= OnDisconnectedInRoom;
             currentInvitationalGame.Pregame_OnGameReady -= OnGameReady;
             currentInvitationalGame.OnGameAborted -= OnGameAborted;
+            serverConnection.ErrorEvent -= SS_InvitationalGameCanceled;
             StopGameRoomCoroutine();
             currentInvitationalGame = null;
             inviteGameRoomView = null;
