@@ -94,8 +94,12 @@ namespace Perudo.Tests
         }
 
         /// <summary>The part that a view's scene sets in one of its serialized fields.</summary>
-        protected static T Field<T>(Component view, string name) =>
+        protected static T Field<T>(object view, string name) =>
             (T)view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+
+        /// <summary>Sets a part in one of a view's serialized fields, as its scene does.</summary>
+        protected static void SetField(object view, string name, object value) =>
+            view.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view, value);
 
         /// <summary>Signs in with these credentials while the sign-in view is open, as its password popup does.</summary>
         protected static void SignIn(string loginOrEmail, string password)

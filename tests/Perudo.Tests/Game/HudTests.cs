@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TorveLix.Perudo;
 using TorveLix.Perudo.Commons;
 using TorveLix.Perudo.Game;
@@ -14,20 +13,14 @@ namespace Perudo.Tests.Game
     /// <summary>The game HUD's panels as their scenes hold them, shown from one game to the next.</summary>
     public class HudTests : World
     {
-        private static FieldInfo Field(object part, string name) => part.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-
-        private static void Set(object part, string name, object value) => Field(part, name).SetValue(part, value);
-
-        private static T Get<T>(object part, string name) => (T)Field(part, name).GetValue(part);
-
         /// <summary>An avatar panel with its palafico panel and data; this prefab has no "has been palafico" panel.</summary>
         private static AvatarPanel Avatar(AvatarPanel panel, GameObject palaficoPanel)
         {
-            Set(panel, "palaficoPanel", palaficoPanel);
-            Set(panel, "avatarSprites", Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
+            SetField(panel, "palaficoPanel", palaficoPanel);
+            SetField(panel, "avatarSprites", Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
             var leagues = ScriptableObject.CreateInstance<PerudoLeagues>();
             leagues.leagues = new List<PerudoLeague>();
-            Set(panel, "leagues", leagues);
+            SetField(panel, "leagues", leagues);
             return panel;
         }
 
@@ -54,10 +47,10 @@ namespace Perudo.Tests.Game
         public void TheEndGamePanelShownAgainListsEachPlayerOnce()
         {
             var end = (EndGamePanel)Part(typeof(EndGamePanel), "EndGame", null);
-            Avatar(Get<AvatarPanel>(end, "winnerAvatar"), new GameObject("Palafico"));
-            var template = Get<EndGameResultLine>(end, "statsLineTemplate");
-            Set(template, "avatarSprites", Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
-            Set(template, "dices", Enumerable.Range(0, 5).Select(_ => new GameObject("Die").AddComponent<Image>()).ToArray());
+            Avatar(Field<AvatarPanel>(end, "winnerAvatar"), new GameObject("Palafico"));
+            var template = Field<EndGameResultLine>(end, "statsLineTemplate");
+            SetField(template, "avatarSprites", Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
+            SetField(template, "dices", Enumerable.Range(0, 5).Select(_ => new GameObject("Die").AddComponent<Image>()).ToArray());
             end.Init();
 
             for (int game = 0; game < 2; game++)
@@ -70,8 +63,8 @@ namespace Perudo.Tests.Game
                 Host.Run(1);
             }
 
-            IEnumerable<string> ranks = Get<RectTransform>(end, "statsContent").Cast<Transform>()
-                .Select(line => Get<TMPro.TextMeshProUGUI>(line.GetComponent<EndGameResultLine>(), "positionText").text);
+            IEnumerable<string> ranks = Field<RectTransform>(end, "statsContent").Cast<Transform>()
+                .Select(line => Field<TMPro.TextMeshProUGUI>(line.GetComponent<EndGameResultLine>(), "positionText").text);
             Assert.Equal(new[] { "#1", "#2" }, ranks);
         }
     }

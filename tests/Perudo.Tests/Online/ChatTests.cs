@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using com.zenmerix.async;
 using TMPro;
 using TorveLix.Perudo.Commons.UI;
@@ -115,7 +114,7 @@ namespace Perudo.Tests.Online
 
             var view = (GameChat)Part(typeof(GameChat), "GameChat", null);
             var placeholder = view.GetComponentInChildren<PlayerMessageLoadingView>();
-            typeof(PlayerMessageLoadingView).GetField("loading", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(placeholder, new GameObject("Spinner"));
+            SetField(placeholder, "loading", new GameObject("Spinner"));
             view.Prepare(new GameUIData { gameId = game.gameId });
             view.Prepare(new GameUIData { gameId = game.gameId });
             TMP_InputField input = view.GetComponentInChildren<TMP_InputField>();

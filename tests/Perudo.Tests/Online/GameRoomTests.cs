@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using com.zenmerix.async;
 using RentaBex.PlayReal.Plugin.Network;
 using TorveLix.Perudo.Commons;
@@ -130,8 +129,6 @@ namespace Perudo.Tests.Online
             Assert.Empty(EnterLobby(carol));
         }
 
-        private static FieldInfo Field(object owner, string name) => owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-
         /// <summary>
         /// The game room as its scene holds it: the game panel with its player count sprites and without
         /// the optional karma widget, two seats with the avatars.
@@ -141,17 +138,17 @@ namespace Perudo.Tests.Online
             var room = (LobbyGameRoomView)Part(typeof(LobbyGameRoomView), "GameRoom", null);
             var counts = ScriptableObject.CreateInstance<PlayerCountSprites>();
             counts.sprites = new List<Sprite> { null };
-            object gameView = Field(room, "lobbyGameView").GetValue(room);
-            Field(gameView, "playerCountSprites").SetValue(gameView, counts);
-            Field(gameView, "karmaLevel").SetValue(gameView, null);
+            object gameView = Field<object>(room, "lobbyGameView");
+            SetField(gameView, "playerCountSprites", counts);
+            SetField(gameView, "karmaLevel", null);
             var seats = new List<GameRoomPlayerPanel>();
             for (int i = 0; i < 2; i++)
             {
                 var seat = (GameRoomPlayerPanel)Part(typeof(GameRoomPlayerPanel), "Seat", room.transform);
-                Field(seat, "avatarData").SetValue(seat, Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
+                SetField(seat, "avatarData", Resources.Load<PerudoAvatarsData>("Data/PerudoAvatars"));
                 seats.Add(seat);
             }
-            Field(room, "playerPanels").SetValue(room, seats);
+            SetField(room, "playerPanels", seats);
             return room;
         }
 
@@ -160,7 +157,7 @@ namespace Perudo.Tests.Online
         {
             InLobby();
             LobbyGameRoomView room = Room();
-            var leave = (Button)Field(room, "leaveButton").GetValue(room);
+            var leave = Field<Button>(room, "leaveButton");
             OnlineGame first = Create(new OnlineGameSettings { gameName = "first", playersCount = 2 });
             room.Prepare(first);
             room.Show();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using RentaBex.PlayReal.Plugin.Network;
 using TorsaNix.Foundation;
 using TorveLix.Perudo.Menu.Online;
@@ -103,9 +102,6 @@ namespace Perudo.Tests.Online
             Assert.NotNull(Find(roster, MyUserId));
         }
 
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
         /// <summary>
         /// The lobby's players tab as its scene holds it (tab buttons with their animators, the empty
         /// notice, a row template with its leagues), prepared and shown as the lobby does.
@@ -115,10 +111,10 @@ namespace Perudo.Tests.Online
             var tab = (LobbyPlayersView)Part(typeof(LobbyPlayersView), "Players", null);
             foreach (string button in new[] { "playersButton", "buddiesButton", "ignoresButton" })
                 Field<Button>(tab, button).gameObject.AddComponent<Animator>();
-            typeof(LobbyPlayersView).GetField("noPlayers", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tab, new GameObject("noPlayers"));
+            SetField(tab, "noPlayers", new GameObject("noPlayers"));
             var leagues = ScriptableObject.CreateInstance<PerudoLeagues>();
             leagues.leagues = new List<PerudoLeague> { new PerudoLeague { minELO = int.MinValue } };
-            typeof(LobbyPlayerView).GetField("leagues", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Field<LobbyPlayerView>(tab, "playerViewTemplate"), leagues);
+            SetField(Field<LobbyPlayerView>(tab, "playerViewTemplate"), "leagues", leagues);
             tab.Prepare();
             tab.Show();
             return tab;
