@@ -132,15 +132,16 @@ namespace TorveLix.Perudo.PerudoServices.Chat
                     // entryId concatenates player id and timestamp text, e.g. player 42 at 1700
                     // gives "421700". A game's history gives the sender's in-game id; playerId
                     // holds its global id, as in live entries.
+                    var sender = onlineGameService.CurrentGame[ssChatEntry.player_id];
                     GameChatEntry gameChatEntry = new GameChatEntry()
                     {
                         message = ssChatEntry.text,
                         date = DateTimeHelper.TimestampMillisecondsToLocaDateTime(ssChatEntry.timestamp),
                         entryId = ssChatEntry.player_id + ssChatEntry.timestamp.ToString(),
-                        playerId = onlineGameService.CurrentGame[ssChatEntry.player_id]?.globalId ?? 0,
+                        playerId = sender?.globalId ?? 0,
                         playerName = ssChatEntry.from,
                         blocked = false,
-                        player = onlineGameService.CurrentGame[ssChatEntry.player_id]
+                        player = sender
                     };
                     list.Add(gameChatEntry);
                 }
