@@ -52,8 +52,7 @@ namespace TorveLix.Perudo.Game
         }
 
         /// <summary>
-        /// Upper bound for GainDie. The bid ceiling in GetBidOptions also assumes five dice per
-        /// player.
+        /// Upper bound for GainDie, and per player for the bid ceiling in GetBidOptions.
         /// </summary>
         public const int MAX_DICE_COUNT = 5;
 
@@ -273,7 +272,7 @@ namespace TorveLix.Perudo.Game
             {
                return new BidOptions()
                {
-                   maxDiceNumber = 5 * game.players.Count,
+                   maxDiceNumber = MAX_DICE_COUNT * game.players.Count,
 
                    canChangeDiceValue = true,
                    canPlayPaco = game.CurrentPlayer.isPalafico,
@@ -290,7 +289,7 @@ namespace TorveLix.Perudo.Game
             {
                 return new BidOptions()
                 {
-                    maxDiceNumber = 5 * game.players.Count,
+                    maxDiceNumber = MAX_DICE_COUNT * game.players.Count,
 
                     canChangeDiceValue = game.CurrentPlayer.CanChangeDieValueInPalafico,
                     canPlayPaco = true,
@@ -305,7 +304,7 @@ namespace TorveLix.Perudo.Game
             {
                 return new BidOptions()
                 {
-                    maxDiceNumber = 5 * game.players.Count,
+                    maxDiceNumber = MAX_DICE_COUNT * game.players.Count,
 
                     canChangeDiceValue = true,
                     canPlayPaco = true,
@@ -319,7 +318,7 @@ namespace TorveLix.Perudo.Game
             {
                 return new BidOptions()
                 {
-                    maxDiceNumber = 5 * game.players.Count,
+                    maxDiceNumber = MAX_DICE_COUNT * game.players.Count,
 
                     canChangeDiceValue = true,
                     canPlayPaco = true,
