@@ -231,7 +231,7 @@ namespace TorveLix.Perudo.Game
                     {
                         // Events flagged for fast-forward replay at twice normal speed until the
                         // roll or turn ends.
-                        Time.timeScale = 2f;
+                        Time.timeScale = PerudoConstants.FAST_FORWARD_TIMESCALE;
                         gameUI.SetFastForward(true);
                     }
 
