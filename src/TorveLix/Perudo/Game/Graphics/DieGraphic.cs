@@ -49,7 +49,7 @@ namespace TorveLix.Perudo.Game.Graphics
         internal void Init(PerudoColor color, PerudoDiceType diceType)
         {
             Destroy(die);
-            die = Instantiate(dices[diceType].diePrefab, transform, false) as GameObject;
+            die = Instantiate(dices[diceType].diePrefab, transform, false);
             MaterialToColor mtc = die.GetComponent<MaterialToColor>();
             // Color the material as expected
             if (mtc)
