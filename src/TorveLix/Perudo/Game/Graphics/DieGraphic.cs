@@ -86,9 +86,9 @@ namespace TorveLix.Perudo.Game.Graphics
             {
                 case 1:
                     //specific for ones
-                    transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-25f, 25f), Vector3.up);
                     // Ones use a narrower yaw, from -25 to 25 degrees, which replaces the 0 to 180
                     // degree spin set above.
+                    transform.localRotation = Quaternion.AngleAxis(UnityEngine.Random.Range(-25f, 25f), Vector3.up);
                     die.transform.localRotation = Quaternion.AngleAxis(-90, Vector3.up);
                     break;
                 case 2:
