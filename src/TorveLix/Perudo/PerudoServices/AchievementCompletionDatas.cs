@@ -24,14 +24,12 @@ namespace TorveLix.Perudo.PerudoServices
 
         public string ToJson()
         {
-            string output = JsonUtility.ToJson(this);
-            return output;
+            return JsonUtility.ToJson(this);
         }
 
         public static AchievementCompletionDatas FromJson(string json)
         {
-            AchievementCompletionDatas output = JsonUtility.FromJson<AchievementCompletionDatas>(json);
-            return output;
+            return JsonUtility.FromJson<AchievementCompletionDatas>(json);
         }
     }
 
