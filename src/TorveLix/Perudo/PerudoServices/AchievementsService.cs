@@ -212,7 +212,7 @@ namespace TorveLix.Perudo.PerudoServices
                         {
                             Kilogger.Info("ACHIEMENT SERVICE :: FAILURE WHEN UNLOCKING ACHIEVEMENT " + achievementId);
                         }
-                    }); ;
+                    });
                 }
 
 
