@@ -45,12 +45,10 @@ namespace TorveLix.Perudo.PerudoServices.Analytics
 
         public AnalyticsHeader()
         {
-            var spanU =  System.TimeSpan.Zero;
-
             // Local offset from UTC, taken from two clock reads made a moment apart, so it is
             // rounded to the nearest whole minute.
-            spanU = System.DateTime.Now - System.DateTime.UtcNow;
-            this.timezone_client = (int)Math.Round(spanU.TotalMinutes);
+            var utcOffset = System.DateTime.Now - System.DateTime.UtcNow;
+            this.timezone_client = (int)Math.Round(utcOffset.TotalMinutes);
         }
 
 
