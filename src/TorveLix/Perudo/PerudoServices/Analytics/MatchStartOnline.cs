@@ -24,10 +24,10 @@ namespace TorveLix.Perudo.PerudoServices.Analytics
         public int mapID;
         private const string PLAYER_COUNT_HUMAN = "player_count_human";
         public int playerCountHuman;
-        private const string PLAYER_COUNT_AI = "player_count_ai";
         /// <summary>
         /// player_count_ai has no field; it is always sent as 0.
         /// </summary>
+        private const string PLAYER_COUNT_AI = "player_count_ai";
         private const string PLAYER_PLAYORDER = "player_playorder";
         public int playerPlayOrder;
         private const string LAUNCH_METHOD = "launch_method";
