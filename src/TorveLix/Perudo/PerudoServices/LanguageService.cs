@@ -162,12 +162,12 @@ namespace TorveLix.Perudo.PerudoServices
         /// </summary>
         private void Insert(Translation translation, bool add)
         {
-            int entryExists = FindEntry(translation.Key);
+            int entry = FindEntry(translation.Key);
 
-            if (entryExists >= 0)
+            if (entry >= 0)
             {
                 if (add) { return; } // Don't add duplicates
-                languageSettings.translations[entryExists] = translation;
+                languageSettings.translations[entry] = translation;
             }
 
             if (add)
