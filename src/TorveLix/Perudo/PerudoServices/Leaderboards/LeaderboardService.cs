@@ -24,9 +24,9 @@ namespace TorveLix.Perudo.PerudoServices.Leaderboards
             Leaderboard leaderboard = new Leaderboard();
 
             // All-time global board for this game, first page of 20 entries.
-            LeaderboardRequestGivenGameEndpoint leaderboardEndpoint = new LeaderboardRequestGivenGameEndpoint(TorsaNix.Foundation.CoreApplication.Instance.OAuthGate, TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters, "PeruBlack", "Global", Period.ever, 0, 20);
+            LeaderboardRequestGivenGameEndpoint leaderboardEndpoint = new LeaderboardRequestGivenGameEndpoint(TorsaNix.Foundation.CoreApplication.Instance.OAuthGate, TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters, PerudoConstants.GAME_ID, PerudoConstants.GLOBAL_LEADERBOARD, Period.ever, 0, 20);
             // Provisional ranking, first page of 20 entries.
-            FetchGameRankEndpoint rankingsEndpoint = new FetchGameRankEndpoint(TorsaNix.Foundation.CoreApplication.Instance.OAuthGate, TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters, "PeruBlack", RankingType.provisional, 0, 20);
+            FetchGameRankEndpoint rankingsEndpoint = new FetchGameRankEndpoint(TorsaNix.Foundation.CoreApplication.Instance.OAuthGate, TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters, PerudoConstants.GAME_ID, RankingType.provisional, 0, 20);
             leaderboard.nextRankingPlayersRequest = rankingsEndpoint.Execute;
             leaderboard.nextLeaderboardPlayersRequest = leaderboardEndpoint.Execute;
 
