@@ -283,13 +283,12 @@ namespace TorveLix.Perudo.PerudoServices.SSO
         }
 
         /// <summary>
-        /// Called with either an email or a login. The parameter name does not restrict which kind
-        /// is used.
+        /// Called with either an email or a login.
         /// </summary>
-        private void AuthenticateUser(string email, string password)
+        private void AuthenticateUser(string emailOrLogin, string password)
         {
             WaitPopup();
-            SSOService.Authenticate(email, password, (success, error) =>
+            SSOService.Authenticate(emailOrLogin, password, (success, error) =>
             {
                 HideWaitPopup();
 
