@@ -96,7 +96,7 @@ namespace TorveLix.Perudo.PerudoServices.Invite
             LanguageService languageService = Services.Instance.GetService<LanguageService>();
             if (waitingPlayerCount > 0)
             {
-                waitingText.text = languageService.GetString("waiting_players_start", new string[] { (waitingPlayerCount).ToString() });
+                waitingText.text = languageService.GetString("waiting_players_start", new string[] { waitingPlayerCount.ToString() });
             }
             else
             {
