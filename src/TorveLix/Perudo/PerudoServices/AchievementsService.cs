@@ -126,9 +126,9 @@ namespace TorveLix.Perudo.PerudoServices
         private void IncrementCompletionCount(int achievementId)
         {
             ProfileService ps = Services.Instance.GetService<ProfileService>();
-            bool increment = ps != null && ps.Profile.IncrementAchievementCompletionData(achievementId, achievements[achievementId].objectiveCount);
+            bool completed = ps != null && ps.Profile.IncrementAchievementCompletionData(achievementId, achievements[achievementId].objectiveCount);
 
-            if (increment)
+            if (completed)
             {
                 GrantNordadexAchievement(achievementId);
             }
