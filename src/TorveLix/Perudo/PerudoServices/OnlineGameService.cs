@@ -162,14 +162,14 @@ namespace TorveLix.Perudo.PerudoServices
         public void SendGameOver(List<PlayerGameOverData> gameOverPlayers)
         {
             Kilogger.Info("GAME SERVICE :: SENDING GAME OVER");
-            var tuple = new List<RentaBex.Common.Plugin.Utils.Tuple<int, int>>();
+            var scores = new List<RentaBex.Common.Plugin.Utils.Tuple<int, int>>();
 
             foreach (var rated in gameOverPlayers)
             {
-                tuple.Add(new RentaBex.Common.Plugin.Utils.Tuple<int, int>(rated.id, rated.score));
+                scores.Add(new RentaBex.Common.Plugin.Utils.Tuple<int, int>(rated.id, rated.score));
             }
 
-            serverConnection.GameOverRequest(CurrentGame.gameId, tuple,
+            serverConnection.GameOverRequest(CurrentGame.gameId, scores,
                 CurrentGame.gameState.ToBytes(), CurrentGame.gameConfiguration.rated);
         }
 
@@ -191,8 +191,8 @@ namespace TorveLix.Perudo.PerudoServices
                     case GameStatus.aborted:
                     case GameStatus.cancelled:
                         break;
-                    case (GameStatus.running):
-                    case (GameStatus.Inactive):
+                    case GameStatus.running:
+                    case GameStatus.Inactive:
                         // The local player is matched by w_w_w_id to find the id used inside this
                         // game. Forfeiters and clocks are keyed by that id. If no player matches,
                         // Find returns null and reading .id throws.
