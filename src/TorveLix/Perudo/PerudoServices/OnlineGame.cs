@@ -141,8 +141,7 @@ namespace TorveLix.Perudo.PerudoServices
         /// </summary>
         private OnlineGamePlayer CreatePerudoPlayer(Player player, PerudoPlayerPregameData graphicData)
         {
-            OnlineGamePlayer newPlayer = new OnlineGamePlayer(player, player.w_w_w_id == localPlayerGlobalId, graphicData);
-            return newPlayer;
+            return new OnlineGamePlayer(player, player.w_w_w_id == localPlayerGlobalId, graphicData);
         }
 
         #region ONLINE BASIC FUNCTIONS
@@ -581,7 +580,7 @@ namespace TorveLix.Perudo.PerudoServices
                 index++;
             }
 
-            GameSettings gameSettings = new GameSettings
+            return new GameSettings
             {
                 AIDifficulty = PerudoDifficulty.Hard,
                 environment = PerudoEnvironmentType.Tavern,
@@ -590,8 +589,6 @@ namespace TorveLix.Perudo.PerudoServices
                 numberOfPlayers = gameConfiguration.max_players,
                 playerGraphicDatas = playerGraphicDatas
             };
-
-            return gameSettings;
         }
         #endregion
 
