@@ -529,7 +529,7 @@ namespace TorveLix.Perudo.PerudoServices
                 gameDatasList.Add(new PlayerGameData()
                 {
                     id = player.localId,
-                    diceCount = 5,
+                    diceCount = RulesEngine.MAX_DICE_COUNT,
                     hasBeenPalafico = false,
                     isPalafico = false,
                     successfulDudos = 0,
