@@ -136,9 +136,9 @@ namespace TorveLix.Perudo.PerudoServices
         public void PushAllEventsToQueue()
         {
             // Queued after any events already in the queue, so those are still replayed first.
-            foreach (var a in events)
+            foreach (var onlineGameEvent in events)
             {
-                eventsQueue.Enqueue(a);
+                eventsQueue.Enqueue(onlineGameEvent);
             }
 
             // Cleared so that BackgroundProcessEvents can re-add each event once it has been
