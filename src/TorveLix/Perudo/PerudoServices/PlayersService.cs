@@ -2,7 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Services = quarefen.VSS.Services;
 using com.zenmerix;
-using com.zenmerix.@async;
+using com.zenmerix.async;
 using quarefen.services.analytics;
 
 namespace TorveLix.Perudo.PerudoServices {
@@ -265,7 +265,7 @@ namespace TorveLix.Perudo.PerudoServices {
         /// <summary>
         /// Subscribed, but presence changes only get logged and do not alter the roster.
         /// </summary>
-        private void SS_OnBuddyPresenceUpdated(AsyncBuddyPresencePartialUpdateRequest obj) {
+        private void SS_OnBuddyPresenceUpdated(AsyncBuddyPresencePartialUpdateRequest buddyPresenceUpdateRequest) {
             Kilogger.Debug("PLAYERS SERVICE :: ON BUDDY PRESENCE UPDATED");
         }
 
