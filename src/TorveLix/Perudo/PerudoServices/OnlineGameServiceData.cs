@@ -11,7 +11,7 @@ namespace TorveLix.Perudo.PerudoServices
     public class OnlineGameServiceData : ServiceData
     {
         /// <summary>
-        /// Refresh interval for game rooms, in seconds judging by the 15.0f default.
+        /// Refresh interval for game rooms, in seconds.
         /// </summary>
         public float gameRoomUpdateInterval = 15.0f;
 
