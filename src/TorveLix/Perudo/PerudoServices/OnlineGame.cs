@@ -141,8 +141,7 @@ namespace TorveLix.Perudo.PerudoServices
         /// </summary>
         private OnlineGamePlayer CreatePerudoPlayer(Player player, PerudoPlayerPregameData graphicData)
         {
-            OnlineGamePlayer newPlayer = new OnlineGamePlayer(player, player.w_w_w_id == localPlayerGlobalId, graphicData);
-            return newPlayer;
+            return new OnlineGamePlayer(player, player.w_w_w_id == localPlayerGlobalId, graphicData);
         }
 
         #region ONLINE BASIC FUNCTIONS
@@ -530,7 +529,7 @@ namespace TorveLix.Perudo.PerudoServices
                 gameDatasList.Add(new PlayerGameData()
                 {
                     id = player.localId,
-                    diceCount = 5,
+                    diceCount = RulesEngine.MAX_DICE_COUNT,
                     hasBeenPalafico = false,
                     isPalafico = false,
                     successfulDudos = 0,
@@ -581,7 +580,7 @@ namespace TorveLix.Perudo.PerudoServices
                 index++;
             }
 
-            GameSettings gameSettings = new GameSettings
+            return new GameSettings
             {
                 AIDifficulty = PerudoDifficulty.Hard,
                 environment = PerudoEnvironmentType.Tavern,
@@ -590,8 +589,6 @@ namespace TorveLix.Perudo.PerudoServices
                 numberOfPlayers = gameConfiguration.max_players,
                 playerGraphicDatas = playerGraphicDatas
             };
-
-            return gameSettings;
         }
         #endregion
 
