@@ -20,7 +20,7 @@ namespace TorveLix.Perudo.Menu.UI
 
         public event System.Action<string> OnShopAsked;
 
-        private List<UnlockableView> cups = new List<UnlockableView>();
+        private List<UnlockableView> avatars = new List<UnlockableView>();
 
         public override void Prepare()
         {
@@ -29,7 +29,7 @@ namespace TorveLix.Perudo.Menu.UI
 
             // Only the list is cleared; items created earlier stay under the container, so a
             // second Prepare adds a duplicate set.
-            cups.Clear();
+            avatars.Clear();
 
             foreach (var data in perudoAvatars.avatars)
             {
@@ -39,18 +39,18 @@ namespace TorveLix.Perudo.Menu.UI
 
         private void CreateItem(PerudoAvatarsData.PerudoAvatarData data)
         {
-            UnlockableView cup = GameObject.Instantiate<UnlockableView>(template, container, false);
-            cup.Prepare(data);
-            cup.Show();
-            cup.OnShopAsked += (guid) => { if (OnShopAsked != null) OnShopAsked(guid); };
-            cups.Add(cup);
+            UnlockableView view = GameObject.Instantiate<UnlockableView>(template, container, false);
+            view.Prepare(data);
+            view.Show();
+            view.OnShopAsked += (guid) => { if (OnShopAsked != null) OnShopAsked(guid); };
+            avatars.Add(view);
         }
 
         public override void Show()
         {
             gameObject.SetActive(true);
             // Refreshes unlock state every time it opens, since it may have changed while hidden.
-            cups.ForEach((c) => { c.UpdateView(); });
+            avatars.ForEach((a) => { a.UpdateView(); });
         }
 
         public override void Hide()
