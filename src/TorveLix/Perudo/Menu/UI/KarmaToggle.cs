@@ -12,8 +12,8 @@ namespace TorveLix.Perudo.Menu.UI
         private List<GameObject> levelsIndicators;
 
         /// <summary>
-        /// Lights indicators cumulatively: level TWO turns on indicators 0, 1 and 2. The list needs
-        /// at least five entries.
+        /// Lights indicators cumulatively: level Medium turns on indicators 0, 1 and 2. The list
+        /// needs at least five entries.
         /// </summary>
         public void SetSelectedLevel(KarmaLevel level)
         {
