@@ -89,7 +89,7 @@ namespace TorveLix.Perudo.Menu.UI
                 profileService.LoginAndGetProfile((success) =>
                 {
                     Kilogger.Info("PROFILE VIEW :: LOGIN " + success);
-                }, global::TorveLix.Perudo.PerudoServices.Analytics.ConnectPath.organic, true);
+                }, ConnectPath.organic, true);
             };
 
             // Assigned rather than added, so only one badge click handler exists at a time.
