@@ -182,7 +182,7 @@ namespace TorveLix.Perudo.Menu.Online
                 // name also gets its own alert. Creation is blocked in both cases.
                 if (viewData.gameType == OnlineGameSettings.GameType.Open && viewData.isPrivate && viewData.password == string.Empty)
                 {
-                    var popUpData = new PopupViewData()
+                    var missingPasswordAlert = new PopupViewData()
                     {
                         message = ls.GetString("feedback_password_game"),
                         popupType = quarefen.VSS.defaults.PopupType.alert,
@@ -190,12 +190,12 @@ namespace TorveLix.Perudo.Menu.Online
                         titleText = ls.GetString("error")
                     };
 
-                    popupView.Prepare(popUpData);
+                    popupView.Prepare(missingPasswordAlert);
                     popupView.Show((value) =>
                     {
                         if (viewData.gameName == string.Empty)
                         {
-                            var popUpData2 = new PopupViewData()
+                            var emptyNameAlert = new PopupViewData()
                             {
                                 message = ls.GetString("feedback_empty_game_name"),
                                 popupType = quarefen.VSS.defaults.PopupType.alert,
@@ -203,7 +203,7 @@ namespace TorveLix.Perudo.Menu.Online
                                 titleText = ls.GetString("error")
                             };
 
-                            popupView.Prepare(popUpData2);
+                            popupView.Prepare(emptyNameAlert);
                             popupView.Show(value2 =>
                             {
 
@@ -218,7 +218,7 @@ namespace TorveLix.Perudo.Menu.Online
                 }
                 else if (viewData.gameName == string.Empty)
                 {
-                    var popUpData1 = new PopupViewData()
+                    var emptyNameAlert = new PopupViewData()
                     {
                         message = ls.GetString("feedback_empty_game_name"),
                         popupType = quarefen.VSS.defaults.PopupType.alert,
@@ -226,7 +226,7 @@ namespace TorveLix.Perudo.Menu.Online
                         titleText = ls.GetString("error")
                     };
 
-                    popupView.Prepare(popUpData1);
+                    popupView.Prepare(emptyNameAlert);
                     popupView.Show(value =>
                     {
 
