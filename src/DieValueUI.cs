@@ -73,11 +73,11 @@ public class DieValueUI : MonoBehaviour {
         for (int i = 1; i < diceToggle.Count; i++) {
             int dieValue = i + 1;
 
-            bool study1 = !bidOptions.canChangeDiceValue && dieValue == bidOptions.previousDiceValue;
+            bool isLockedFace = !bidOptions.canChangeDiceValue && dieValue == bidOptions.previousDiceValue;
 
-			bool study2 = dieValue <= bidOptions.previousDiceValue;
+			bool isNotAbovePrevious = dieValue <= bidOptions.previousDiceValue;
 
-			if (study1 || study2 || bidOptions.firstToBid) {
+			if (isLockedFace || isNotAbovePrevious || bidOptions.firstToBid) {
                 diceToggle[i].transform.SetParent (groupMore);
             } else {
                 diceToggle[i].transform.SetParent (groupExact);
