@@ -23,16 +23,16 @@ public class LoadingBar : MonoBehaviour
     public void UpdateBar(float total, float count)
     {
         // Epsilon avoids dividing by zero when total is 0, giving a ratio near 0 instead of NaN.
-        Vector2 vector2 = new Vector2(count / (total + Mathf.Epsilon), bar.anchorMax.y);
+        Vector2 targetAnchorMax = new Vector2(count / (total + Mathf.Epsilon), bar.anchorMax.y);
         // A zero animation time sets the width at once and still fires onComplete synchronously.
         if (animTimeFor100Count < Mathf.Epsilon)
         {
-            bar.anchorMax = vector2;
+            bar.anchorMax = targetAnchorMax;
             OnComplete();
             return;
         }
 
-        bar.DOAnchorMax(vector2, animTimeFor100Count * count * 0.01f).SetEase(easeFunction).OnComplete(() =>
+        bar.DOAnchorMax(targetAnchorMax, animTimeFor100Count * count * 0.01f).SetEase(easeFunction).OnComplete(() =>
         {
             OnComplete();
         });
