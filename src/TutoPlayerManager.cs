@@ -379,12 +379,12 @@ public class TutoPlayerManager : AbstractPlayerManager {
 
 
     private void ShowPalaficoDialog(Action callback) {
-        TutoUI gameTuoUi = gameUIManager.GameTutoUI;
+        TutoUI tutoUI = gameUIManager.GameTutoUI;
         
         // The flag is kept on the tutorial UI, so this dialog shows at most once while that UI is
         // alive.
-        if (game.IsAPlayerPalafico && !gameTuoUi.palaficoDialogHasBeenShown) {
-            gameTuoUi.palaficoDialogHasBeenShown = true;
+        if (game.IsAPlayerPalafico && !tutoUI.palaficoDialogHasBeenShown) {
+            tutoUI.palaficoDialogHasBeenShown = true;
             
             LanguageService ls = quarefen.VSS.Services.Instance.GetService<LanguageService>();
             
