@@ -316,7 +316,7 @@ public class ScriptablePlayerManager : AIPlayerManager {
             {
                 if (bidEventData.dieValue == 1) //WANT PACOS AS DICEVALUE
                 {
-                    newBidEvent.diceCount = Mathf.CeilToInt((float)game.lastBid.diceCount / 2f);
+                    newBidEvent.diceCount = Mathf.CeilToInt(game.lastBid.diceCount / 2f);
                 }
                 else
                 {
