@@ -53,7 +53,7 @@ public class EndGameResultLine : View<PlayerGameOverData>
 
         // Exactly five die slots are read, so dices needs at least five entries; leftDices of 0
         // hides all of them and 5 or more shows all.
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < RulesEngine.MAX_DICE_COUNT; i++)
             dices[i].gameObject.SetActive(i < data.leftDices);
 
         layoutElement.preferredHeight = position == 1 ? 250 : 150;
