@@ -20,12 +20,10 @@ namespace LitJson
     /// outside the assembly.
     /// </summary>
     delegate void ExporterFunc(object obj, JsonWriter writer);
-    public
-    delegate void ExporterFunc<T>(T obj, JsonWriter writer);
+    public delegate void ExporterFunc<T>(T obj, JsonWriter writer);
 
     delegate object ImporterFunc(object input);
-    public
-    delegate TValue ImporterFunc<TJson, TValue>(TJson input);
+    public delegate TValue ImporterFunc<TJson, TValue>(TJson input);
 
     /// <summary>
     /// A struct, so every copy carries its own Info, IsField and Type.
