@@ -548,7 +548,7 @@ namespace TorveLix.Perudo.PerudoServices
             var getProfileEndpoint = new TorsaNix.RestApi.GetGameDataEndpoint(
                 TorsaNix.Foundation.CoreApplication.Instance.OAuthGate,
                 TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters,
-                "PeruBlack");
+                PerudoConstants.GAME_ID);
 
             getProfileEndpoint.Execute(delegate (Dictionary<string, string> keyValuePairs, TorsaNix.Web.WebError error)
             {
@@ -578,7 +578,7 @@ namespace TorveLix.Perudo.PerudoServices
             var setProfileEndpoint = new TorsaNix.RestApi.SetGameDataEndpoint(
                 TorsaNix.Foundation.CoreApplication.Instance.OAuthGate,
                 TorsaNix.Foundation.CoreApplication.Instance.NetworkParameters,
-                "PeruBlack", profile.GetPerudoProfileForDistantSave());
+                PerudoConstants.GAME_ID, profile.GetPerudoProfileForDistantSave());
 
             setProfileEndpoint.Execute(delegate (Dictionary<string, string> kp, TorsaNix.Web.WebError error)
             {
